@@ -1,0 +1,12 @@
+namespace Velledex.DeltaVMobile.Models
+{
+    /// <summary>
+    /// Used For Login request to Viewport
+    /// </summary>
+    public class DeviceRegistrationModel
+    {
+        public string Username { get; set; }
+        public string PhoneIdentifier { get; set; }
+        public string PhoneIdentifierType { get; set; }
+    }
+}

@@ -1,0 +1,351 @@
+using Velledex.DeltaVMobile.Extensions;
+using Velledex.DeltaVMobile.Infrastructure;
+using Velledex.DeltaVMobile.Utilities;
+using Velledex.DeltaVMobile.ViewModels.WatchListPage;
+using MvvmHelpers;
+using Newtonsoft.Json.Linq;
+using ReactiveUI;
+using Splat;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+
+namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
+{
+    [DefaultRegistration]
+    public class CustomNotificationListViewModel : BasePollingViewModel
+    {
+        /// <summary>
+        /// Maps a list entity id to whether any of its active notifications is claimed; it is null
+        /// until the first poll.
+        /// </summary>
+        private Dictionary<int, bool> notifClaimed;
+        private ObservableRangeCollection<WatchItemViewModel> _filteredParameterViewModels;
+        private List<WatchItemViewModel> _allParameterViewModels;
+        private string _searchText;
+        private string _watchListId;
+        private readonly bool _demoMode;
+
+        public CustomNotificationListViewModel()
+        {
+            ShowLoading = true;
+            AllParameterViewModels = new List<WatchItemViewModel>();
+            FilteredParameterViewModels = new ObservableRangeCollection<WatchItemViewModel>();
+            DataFactory = Locator.Current.GetService<IDataFactory>();
+            DataService = DataFactory.GetDataService();
+            _demoMode = Locator.Current.GetService<Config>().IsInDemoMode;
+
+            SetupFiltering();
+        }
+
+        private void SetupFiltering()
+        {
+            FilterButtonPressedCommand = ReactiveCommand.CreateFromTask(RunFilter);
+            FilterButtonPressedCommand.ThrownExceptions.Subscribe(exception =>
+            {
+                ReactiveCommandExceptionHandler(exception, nameof(FilterButtonPressedCommand));
+            });
+
+            // Waits for typing to pause for half a second before filtering, so each keystroke does
+            // not run a filter.
+            this.WhenAnyValue(x => x.SearchText)
+                .Throttle(TimeSpan.FromSeconds(0.5))
+                .Select(x =>
+                {
+                    return Unit.Default;
+                })
+                .InvokeCommand(FilterButtonPressedCommand);
+        }
+
+        private async Task RunFilter()
+        {
+            await Task.Run(() =>
+            {
+                FilterParameters();
+            });
+        }
+
+        /// <summary>
+        /// With blank search text every item is shown; otherwise the match is case-insensitive on
+        /// name, tag or any parameter path.
+        /// </summary>
+        public void FilterParameters()
+        {
+            if (string.IsNullOrWhiteSpace(SearchText))
+            {
+                FilteredParameterViewModels.ReplaceRange(AllParameterViewModels);
+            }
+            else
+            {
+                FilteredParameterViewModels.ReplaceRange(AllParameterViewModels
+                    .Where(x => x.FriendlyName.Contains(SearchText, StringComparison.OrdinalIgnoreCase)
+                        || x.TagId.Contains(SearchText, StringComparison.OrdinalIgnoreCase)
+                        || x.Parameters.Any(parameter =>
+                            parameter.Path.Contains(SearchText, StringComparison.OrdinalIgnoreCase)
+                            || parameter.HierarchyPath.Contains(SearchText, StringComparison.OrdinalIgnoreCase))
+                    )
+                    .ToList()
+                );
+            }
+        }
+
+        public override async Task LoadPageCommandHook()
+        {
+            // Cleared before reloading so a repeated page load does not duplicate items.
+            AllParameterViewModels.Clear();
+            ApiData watchlist = await LoadData();
+            if (watchlist == null)
+            {
+                ToggleConnectionErrorBanner(true);
+                return;
+            }
+
+            // An empty list is not treated as an error, but no polling starts for it.
+            if (watchlist.Entities.Count > 0)
+            {
+                await Task.Run(() => {
+                    FilterParameters();
+                });
+
+                StartTimer();
+            }
+        }
+
+        private async Task<ApiData> LoadData()
+        {
+            ApiData watchlist = await DataService.GetActiveCustomNotificationList(null);
+
+            if (watchlist != null && watchlist.Entities.Count > 0)
+            {
+                // Stamps the fetch time, which is passed to later polls as their since-time.
+                LastPollingTime = DateTime.Now;
+                List<WatchItemViewModel> parameterViewModels = GetParameterViewModels(watchlist);
+                AllParameterViewModels.AddRange(parameterViewModels);
+            }
+
+            return watchlist;
+        }
+
+        protected override void CheckDataQuality(ApiData data)
+        {
+        }
+
+        protected override void UpdateUiAfterPolling(ApiData data)
+        {
+            // A poll returning no entities shows the connection banner, the same as a failed
+            // request.
+            if (data == null || data.Entities.Count <= 0)
+            {
+                ToggleConnectionErrorBanner(true);
+            }
+            else
+            {
+                LastPollingTime = DateTime.Now;
+
+                UpdateFilteredCollection(data);
+
+                ToggleConnectionErrorBanner(false);
+            }
+        }
+
+        /// <summary>
+        /// Refreshes the shown items in place and drops any the server no longer returns; polled
+        /// items are never added here.
+        /// </summary>
+        private void UpdateFilteredCollection(ApiData data)
+        {
+            List<WatchItemViewModel> apiData = GetParameterViewModels(data);
+
+            // Iterates backwards so removing an item does not shift indexes not yet visited.
+            for (int itemIndex = FilteredParameterViewModels.Count - 1; itemIndex >= 0; itemIndex--)
+            {
+                WatchItemViewModel item = FilteredParameterViewModels[itemIndex];
+                WatchItemViewModel match = apiData.FirstOrDefault(u => u.ParameterId == item.ParameterId);
+                if (match == null)
+                {
+                    FilteredParameterViewModels.Remove(item);
+                }
+                else
+                {
+                    item.UpdateProperties(match, notifClaimed != null && notifClaimed.ContainsKey(item.ParameterId) && notifClaimed[item.ParameterId]);
+                    if (!_demoMode)
+                    {
+                        // Demo mode keeps the trend tail loaded at first.
+                        item.UpdateTrendTail(match);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Builds one row view model per entity; red (#E00000) marks an active alarm.
+        /// </summary>
+        private List<WatchItemViewModel> GetParameterViewModels(ApiData watchlist)
+        {
+            List<WatchItemViewModel> result = new List<WatchItemViewModel>();
+            int listItemCount = 1;
+
+            foreach (ApiEntity entity in watchlist.Entities)
+            {
+                IDictionary<string, object> prop = entity.Properties;
+                var decimalPoint = prop.GetStringValueByPropertyName("decimalPoint");
+                var hasActiveAlarm = prop.GetValueByPropertyName<bool>("hasActiveAlarm");
+                var parameterId = prop.GetValueByPropertyName<int>("id");
+                var parameterViewModel = new WatchItemViewModel
+                {
+                    ParameterId = prop.GetValueByPropertyName<int>("id"),
+                    FriendlyName = prop.GetStringValueByPropertyName("name"),
+                    TagId = prop.GetStringValueByPropertyName("tagName"),
+                    Value = ChartFormattingHelper.Convert(prop.GetStringValueByPropertyName("value"), decimalPoint, Config.Version),
+                    Unit = prop.GetStringValueByPropertyName("units"),
+                    HasActiveAlarm = hasActiveAlarm,
+                    AlarmIcon = prop.GetStringValueByPropertyName("alarmIcon"),
+                    AlarmState = prop.GetStringValueByPropertyName("alarmState"),
+                    TextColorFriendlyName = hasActiveAlarm ? "#E00000" : "#919191",
+                    TextColorValueStyle = hasActiveAlarm ? "#E00000" : "#919191",
+                    ChartStrokeColor = hasActiveAlarm ? "#E00000" : "#0f4b89",
+                    OverlayPath = (notifClaimed != null && notifClaimed.ContainsKey(parameterId) && notifClaimed[parameterId]) ? "claim_overlay.png" : string.Empty,
+                    ListTitle = string.Format("ListItem {0}", listItemCount++)
+                };
+                WatchItemViewModel parameterDetail = parameterViewModel;
+                if (!string.IsNullOrWhiteSpace(parameterDetail.AlarmIconPath))
+                {
+                    parameterDetail.IconPath = parameterDetail.AlarmIconPath;
+                }
+                else
+                {
+                    parameterDetail.IconPath = ParameterStatus.FromDisplayName(prop.GetStringValueByPropertyName("status")).GetImageName();
+                }
+
+                // The indexer expects a trendTail key on every entity; a null or non-array value
+                // skips the tail.
+                if (prop["trendTail"] is JArray jsonTrendTails)
+                {
+                    this.ConvertTrendTail(parameterDetail.TrendTail, jsonTrendTails);
+                }
+
+                result.Add(parameterDetail);
+            }
+
+            return result;
+        }
+
+        private void ConvertTrendTail(ObservableRangeCollection<TrendViewModel> trendTail, JArray jsonTrendTails)
+        {
+            if (jsonTrendTails == null)
+            {
+                return;
+            }
+
+            var trendTails = jsonTrendTails.ToObject<List<IDictionary<string, object>>>();
+            List<TrendViewModel> newTrendTail = new List<TrendViewModel>();
+
+            foreach (IDictionary<string, object> tt in trendTails)
+            {
+                // An unparsable point becomes NaN, so the point is kept but not plotted as a
+                // number.
+                bool result = double.TryParse(tt.GetStringValueByPropertyName("value"), out double value);
+                TrendViewModel trend = new TrendViewModel
+                {
+                    Value = result ? value : double.NaN,
+                    Timestamp = Convert.ToDateTime(tt["timestamp"])
+                };
+                newTrendTail.Add(trend);
+            }
+
+            // order for ascending by datetime
+            newTrendTail = newTrendTail.OrderBy(x => x.Timestamp).ToList();
+            // Appends to the existing tail rather than replacing it.
+            trendTail.AddRange(newTrendTail, System.Collections.Specialized.NotifyCollectionChangedAction.Add);
+        }
+
+        protected override async Task<ApiData> GetResourcesFromApi()
+        {
+            ApiData apiData = await DataService.GetActiveCustomNotificationList(LastPollingTime);
+            // Claim flags come from extra requests made on every poll before the list is returned
+            // to the UI.
+            notifClaimed = await apiData.GetClaimedNotif();
+
+            return apiData;
+        }
+
+        private DateTime? LastPollingTime { get; set; }
+        public ObservableRangeCollection<WatchItemViewModel> FilteredParameterViewModels
+        {
+            get => _filteredParameterViewModels;
+            set => this.RaiseAndSetIfChanged(ref _filteredParameterViewModels, value);
+        }
+        public List<WatchItemViewModel> AllParameterViewModels
+        {
+            get => _allParameterViewModels;
+            set => this.RaiseAndSetIfChanged(ref _allParameterViewModels, value);
+        }
+        public string SearchText
+        {
+            get { return _searchText; }
+            set { this.RaiseAndSetIfChanged(ref _searchText, value); }
+        }
+
+        public string WatchListId
+        {
+            get { return _watchListId; }
+            set { this.RaiseAndSetIfChanged(ref _watchListId, value); }
+        }
+
+        public IDataService DataService { get; set; }
+        public IDataFactory DataFactory { get; set; }
+        public ReactiveCommand<Unit, Unit> FilterButtonPressedCommand { get; set; }
+    }
+
+    public static class ApiDataExtensions
+    {
+        /// <summary>
+        /// Before Config.Version 3 this returns an empty map, so no item shows the claim overlay.
+        /// </summary>
+        public static async Task<Dictionary<int, bool>> GetClaimedNotif(this ApiData data)
+        {
+            var notifClaimed = new Dictionary<int, bool>();
+
+            Config config = Locator.Current.GetService<Config>();
+            // Each entity costs one parameter request plus one request per active notification,
+            // stopping at the first claimed one.
+            if (config.Version < 3) return notifClaimed;
+
+            IDataFactory DataFactory = Locator.Current.GetService<IDataFactory>();
+            IDataService DataService = DataFactory.GetDataService();
+
+            foreach (ApiEntity entity in data.Entities)
+            {
+                IDictionary<string, object> prop = entity.Properties;
+                int id = prop.GetValueByPropertyName<int>("id");
+                ApiData parameterData = await DataService.GetParameterDetails(id, null, null);
+                JArray notifications = parameterData.Properties["activeCustomNotifications"] as JArray;
+                // Handles duplicate entity ids by resetting the flag rather than throwing on Add.
+                if (notifClaimed.ContainsKey(id))
+                {
+                    notifClaimed[id] = false;
+                }
+                else
+                {
+                    notifClaimed.Add(id, false);
+                }
+
+                foreach (JToken notification in notifications)
+                {
+                    int alarmId = Convert.ToInt32(notification.GetStringValueByPropertyName("id"));
+                    ApiData notificationData = await DataService.GetCustomNotificationDetails(alarmId);
+                    string claimedBy = notificationData.Properties.GetStringValueByPropertyName("claimedBy");
+                    if (!string.IsNullOrEmpty(claimedBy))
+                    {
+                        notifClaimed[id] = true;
+                        break;
+                    }
+                }
+            }
+            return notifClaimed;
+        }
+    }
+}
