@@ -1,6 +1,5 @@
 using Velledex.DeltaVMobile.Models;
-using Velledex.DeltaVMobile.Models.AzureRelayModel;
-using Velledex.DeltaVMobile.Services;
+using static Velledex.DeltaVMobile.Models.AzureRelayModel;
 using Splat;
 using System;
 using System.Net.Http;

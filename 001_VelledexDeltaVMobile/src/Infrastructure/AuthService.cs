@@ -1,6 +1,6 @@
 using Velledex.DeltaVMobile.Extensions;
 using Velledex.DeltaVMobile.Models;
-using Velledex.DeltaVMobile.Models.AzureRelayModel;
+using static Velledex.DeltaVMobile.Models.AzureRelayModel;
 using Velledex.DeltaVMobile.Utilities;
 using IdentityModel.Client;
 using Newtonsoft.Json.Linq;

@@ -1,7 +1,5 @@
 using Velledex.DeltaVMobile.CannedData;
 using Velledex.DeltaVMobile.CannedData.Models;
-using HTTPClient;
-using HTTPClient.API;
 using Velledex.DeltaVMobile.Models;
 using MvvmHelpers;
 using Newtonsoft.Json;
@@ -13,7 +11,7 @@ using System.Threading.Tasks;
 using Velledex.DeltaVMobile.Utilities.Realm;
 using System.Linq;
 using System.Collections.Generic;
-using Velledex.DeltaVMobile.Models.AzureRelayModel;
+using static Velledex.DeltaVMobile.Models.AzureRelayModel;
 
 namespace Velledex.DeltaVMobile.Infrastructure
 {
@@ -1546,16 +1544,16 @@ namespace Velledex.DeltaVMobile.Infrastructure
         {
             // Returns a fixed, valid-looking relay description whatever credentials are passed.
             return Task.FromResult(new AzureRelayData() {
-                HybridConnection = {
+                HybridConnection = new HybridConnection {
                     HcName = "DemoHc",
                     HcNamespace = "DemoNamespace",
-                    SendKey = {
+                    SendKey = new SendKey {
                         Name = "SendKey",
                         PrimaryKey = "DemoSendKey"
                     },
-                    State = AzureRelayHcState.Valid
+                    State = (int)AzureRelayHcState.Valid
                 },
-                ResponseState = AzureRelayJsonResponseState.Valid
+                ResponseState = (int)AzureRelayJsonResponseState.Valid
             });            
         }
     }

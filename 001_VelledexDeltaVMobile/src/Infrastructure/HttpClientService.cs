@@ -11,6 +11,7 @@ using ReactiveUI;
 using System.Net;
 using Velledex.DeltaVMobile.Utilities;
 using System.Linq;
+using IdentityModel.Client;
 
 namespace Velledex.DeltaVMobile.Infrastructure
 {

@@ -1,5 +1,5 @@
 using Velledex.DeltaVMobile.Models;
-using Velledex.DeltaVMobile.Models.AzureRelayModel;
+using static Velledex.DeltaVMobile.Models.AzureRelayModel;
 using System.Threading.Tasks;
 
 namespace Velledex.DeltaVMobile.Infrastructure

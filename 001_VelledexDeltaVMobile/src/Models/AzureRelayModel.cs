@@ -23,5 +23,15 @@ namespace Velledex.DeltaVMobile.Models
             public HybridConnection HybridConnection { get; set; }
             public int ResponseState { get; set; }
         }
+
+        public enum AzureRelayHcState
+        {
+            Valid
+        }
+
+        public enum AzureRelayJsonResponseState
+        {
+            Valid
+        }
     }
 }

@@ -10,7 +10,6 @@ using System.Reactive.Linq;
 using MvvmHelpers;
 using System.Linq;
 using Velledex.DeltaVMobile.Extensions;
-using Velledex.DeltaVMobile.Enums;
 using Microsoft.Extensions.Options;
 using Velledex.DeltaVMobile.Custom;
 using System.Collections.Specialized;

@@ -531,7 +531,7 @@ namespace Velledex.DeltaVMobile.ViewModels
             {
                 // Any failure is reported and then swallowed. The spinner still closes and
                 // DetailsLoaded is still set to true below.
-                e.Report("SetupTheViewModel", "catching exception in BaseAlarmDetailViewModel/SetupTheViewModel");
+                e.Report<BaseAlarmDetailViewModel>("SetupTheViewModel", "catching exception in BaseAlarmDetailViewModel/SetupTheViewModel");
             }
 
             ShowLoading = false;

@@ -15,7 +15,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 	/// Base for app pages: a page loads by setting RunLoad to true, which runs LoadPageCommand
 	/// once; the handler clears the flag so the next true can fire again.
 	/// </summary>
-	public abstract class BaseAppViewModel : ReactiveObject, ISupportsActivation
+	public abstract class BaseAppViewModel : ReactiveObject, IActivatableViewModel
 	{
 		public abstract Task LoadPageCommandHook();
 

@@ -13,7 +13,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 		/// Static, so the polling interval is read from Config once per process, when the class is
 		/// first used, and later config changes are not seen.
 		/// </summary>
-		private static TimeSpan interval = TimeSpan.FromSeconds(DependencyResolverMixins.GetService<Config>(Locator.Current).PollingIntervalInSeconds);
+		private static TimeSpan interval = TimeSpan.FromSeconds(Locator.Current.GetService<Config>().PollingIntervalInSeconds);
 
 		private bool _showAbnormalDataBanner;
 		private string _abnormalDataModuleName;

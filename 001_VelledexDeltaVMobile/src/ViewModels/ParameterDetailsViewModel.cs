@@ -18,7 +18,6 @@ using Velledex.DeltaVMobile.Infrastructure.Caching;
 using Velledex.DeltaVMobile.Utilities;
 using Velledex.DeltaVMobile.Models;
 using Velledex.DeltaVMobile.ViewModels.Common;
-using Velledex.DeltaVMobile.ViewModels.MaintenancePage;
 using Velledex.DeltaVMobile.ViewModels.WatchListPage;
 using Splat;
 using Xamarin.Forms;

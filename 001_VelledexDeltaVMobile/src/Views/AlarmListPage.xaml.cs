@@ -15,7 +15,6 @@ using Xamarin.Forms.Xaml;
 namespace Velledex.DeltaVMobile.Views
 {
     [DefaultRegistration]
-    [XamlFilePath("Views/AlarmListPage.xaml")]
     public partial class AlarmListPage : OrientationAwarePage, IViewFor<AlarmListViewModel>
     {
         private bool _isCurrentlyAppeared = false;

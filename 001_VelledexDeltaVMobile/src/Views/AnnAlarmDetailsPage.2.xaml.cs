@@ -18,7 +18,7 @@ using Xamarin.Forms;
 namespace Velledex.DeltaVMobile.Views
 {
     [DefaultRegistration]
-    public partial class AnnAlarmDetailsPage : OrientationAwarePage, IViewFor<AnnAlarmDetailsViewModel>, IActivatable
+    public partial class AnnAlarmDetailsPage : OrientationAwarePage, IViewFor<AnnAlarmDetailsViewModel>, IActivatableView
     {
         ScrollView MainScrollView;
         StackLayout ContentWrapper;

@@ -12,12 +12,12 @@ using Xamarin.Forms.Xaml;
 namespace Velledex.DeltaVMobile.Views {
     [DefaultRegistration]
     [XamlFilePath ("Views/AnnAlarmDetailsPage.xaml")]
-    public partial class AnnAlarmDetailsPage : OrientationAwarePage, IViewFor<AnnAlarmDetailsViewModel>, IActivatable {
+    public partial class AnnAlarmDetailsPage : OrientationAwarePage, IViewFor<AnnAlarmDetailsViewModel>, IActivatableView {
         /// <summary>
         /// Handler for a ReactiveUI interaction that maps a communication exception to a recovery
         /// choice; it always answers Abort, so the caller stops retrying once the banner is shown.
         /// </summary>
-        void HandleConnectionError(InteractionContext<Exception, ErrorRecoveryOption> interaction) {
+        void HandleConnectionError(IInteractionContext<Exception, ErrorRecoveryOption> interaction) {
             if (interaction != null && interaction.Input != null) {
                 // Logging is skipped when the interaction or its exception is missing, but the
                 // banner and output below still run.

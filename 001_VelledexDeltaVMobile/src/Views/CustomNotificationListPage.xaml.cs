@@ -129,7 +129,7 @@ namespace Velledex.DeltaVMobile.Views
 
         #endregion
 
-        private void HandleConnectionError(InteractionContext<Exception, ErrorRecoveryOption> interaction)
+        private void HandleConnectionError(IInteractionContext<Exception, ErrorRecoveryOption> interaction)
         {
             Exception exc = interaction?.Input;
             exc?.Report<AlarmListPage>(".ctor",

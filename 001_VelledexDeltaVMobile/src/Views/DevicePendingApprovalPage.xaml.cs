@@ -14,7 +14,7 @@ namespace Velledex.DeltaVMobile.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [LockPotraitOrientation]
     [DefaultRegistration]
-    public partial class DevicePendingApprovalPage : ContentPage, IViewFor<DevicePendingApprovalViewModel>, IActivatable
+    public partial class DevicePendingApprovalPage : ContentPage, IViewFor<DevicePendingApprovalViewModel>, IActivatableView
     {
 
         /// <summary>

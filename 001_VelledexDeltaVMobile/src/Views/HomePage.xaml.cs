@@ -5,13 +5,11 @@ using System.Reactive.Disposables;
 using Velledex.DeltaVMobile.Extensions;
 using Velledex.DeltaVMobile.Infrastructure;
 using Velledex.DeltaVMobile.ViewModels;
-using Velledex.DeltaVMobile.ViewModels.Base;
 using Velledex.DeltaVMobile.ViewModels.CustomNotificationPage;
 using Velledex.DeltaVMobile.ViewModels.HomePage;
 using ReactiveUI;
 using Splat;
 using Xamarin.Forms;
-using static Velledex.DeltaVMobile.Infrastructure.DeviceOrientationHelper;
 
 namespace Velledex.DeltaVMobile.Views
 {
@@ -141,7 +139,7 @@ namespace Velledex.DeltaVMobile.Views
         /// Reports the exception, shows the connection banner, and answers Abort, so the operation
         /// that raised the error is not retried.
         /// </summary>
-        private void HandleError(InteractionContext<Exception, ErrorRecoveryOption> interaction)
+        private void HandleError(IInteractionContext<Exception, ErrorRecoveryOption> interaction)
         {
             Exception exception = interaction?.Input;
 

@@ -12,7 +12,7 @@ namespace Velledex.DeltaVMobile.Views {
     
     [LockPotraitOrientation]
     [DefaultRegistration]
-    public partial class Login : Velledex.DeltaVMobile.Custom.BaseContentPage, IViewFor<Velledex.DeltaVMobile.ViewModels.LoginViewModel>, IViewFor, IActivatable {
+    public partial class Login : Velledex.DeltaVMobile.Custom.BaseContentPage, IViewFor<Velledex.DeltaVMobile.ViewModels.LoginViewModel>, IViewFor, IActivatableView {
         
         /// <summary>
         /// Code-behind for the sign-in page; the view model comes from the Splat locator, not from

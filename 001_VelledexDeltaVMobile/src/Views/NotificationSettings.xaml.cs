@@ -10,7 +10,7 @@ using Xamarin.Forms.Xaml;
 namespace Velledex.DeltaVMobile.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class NotificationSettings : ContentPage, IViewFor<NotificationSettingsViewModel>, IActivatable
+	public partial class NotificationSettings : ContentPage, IViewFor<NotificationSettingsViewModel>, IActivatableView
 	{		
 		public NotificationSettings()
 		{

@@ -17,7 +17,7 @@ namespace Velledex.DeltaVMobile.Views
         /// Reports the communication error and shows the connection error banner.
         /// </summary>
         /// <param name="interaction">The interaction carrying the error.</param>
-        private void OnConnectionError(InteractionContext<Exception, ErrorRecoveryOption> interaction)
+        private void OnConnectionError(IInteractionContext<Exception, ErrorRecoveryOption> interaction)
         {
             // The error is logged only when an exception is present, but the banner is shown
             // either way.

@@ -3,7 +3,6 @@ using Velledex.DeltaVMobile.Infrastructure;
 using Velledex.DeltaVMobile.Utilities;
 using Velledex.DeltaVMobile.ViewModels;
 using ReactiveUI;
-using ReactiveUI.XamForms;
 using Splat;
 using System;
 using System.Linq;

@@ -15,7 +15,7 @@ namespace Velledex.DeltaVMobile.Views
 {
     [DefaultRegistration]
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SupAlarmDetailsPage : OrientationAwarePage, IViewFor<SupAlarmDetailsViewModel>, IActivatable
+    public partial class SupAlarmDetailsPage : OrientationAwarePage, IViewFor<SupAlarmDetailsViewModel>, IActivatableView
     {
         /// <summary>
         /// Both values are ClassId tags, apparently read by orientation handling.

@@ -4,7 +4,6 @@ using Velledex.DeltaVMobile.Extensions;
 using Velledex.DeltaVMobile.Infrastructure;
 using Velledex.DeltaVMobile.ViewModels;
 using ReactiveUI;
-using ReactiveUI.XamForms;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
@@ -28,7 +27,7 @@ namespace Velledex.DeltaVMobile.Views
         /// Handles interaction if there are errors.
         /// </summary>
         /// <param name="interaction">the interaction of type Exception and ErrorRecoveryOption</param>
-        private void HandleInteraction(InteractionContext<Exception, ErrorRecoveryOption> interaction)
+        private void HandleInteraction(IInteractionContext<Exception, ErrorRecoveryOption> interaction)
         {
             // Logging only happens when there is an exception to report.
             if (interaction != null && interaction.Input != null)

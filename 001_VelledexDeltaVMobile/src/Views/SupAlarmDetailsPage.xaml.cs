@@ -8,7 +8,7 @@ using Splat;
 namespace Velledex.DeltaVMobile.Views
 {
     [DefaultRegistration]
-    public partial class SupAlarmDetailsPage : OrientationAwarePage, IViewFor<SupAlarmDetailsViewModel>, IActivatable
+    public partial class SupAlarmDetailsPage : OrientationAwarePage, IViewFor<SupAlarmDetailsViewModel>, IActivatableView
     {
         private readonly ChartHeightHelper _chartHeightHelper;
         /// <summary>

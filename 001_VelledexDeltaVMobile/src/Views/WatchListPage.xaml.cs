@@ -14,7 +14,7 @@ using Velledex.DeltaVMobile.Infrastructure;
 namespace Velledex.DeltaVMobile.Views
 {
     [DefaultRegistration]
-    public partial class WatchListPage : OrientationAwarePage, IViewFor<ViewModels.WatchListPage.WatchListPageViewModel>, IActivatable
+    public partial class WatchListPage : OrientationAwarePage, IViewFor<ViewModels.WatchListPage.WatchListPageViewModel>, IActivatableView
     {
         bool _isCurrentlyAppeared;
 
@@ -142,7 +142,7 @@ namespace Velledex.DeltaVMobile.Views
             set => ViewModel = (ViewModels.WatchListPage.WatchListPageViewModel) value;
         }
 
-        void HandleCommunicationError(InteractionContext<Exception, ErrorRecoveryOption> interaction)
+        void HandleCommunicationError(IInteractionContext<Exception, ErrorRecoveryOption> interaction)
         {
             interaction?.Input?.Report<WatchListPage>(".ctor",
                 $"User is going to see the communication error because of this: {interaction.Input.Message}");

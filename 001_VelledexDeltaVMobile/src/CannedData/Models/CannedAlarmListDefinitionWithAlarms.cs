@@ -2,6 +2,10 @@ using System.Collections.Generic;
 
 namespace Velledex.DeltaVMobile.CannedData.Models
 {
+    /// <summary>
+    /// Input for the generator; both alarm lists must be non-null, as the generator enumerates them
+    /// directly.
+    /// </summary>
     public class CannedAlarmListDefinitionWithAlarms
     {
         /// <summary>

@@ -71,7 +71,7 @@ namespace Velledex.DeltaVMobile.Infrastructure.Notifications
             {
                 var newhomePageVm = Locator.Current.GetService<HomeListViewModel>();
 
-                var vm = Locator.Current.GetService<AlarmListViewModel>();
+                var vm = Locator.Current.GetService<ViewModels.AlarmListViewModel>();
                 vm.AlarmListId = Id;
 
                 var navService = Locator.Current.GetService<INavigationService<ReactiveObject>>();

@@ -1,4 +1,3 @@
-using Badger.Ioc;
 using Realms;
 
 namespace Velledex.DeltaVMobile.Utilities.Realm

@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Velledex.DeltaVMobile.Utilities;
 using Velledex.DeltaVMobile.Extensions;
 using Velledex.DeltaVMobile.ViewModels;
-using Velledex.DeltaVMobile.Navigation;
 using Plugin.Connectivity.Abstractions;
 using ReactiveUI;
 

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Velledex.DeltaVMobile.Custom;
 using Velledex.DeltaVMobile.Extensions;
 using Velledex.DeltaVMobile.Infrastructure;
-using Velledex.DeltaVMobile.ViewModels.SettingsPage;
 using Velledex.DeltaVMobile.Models;
 using Velledex.DeltaVMobile.Utilities;
 using Newtonsoft.Json;

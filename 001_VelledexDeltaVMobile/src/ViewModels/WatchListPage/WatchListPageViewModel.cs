@@ -399,7 +399,7 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
                 var parameterId = properties.GetValueByPropertyName<int>("id");
                 // This makes one details request per parameter and one per notification, in
                 // sequence, until a claimed notification is found.
-                var actvCustomNotifs = (await DataService.GetParameterDetails(parameterId)).Properties["activeCustomNotifications"] as JArray;
+                var actvCustomNotifs = (await DataService.GetParameterDetails(parameterId, null)).Properties["activeCustomNotifications"] as JArray;
                 // A repeated id resets the flag, so the last entity with that id decides the
                 // value.
                 if (notifClaimed.ContainsKey(parameterId))
