@@ -176,6 +176,7 @@ namespace Velledex.DeltaVMobile.D.Droid
 			Locator.CurrentMutable.Register(() => new RegisterForRemoteNotifications(), typeof(IRegisterForRemoteNotifications));
 			Locator.CurrentMutable.Register(() => new AndroidShareView(), typeof(ICustomShareView));
 			Locator.CurrentMutable.Register(() => new AndroidStoreCert(), typeof(ICustomStoreCert));
+			Locator.CurrentMutable.Register(() => new AndroidManifest(), typeof(IAppPreference));
 		}
 
 		protected override void OnStart()

@@ -5,6 +5,168 @@ namespace Velledex.DeltaVMobile.D.Droid {
 
 		public partial class Styleable {
 
+			public static int[] ActionBar;
+			
+			public static int[] ActionBarLayout;
+			
+			public static int[] ActionMenuItemView;
+			
+			public static int[] ActionMenuView;
+			
+			public static int[] ActionMode;
+			
+			public static int[] ActivityChooserView;
+			
+			public static int[] AlertDialog;
+			
+			public static int[] AnimatedStateListDrawableCompat;
+			
+			public static int[] AnimatedStateListDrawableItem;
+			
+			public static int[] AnimatedStateListDrawableTransition;
+			
+			public static int[] AppBarLayout;
+			
+			public static int[] AppBarLayoutStates;
+			
+			public static int[] AppBarLayout_Layout;
+			
+			public static int[] AppCompatImageView;
+			
+			public static int[] AppCompatSeekBar;
+			
+			public static int[] AppCompatTextHelper;
+			
+			public static int[] AppCompatTextView;
+			
+			public static int[] AppCompatTheme;
+			
+			public static int[] BottomAppBar;
+			
+			public static int[] BottomNavigationView;
+			
+			public static int[] BottomSheetBehavior_Layout;
+			
+			public static int[] ButtonBarLayout;
+			
+			public static int[] CardView;
+			
+			public static int[] Chip;
+			
+			public static int[] ChipGroup;
+			
+			public static int[] CollapsingToolbarLayout;
+			
+			public static int[] CollapsingToolbarLayout_Layout;
+			
+			public static int[] ColorStateListItem;
+			
+			public static int[] CompoundButton;
+			
+			public static int[] CoordinatorLayout;
+			
+			public static int[] CoordinatorLayout_Layout;
+			
+			public static int[] DesignTheme;
+			
+			public static int[] DrawerArrowToggle;
+			
+			public static int[] FloatingActionButton;
+			
+			public static int[] FloatingActionButton_Behavior_Layout;
+			
+			public static int[] FlowLayout;
+			
+			public static int[] FontFamily;
+			
+			public static int[] FontFamilyFont;
+			
+			public static int[] ForegroundLinearLayout;
+			
+			public static int[] GradientColor;
+			
+			public static int[] GradientColorItem;
+			
+			public static int[] ItemsViewRendererTheme;
+			
+			public static int[] LinearLayoutCompat;
+			
+			public static int[] LinearLayoutCompat_Layout;
+			
+			public static int[] ListPopupWindow;
+			
+			public static int[] LoadingImageView;
+			
+			public static int[] MaterialButton;
+			
+			public static int[] MaterialCardView;
+			
+			public static int[] MaterialComponentsTheme;
+			
+			public static int[] MediaRouteButton;
+			
+			public static int[] MenuGroup;
+			
+			public static int[] MenuItem;
+			
+			public static int[] MenuView;
+			
+			public static int[] NavigationView;
+			
+			public static int[] PopupWindow;
+			
+			public static int[] PopupWindowBackgroundState;
+			
+			public static int[] RecycleListView;
+			
+			public static int[] RecyclerView;
+			
+			public static int[] SciChartHeatmapColourMap;
+			
+			public static int[] SciChartLegend;
+			
+			public static int[] ScrimInsetsFrameLayout;
+			
+			public static int[] ScrollingViewBehavior_Layout;
+			
+			public static int[] ScrollViewRendererTheme;
+			
+			public static int[] SearchView;
+			
+			public static int[] SignInButton;
+			
+			public static int[] Snackbar;
+			
+			public static int[] SnackbarLayout;
+			
+			public static int[] Spinner;
+			
+			public static int[] StateListDrawable;
+			
+			public static int[] StateListDrawableItem;
+			
+			public static int[] SwitchCompat;
+			
+			public static int[] TabItem;
+			
+			public static int[] TabLayout;
+			
+			public static int[] TextAppearance;
+			
+			public static int[] TextInputLayout;
+			
+			public static int[] ThemeEnforcement;
+			
+			public static int[] ThemeProvider;
+			
+			public static int[] Toolbar;
+			
+			public static int[] View;
+			
+			public static int[] ViewBackgroundHelper;
+			
+			public static int[] ViewStubCompat;
+			
 			static Styleable() {
 				ActionBar = new int[] {
 					0x7f030035,
@@ -913,6 +1075,73 @@ namespace Velledex.DeltaVMobile.D.Droid {
 			private Styleable() {
 			}
 		};
+		
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7f070000
+			public const int AppIcon = 2131165184;
+			
+			// aapt resource value: 0x7f070001
+			public const int button_background = 2131165185;
+			
+			// aapt resource value: 0x7f070002
+			public const int clicked_rectangle = 2131165186;
+			
+			// aapt resource value: 0x7f070003
+			public const int launcher = 2131165187;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Id {
+			
+			// aapt resource value: 0x7f080000
+			public const int toolbar = 2131230720;
+			
+			// aapt resource value: 0x7f080001
+			public const int toolbar_title = 2131230721;
+			
+			static Id() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Id() {
+			}
+		}
+		
+		public partial class Layout {
+			
+			// aapt resource value: 0x7f0a0000
+			public const int Tabbar = 2131361792;
+			
+			// aapt resource value: 0x7f0a0001
+			public const int Toolbar = 2131361793;
+			
+			static Layout() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout() {
+			}
+		}
+		
+		public partial class Style {
+			
+			// aapt resource value: 0x7f0c0000
+			public const int MyTheme_Splash = 2131492864;
+			
+			static Style() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
+			}
+		}
 		
 		public partial class Xml {
 			

@@ -75,7 +75,9 @@ namespace Velledex.DeltaVMobile.Custom
         {
             Inactive,
             Active,
-            Pressed
+            Pressed,
+            DefaultView,
+            Hidden
         }
     }
 }

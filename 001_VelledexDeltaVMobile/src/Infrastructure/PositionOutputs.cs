@@ -7,7 +7,8 @@ namespace Velledex.DeltaVMobile.Infrastructure
     {
         Unknown,
         Portrait,
-        Landscape
+        Landscape,
+        All
     }
 
     /// <summary>

@@ -22,7 +22,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
         public void SaveCertFile(string name, byte[] data)
         {
             var deviceUtils = Locator.Current.GetService<IDevice>();
-            int[] osVersion = deviceUtils.GetOsVersion();
+            int[] osVersion = System.Array.ConvertAll(deviceUtils.GetOsVersion().Split('.'), int.Parse);
             int nVersion = osVersion[0];
 
             context = Application.Context;

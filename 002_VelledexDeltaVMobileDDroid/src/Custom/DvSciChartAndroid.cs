@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 using Android.Views;
+using View = Android.Views.View;
 
 using SciChart.Charting.Modifiers;
 using SciChart.Charting.Visuals.RenderableSeries;

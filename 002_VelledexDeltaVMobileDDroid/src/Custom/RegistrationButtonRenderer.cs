@@ -4,6 +4,7 @@ using Android.Views;
 using Velledex.DeltaVMobile.Custom;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Rect = Android.Graphics.Rect;
 
 namespace Velledex.DeltaVMobile.D.Droid.Custom
 {

@@ -251,7 +251,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Notifications
                 var nav = Locator.Current.GetService<INavigationService<ReactiveObject>>();
                 HomeListViewModel homeViewModel = Locator.Current.GetService<HomeListViewModel>();
 
-                var alarmListVM = Locator.Current.GetService<AlarmListViewModel>();
+                var alarmListVM = Locator.Current.GetService<ViewModels.AlarmListViewModel>();
                 alarmListVM.AlarmListId = alarmListIdInt32;
 
                 nav.PushWithNewMainPageFromPushAsync(alarmListVM, homeViewModel);
