@@ -7,6 +7,7 @@ using Velledex.DeltaVMobile.ViewModels;
 using Velledex.DeltaVMobile.ViewModels.HomePage;
 using Velledex.DeltaVMobile.Views;
 using ReactiveUI;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Velledex.DeltaVMobile.Tests
@@ -45,6 +46,23 @@ namespace Velledex.DeltaVMobile.Tests
             var credentials = RelayHelper.GetAzureRelayCredentials("sb://plantrelay.planthc");
             Assert.Equal("plantrelay", credentials.HcNamespace);
             Assert.Equal("planthc", credentials.HcName);
+        }
+
+        [Fact]
+        public void TheServersErrorDescriptionsGiveTheirLoginOutcomes()
+        {
+            FormsPlatform.Install();
+            var interpreter = new ErrorDescriptionInterpreter();
+
+            Assert.Equal(AuthRequestResponse.CredentialError, interpreter.InterpretErrorDescription("InvalidCredentials"));
+            Assert.Equal(AuthRequestResponse.NoMobileLicenses, interpreter.InterpretErrorDescription("NoMobileLicenses"));
+            Assert.Equal(AuthRequestResponse.NotMobileUser, interpreter.InterpretErrorDescription("NotMobileUser"));
+            Assert.Equal(AuthRequestResponse.SystemLicenseError, interpreter.InterpretErrorDescription("SystemLicenseInvalid"));
+            Assert.Equal(AuthRequestResponse.LicenseExpiredError, interpreter.InterpretErrorDescription("LicenseExpired"));
+            Assert.Equal(AuthRequestResponse.AccountLocked, interpreter.InterpretErrorDescription("AccountLocked"));
+            Assert.Equal(AuthRequestResponse.MaxRegistrationRequests, interpreter.InterpretErrorDescription("MaxRegistrationRequests"));
+            Assert.Equal(AuthRequestResponse.ServerNotReachable, interpreter.InterpretErrorDescription(null));
+            Assert.Equal(AuthRequestResponse.UnknownError, interpreter.InterpretErrorDescription("invalid_scope"));
         }
 
         [Fact]
