@@ -1,4 +1,5 @@
 using Velledex.DeltaVMobile.Custom;
+using Velledex.DeltaVMobile.Extensions;
 using Velledex.DeltaVMobile.Infrastructure;
 using Velledex.DeltaVMobile.Utilities;
 using Velledex.DeltaVMobile.ViewModels;
@@ -10,21 +11,34 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace Velledex.DeltaVMobile.Views
 {
+    /// <summary>
+    /// The view that represents the details of the chosen parameter.
+    /// </summary>
     [DefaultRegistration]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ParameterDetailsPage : OrientationAwarePage, IViewFor<ParameterDetailsViewModel>
     {
         private readonly ChartHeightHelper _chartHeightHelper;
 
         public ParameterDetailsPage()
         {
+            NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
 
-            Interactions.Errors.RegisterHandler(HandleErrors);
+            // Built in code so each condition row gets a fresh image and label; the template
+            // factory runs once per cell.
+            ConditionTemplate =
+                new DataTemplate(CreateConditionCell);
+            ConditionsList.ItemTemplate = ConditionTemplate;
+            AlarmsList.ItemTemplate = CreateAlarmItemTemplate();
+            NotificationsList.ItemTemplate = new DataTemplate(CreateNotificationCell);
+
+            Interactions.Errors.RegisterHandler(OnConnectionError);
 
             IDeviceInfoWrapper deviceInfo = Locator.Current.GetService<IDeviceInfoWrapper>();
             _chartHeightHelper = new ChartHeightHelper(deviceInfo)
@@ -170,6 +184,245 @@ namespace Velledex.DeltaVMobile.Views
             {
             }
         }
+
+        #region Connection error
+
+        /// <summary>
+        /// Reports the communication error and shows the connection error banner.
+        /// </summary>
+        /// <param name="interaction">The interaction carrying the error.</param>
+        private void OnConnectionError(IInteractionContext<Exception, ErrorRecoveryOption> interaction)
+        {
+            // The error is logged only when an exception is present, but the banner is shown
+            // either way.
+            if (interaction?.Input != null)
+            {
+                interaction.Input.Report<ParameterDetailsPage>(".ctor", $"User is going to see the communication error because of this: {interaction.Input.Message}");
+            }
+
+            ViewModel.ToggleConnectionErrorBanner(true);
+            // Abort is the answer returned to whoever raised the interaction, so the failed
+            // operation is not retried.
+            interaction.SetOutput(ErrorRecoveryOption.Abort);
+        }
+
+        #endregion
+
+        #region Templates
+
+        /// <summary>
+        /// Creates the template of an alarm row: icon, alarm name and elapsed time.
+        /// </summary>
+        /// <returns>The alarm row template.</returns>
+        private DataTemplate CreateAlarmItemTemplate()
+        {
+            // The factory runs for each realized row, so every cell gets its own grid, image and
+            // labels, and bindings resolve against that row's item.
+            return new DataTemplate(() =>
+            {
+                // Column 0 is fixed at 10 units for the icon; the remaining width is split evenly
+                // between the alarm name and the elapsed time.
+                var cvSep = new Grid
+                {
+                    ColumnSpacing = 6,
+                    RowSpacing = 0,
+                    RowDefinitions = { new RowDefinition { Height = GridLength.Auto } },
+                    ColumnDefinitions =
+                    {
+                        new ColumnDefinition { Width = new GridLength(10) },
+                        new ColumnDefinition { Width = GridLength.Star },
+                        new ColumnDefinition { Width = GridLength.Star }
+                    }
+                };
+
+                var icon = new Image
+                {
+                    HeightRequest = 5,
+                    Aspect = Aspect.AspectFit
+                };
+                // The image source comes from the row item's Icon property; the 5-unit height
+                // request is scaled to fit without distortion.
+                icon.SetBinding(Image.SourceProperty, "Icon");
+                var cvImageSep = new ContentView { Content = icon };
+                cvImageSep.SetValue(Grid.RowProperty, 0);
+                cvImageSep.SetValue(Grid.ColumnProperty, 0);
+                cvSep.Children.Add(cvImageSep);
+
+                var lblData1 = new Label();
+                lblData1.SetBinding(Label.TextProperty, "AlarmNameNew");
+                lblData1.Style = FindStyle("AlarmsLines");
+                var stackLayout2 = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 0 };
+                stackLayout2.SetValue(Grid.RowProperty, 0);
+                stackLayout2.SetValue(Grid.ColumnProperty, 1);
+                stackLayout2.Children.Add(lblData1);
+                cvSep.Children.Add(stackLayout2);
+
+                var lblData2 = new Label();
+                lblData2.SetBinding(Label.TextProperty, "TimeAgo");
+                lblData2.Style = FindStyle("AlarmsLines");
+                var stackLayout3c = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 0 };
+                stackLayout3c.SetValue(Grid.RowProperty, 0);
+                stackLayout3c.SetValue(Grid.ColumnProperty, 2);
+                stackLayout3c.Children.Add(lblData2);
+                cvSep.Children.Add(stackLayout3c);
+
+                return new ViewCell { View = cvSep };
+            });
+        }
+
+        /// <summary>
+        /// Looks up a style in the page resources first and then in the application resources.
+        /// </summary>
+        /// <param name="key">The resource key.</param>
+        /// <returns>The style, or null when it is not found.</returns>
+        private Style FindStyle(string key)
+        {
+            // Page resources win over application resources. A key found here whose value is not a
+            // Style yields null and does not fall back to the application resources.
+            if (Resources != null && Resources.TryGetValue(key, out var localResource))
+            {
+                return localResource as Style;
+            }
+
+            if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out var innerResource))
+            {
+                return innerResource as Style;
+            }
+
+            // Callers assign the result straight to a Style, so a missing key leaves the label
+            // with its default look.
+            return null;
+        }
+
+        public DataTemplate ConditionTemplate { get; }
+
+        private object CreateConditionCell()
+        {
+            var layout = new AbsoluteLayout();
+            AbsoluteLayout.SetLayoutFlags(layout, AbsoluteLayoutFlags.All);
+
+            var abnormalSign = new Image
+            {
+                Source = ImageSource.FromFile("abnormal_sign"),
+                AutomationId = "abnormal_sign",
+                Aspect = Aspect.AspectFit,
+                HorizontalOptions = LayoutOptions.Start
+            };
+            AbsoluteLayout.SetLayoutBounds(abnormalSign, new Rectangle(0d, 0d, 1d, 1d));
+            AbsoluteLayout.SetLayoutFlags(abnormalSign, AbsoluteLayoutFlags.All);
+            layout.Children.Add(abnormalSign);
+
+            var conditionName = new Label
+            {
+                AutomationId = "LblConditionName",
+                Style = FindStyle("ConditionsLines"),
+                Margin = new Thickness(20d, 0d, 0d, 0d)
+            };
+            // Binds against each row's own item, so every condition item must expose
+            // ConditionName.
+            conditionName.SetBinding(Label.TextProperty, "ConditionName");
+            layout.Children.Add(conditionName);
+
+            return new ViewCell { View = layout };
+        }
+
+        /// <summary>
+        /// Creates a notification row: the flag with its overlay, the title with an arrow, and the
+        /// time since the notification.
+        /// </summary>
+        private object CreateNotificationCell()
+        {
+            var cell = new ViewCell();
+
+            var grid = new Grid { RowSpacing = 0d };
+            grid.SetBinding(Element.AutomationIdProperty, "ListTitle");
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(35) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
+            // Rows are weighted 3:2:2; of a 70-unit row, the title row gets 30 and each of the
+            // others 20.
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(3, GridUnitType.Star) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(2, GridUnitType.Star) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(2, GridUnitType.Star) });
+
+            var flagLayout = new AbsoluteLayout();
+            Grid.SetRow(flagLayout, 0);
+            Grid.SetColumn(flagLayout, 0);
+
+            var flagImage = new Image
+            {
+                Source = "cn_flag",
+                AutomationId = "cn_flag",
+                Aspect = Aspect.AspectFit
+            };
+            AbsoluteLayout.SetLayoutBounds(flagImage, new Rectangle(0d, 0d, 1d, 0.9));
+            AbsoluteLayout.SetLayoutFlags(flagImage, AbsoluteLayoutFlags.All);
+            flagLayout.Children.Add(flagImage);
+
+            var overlayImage = new Image();
+            overlayImage.SetBinding(Image.SourceProperty, "OverlayPath");
+            overlayImage.SetBinding(Element.AutomationIdProperty, "OverlayPath");
+            overlayImage.HeightRequest = 5d;
+            overlayImage.Aspect = Aspect.AspectFit;
+            // A height of 1.1 lets the overlay extend past the bottom of the flag image, which
+            // itself stops at 0.9 of the cell, so the overlay sits over the flag and spills
+            // just below it.
+            AbsoluteLayout.SetLayoutBounds(overlayImage, new Rectangle(0d, 0d, 1d, 1.1));
+            AbsoluteLayout.SetLayoutFlags(overlayImage, AbsoluteLayoutFlags.All);
+            flagLayout.Children.Add(overlayImage);
+            grid.Children.Add(flagLayout);
+
+            var titleLabel = new Label();
+            titleLabel.SetBinding(Label.TextProperty, "Title");
+            titleLabel.AutomationId = "LblNotificationTitle";
+            Grid.SetColumn(titleLabel, 1);
+            Grid.SetRow(titleLabel, 0);
+            titleLabel.Style = FindStyle("NotificationTitle");
+            // Only the title, arrow and time labels carry a tap; taps on the flag area do not
+            // select the notification.
+            titleLabel.GestureRecognizers.Add(CreateSelectionTap());
+            grid.Children.Add(titleLabel);
+
+            var arrowLabel = new Label { Text = ">" };
+            Grid.SetColumn(arrowLabel, 2);
+            Grid.SetRow(arrowLabel, 0);
+            arrowLabel.HorizontalOptions = LayoutOptions.Center;
+            arrowLabel.GestureRecognizers.Add(CreateSelectionTap());
+            grid.Children.Add(arrowLabel);
+
+            var minutesAgoLabel = new Label();
+            minutesAgoLabel.SetBinding(Label.TextProperty, "MinutesAgo");
+            minutesAgoLabel.AutomationId = "LblNotificationMinutesAgo";
+            minutesAgoLabel.HorizontalOptions = LayoutOptions.Start;
+            Grid.SetColumn(minutesAgoLabel, 1);
+            Grid.SetRow(minutesAgoLabel, 1);
+            minutesAgoLabel.Style = FindStyle("TimeAgo");
+            minutesAgoLabel.GestureRecognizers.Add(CreateSelectionTap());
+            grid.Children.Add(minutesAgoLabel);
+
+            cell.View = grid;
+            return cell;
+        }
+
+        /// <summary>
+        /// Each tappable text gets its own recognizer, because a single gesture recognizer
+        /// instance should not be shared across several views.
+        /// </summary>
+        private TapGestureRecognizer CreateSelectionTap()
+        {
+            var tap = new TapGestureRecognizer();
+            // The command lives on the page's view model, so it is bound through the element
+            // named "DetailsPage" instead of the cell's context; if no such element is found,
+            // the source is null and taps do nothing.
+            tap.SetBinding(TapGestureRecognizer.CommandProperty,
+                new Binding("BindingContext.NotificationSelectedCommand", source: FindByName("DetailsPage")));
+            // Passes the row's own notification item as the command parameter, so the handler
+            // knows which entry was tapped.
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+            return tap;
+        }
+
+        #endregion
 
         #region IViewFor
         object IViewFor.ViewModel { get => ViewModel; set => ViewModel = (ParameterDetailsViewModel)value; }
