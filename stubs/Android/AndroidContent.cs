@@ -1,7 +1,8 @@
 // Stand-in for Android's Android.Content, Android.Content.PM and Android.Content.Res (Xamarin.Android binding),
 // for a plain process with no device. The context answers for the installed app (package name, version,
 // manifest meta-data from settings a test or the example can change). Activities started through a context are
-// recorded, not run: Android's part (a test or the example) reads them.
+// recorded, not run: Android's part (a test or the example) reads them; only the device's certificate installer
+// acts (a certificate file viewed through a FileProvider goes into the stand-in device's trust store).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -46,7 +47,24 @@ namespace Android.Content
         public virtual void StartActivity(Intent intent)
         {
             lock (_startedActivities) _startedActivities.Add(intent);
+            InstallCertificate(intent);
             ActivityStarted?.Invoke(intent);
+        }
+
+        /// <summary>
+        /// The device's certificate installer: a certificate file viewed through the app's
+        /// FileProvider is added to the device's trust store (as if the user confirmed it).
+        /// </summary>
+        private static void InstallCertificate(Intent intent)
+        {
+            var file = intent.Action == Intent.ActionView && intent.Type == "application/pkix-cert" && intent.Data != null
+                ? Android.Support.V4.Content.FileProvider.GetFileForUri(intent.Data)
+                : null;
+            if (file != null)
+            {
+                ModernHttpClient.NativeMessageHandler.AddTrustedCertificate(
+                    System.Security.Cryptography.X509Certificates.X509CertificateLoader.LoadCertificateFromFile(file.Path));
+            }
         }
     }
 

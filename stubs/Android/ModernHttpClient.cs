@@ -38,6 +38,14 @@ namespace ModernHttpClient
             lock (_trustedCertificates) _trustedCertificates.Clear();
         }
 
+        /// <summary>
+        /// The HTTP stack is the device's, not this handler's: an HttpClient disposed with the
+        /// handler (the app makes a new client when its server changes) leaves it working.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+        }
+
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             try

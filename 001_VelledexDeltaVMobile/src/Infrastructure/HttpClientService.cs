@@ -43,12 +43,11 @@ namespace Velledex.DeltaVMobile.Infrastructure
             // while another caller is using it.
             lock (_lock)
             {
-                // The port and scheme are not compared, so a change that affects only the port
-                // reuses the old client.
+                // The scheme is not compared (addresses are always https).
                 if (_currentHttpClient != null && Uri.Compare(
                     _currentHttpClient.BaseAddress,
                     _config.ApiBaseUrl,
-                    UriComponents.Host | UriComponents.Path | UriComponents.Query,
+                    UriComponents.HostAndPort | UriComponents.Path | UriComponents.Query,
                     UriFormat.SafeUnescaped,
                     StringComparison.OrdinalIgnoreCase) != 0)
                 {

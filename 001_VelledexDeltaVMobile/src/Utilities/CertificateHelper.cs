@@ -46,12 +46,11 @@ namespace Velledex.DeltaVMobile.Utilities
             var httpWebRequest = WebRequest.Create(uri) as HttpWebRequest;
             httpWebRequest.ConnectionGroupName = connGroupName;
             httpWebRequest.ServerCertificateValidationCallback +=
-                ((sender, certificate, chain, sslPolicyErrors) => { return true; });
+                ((sender, certificate, chain, sslPolicyErrors) => { _latestCertificate = new X509Certificate(certificate); return true; });
             httpWebRequest.GetResponse();
             servicePoint.CloseConnectionGroup(connGroupName);
             _latestServer = uri.ToString();
-            _latestCertificate = servicePoint.Certificate;
-            return servicePoint.Certificate;
+            return _latestCertificate;
         }
     }
 }
