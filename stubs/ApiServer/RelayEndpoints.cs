@@ -123,7 +123,8 @@ namespace ApiServer
         /// "SharedAccessSignature sr={url-encoded resource URI}&amp;sig={url-encoded base64
         /// HMAC-SHA256}&amp;se={unix seconds}&amp;skn={key name}", signed over the sr value as sent
         /// + "\n" + se with the UTF-8 bytes of a current send key. The resource URI must name the
-        /// relay: host HcNamespace or HcNamespace.anything, path /HcName (any scheme).
+        /// relay: host HcNamespace or HcNamespace.anything and path /HcName, or a path ending in
+        /// /HcNamespace/HcName (any scheme).
         /// </summary>
         public static bool IsValidSasToken(string token, ServerState state)
         {
@@ -187,10 +188,14 @@ namespace ApiServer
                 return false;
             }
 
+            // The cloud's form names the namespace in the host; on this machine the relay is
+            // reached at .../relay/{HcNamespace}/{HcName}, so that path names it too.
             var host = uri.Host;
+            var path = uri.AbsolutePath.TrimEnd('/');
             var hostMatches = string.Equals(host, relay.HcNamespace, StringComparison.OrdinalIgnoreCase)
                 || host.StartsWith(relay.HcNamespace + ".", StringComparison.OrdinalIgnoreCase);
-            return hostMatches && string.Equals(uri.AbsolutePath.Trim('/'), relay.HcName, StringComparison.OrdinalIgnoreCase);
+            return hostMatches && string.Equals(path.Trim('/'), relay.HcName, StringComparison.OrdinalIgnoreCase)
+                || path.EndsWith("/" + relay.HcNamespace + "/" + relay.HcName, StringComparison.OrdinalIgnoreCase);
         }
 
         private static IResult KeyReply(JsonObject hybridConnection, int responseState, int statusCode)

@@ -50,8 +50,8 @@ namespace ApiServer
 
     public class RelaySettings
     {
-        public string HcNamespace { get; set; } = "plant-relay";
-        public string HcName { get; set; } = "plant-hc";
+        public string HcNamespace { get; set; } = "plantrelay";
+        public string HcName { get; set; } = "planthc";
         public string KeyName { get; set; } = "SendKey";
         public string ClientId { get; set; } = "MobileApp";
     }

@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.Windows.Input;
 using Velledex.DeltaVMobile.D.Droid.Notifications;
 using Velledex.DeltaVMobile.Infrastructure;
-using Velledex.DeltaVMobile.ViewModels;
 using Velledex.DeltaVMobile.Views;
 using Firebase.Iid;
 using Splat;
@@ -23,7 +22,7 @@ namespace Velledex.DeltaVMobile.Tests
             try
             {
                 AndroidHost.Launch();
-                var vm = LogIn("operator", "operator1", server.Address);
+                LogIn("operator", "operator1", server.Address);
                 AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
 
                 var home = ((HomePage)FormsPlatform.CurrentPage).ViewModel;
@@ -51,6 +50,7 @@ namespace Velledex.DeltaVMobile.Tests
             FormsPlatform.Flush();
             FailToLogIn("operator", "operator1", "plant:80");
             FailToLogIn("operator", "wrong", server.Address);
+            // Only the port differs from the server just used: the app must not reuse its client.
             FailToLogIn("operator", "operator1", "localhost:" + UnusedPort());
             foreach (var user in new[] { "nolicence", "deskuser", "badlicence", "expired", "locked", "busytech" })
             {
@@ -87,7 +87,66 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.Single(FormsPlatform.Alerts);
         }
 
-        private static LoginViewModel LogIn(string username, string password, string address)
+        [Fact]
+        public void AnUnregisteredDeviceAcceptsTheTermsAndRequestsRegistration()
+        {
+            using var server = ServerHost.Start();
+            AndroidHost.Launch();
+            var phoneId = Locator.Current.GetService<IDevice>().GetId();
+
+            LogIn("fieldtech", "fieldtech1", server.Address);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is DeviceTermsAndConditionsPage);
+            Execute(((DeviceTermsAndConditionsPage)FormsPlatform.CurrentPage).ViewModel.AcceptCommand);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is DeviceRegistrationPage);
+            var registration = ((DeviceRegistrationPage)FormsPlatform.CurrentPage).ViewModel;
+            Assert.Equal(phoneId, registration.DeviceId);
+            Execute(registration.RegisterDeviceCommand);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is DevicePendingApprovalPage);
+
+            Assert.Equal("fieldtech", server.State.Devices[phoneId].Username);
+            Assert.Equal(ApiServer.DeviceRegistrationStatus.Pending, server.State.GetDeviceStatus(phoneId));
+            Execute(((DevicePendingApprovalPage)FormsPlatform.CurrentPage).ViewModel.BackCommand);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is Login);
+            LogIn("fieldtech", "fieldtech1", server.Address);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is DevicePendingApprovalPage);
+            Assert.Empty(FormsPlatform.Alerts);
+        }
+
+        /// <summary>
+        /// Saved logins live in the device's secure storage, which the app uses only on a physical
+        /// device; a physical device here shows signs of root and the app refuses to start
+        /// (StartTests). On the emulator nothing is kept: no history on the next launch, and a
+        /// revoked token leaves no saved login to log in again with.
+        /// </summary>
+        [Fact]
+        public void OnAnEmulatorNoLoginIsKeptForTheHistoryOrForLoggingInAgain()
+        {
+            using var server = ServerHost.Start();
+            AndroidHost.Launch();
+            LogIn("operator", "operator1", server.Address);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
+            var home = ((HomePage)FormsPlatform.CurrentPage).ViewModel;
+            AndroidHost.WaitFor(() => home.FilteredListViewModels.Count > 0 && ((ICommand)home.LoadPageCommand).CanExecute(null));
+
+            lock (server.State.Lock) server.State.Tokens.Clear();
+            FormsPlatform.RunOnMainThread(() => home.RefreshCommand.Execute(null));
+            AndroidHost.WaitFor(() => home.ShowConnectionError);
+            Assert.Empty(server.State.Tokens);
+            Assert.IsType<HomePage>(FormsPlatform.CurrentPage);
+
+            AndroidHost.Launch();
+            var login = ((Login)FormsPlatform.CurrentPage).ViewModel;
+            Assert.False(login.ServerHistoryVisibility);
+            Assert.Empty(login.ServerList);
+            Assert.True(string.IsNullOrEmpty(login.Username));
+        }
+
+        private static void Execute(ReactiveUI.IReactiveCommand command)
+        {
+            FormsPlatform.RunOnMainThread(() => ((ICommand)command).Execute(null));
+        }
+
+        private static void LogIn(string username, string password, string address)
         {
             var vm = ((Login)FormsPlatform.CurrentPage).ViewModel;
             FormsPlatform.RunOnMainThread(() =>
@@ -97,7 +156,6 @@ namespace Velledex.DeltaVMobile.Tests
                 vm.Server = address;
                 ((ICommand)vm.LoginCommand).Execute(null);
             });
-            return vm;
         }
 
         private static void FailToLogIn(string username, string password, string address)

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Input;
+using Android.Content.PM;
+using Velledex.DeltaVMobile.Infrastructure;
+using Velledex.DeltaVMobile.ViewModels;
+using Velledex.DeltaVMobile.Views;
+using Splat;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace Velledex.DeltaVMobile.Tests
+{
+    public class RelayTests : IDisposable
+    {
+        private const string RelayAddress = "sb://plantrelay.planthc";
+        private readonly Dictionary<string, string> _manifestMetaData = new Dictionary<string, string>(PackageManager.ApplicationMetaData);
+
+        [Fact]
+        public void ARelayAddressLogsInAndLoadsTheHomeListThroughTheRelay()
+        {
+            using var server = ServerHost.Start();
+            PointRelayAt(server);
+            AndroidHost.Launch();
+
+            LogIn("operator", "operator1");
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
+            var home = ((HomePage)FormsPlatform.CurrentPage).ViewModel;
+            AndroidHost.WaitFor(() => home.FilteredListViewModels.Count > 0);
+
+            Assert.False(home.ShowConnectionError);
+            Assert.Equal($"https://{server.Address}/relay/plantrelay/planthc/", Locator.Current.GetService<Config>().ApiBaseUrl.ToString());
+        }
+
+        /// <summary>
+        /// The relay rejects a signature that expired by its clock. With the relay's clock two
+        /// hours ahead of the phone's, the key is fetched again once, then the login fails; on an
+        /// emulator no key is stored, so the next login fetches a key anew.
+        /// </summary>
+        [Fact]
+        public void ARejectedSendKeyIsFetchedAgainOnlyOnce()
+        {
+            using var server = ServerHost.Start();
+            PointRelayAt(server);
+            AndroidHost.Launch();
+
+            server.State.Clock = () => DateTime.UtcNow.AddHours(2);
+            LogIn("operator", "operator1");
+            AndroidHost.WaitFor(() => FormsPlatform.Alerts.Any());
+            Assert.Equal(LoginFailure.UnknownError.GetUserErrorMessage(), FormsPlatform.Alerts.Single().Message);
+            Assert.Equal(2, server.State.RelayAccessTokens.Count);
+
+            server.State.Clock = () => DateTime.UtcNow;
+            LogIn("operator", "operator1");
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
+            Assert.Equal(3, server.State.RelayAccessTokens.Count);
+        }
+
+        [Fact]
+        public void TheGracePeriodWarningCountsWholeDays()
+        {
+            using var server = ServerHost.Start();
+            PointRelayAt(server);
+
+            foreach (var (hours, warning) in new[] { ("72", "in 3 days."), ("30", "in a day."), ("5", "in less than a day.") })
+            {
+                server.State.Settings.Version.GracePeriodValidity = hours;
+                AndroidHost.Launch();
+                LogIn("operator", "operator1");
+                AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
+                Assert.Contains("will stop working " + warning, FormsPlatform.Alerts.Single().Message);
+            }
+        }
+
+        [Fact]
+        public void ALinkSharedFromARelayLoginOpensAfterLogin()
+        {
+            using var server = ServerHost.Start();
+            PointRelayAt(server);
+            AndroidHost.Launch();
+            LogIn("operator", "operator1");
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
+
+            var details = Locator.Current.GetService<ParameterDetailsViewModel>();
+            details.Id = 3;
+            var link = Locator.Current.GetService<ShareViewHelper>().GetShareViewUrl(details);
+            Assert.Contains("/-sb-plantrelay.planthc/parameterdetails/3", link);
+
+            AndroidHost.Launch();
+            // As MainActivity.HandleIntent does with a shared-view link.
+            FormsPlatform.RunOnMainThread(() => Locator.Current.GetService<ShareViewHelper>().OpenShareView(link));
+            Assert.IsType<Login>(FormsPlatform.CurrentPage);
+            LogIn("operator", "operator1");
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is ParameterDetailsPage);
+            var page = (ParameterDetailsPage)FormsPlatform.CurrentPage;
+            AndroidHost.WaitFor(() => page.ViewModel.ParameterName == "Drum Level");
+        }
+
+        private static void LogIn(string username, string password)
+        {
+            var vm = ((Login)FormsPlatform.CurrentPage).ViewModel;
+            FormsPlatform.RunOnMainThread(() =>
+            {
+                vm.Username = username;
+                vm.Password = password;
+                vm.Server = RelayAddress;
+                ((ICommand)vm.LoginCommand).Execute(null);
+            });
+        }
+
+        /// <summary>
+        /// The manifest's relay settings pointed at the server stand-in's relay and key service
+        /// (put back by Dispose).
+        /// </summary>
+        private static void PointRelayAt(ServerHost server)
+        {
+            PackageManager.ApplicationMetaData["RelayApiUrl"] = $"https://{server.Address}/relaykey/";
+            PackageManager.ApplicationMetaData["RelayNamespaceFormat"] = server.Address + "/relay/{0}";
+        }
+
+        public void Dispose()
+        {
+            foreach (var entry in _manifestMetaData)
+            {
+                PackageManager.ApplicationMetaData[entry.Key] = entry.Value;
+            }
+        }
+    }
+}
