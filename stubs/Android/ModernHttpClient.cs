@@ -81,6 +81,10 @@ namespace ModernHttpClient
         {
             X509Certificate2[] trusted;
             lock (_trustedCertificates) trusted = _trustedCertificates.ToArray();
+            if (Array.Exists(trusted, installed => installed.Thumbprint == certificate.Thumbprint))
+            {
+                return true;
+            }
             if (trusted.Length == 0)
             {
                 return false;

@@ -1,7 +1,11 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
+using System.Reactive.Disposables;
 using Android.Content;
+using Velledex.DeltaVMobile.Infrastructure;
+using Xamarin.Essentials;
 using Velledex.DeltaVMobile.CannedData.Models;
 using Velledex.DeltaVMobile.D.Droid;
 using Velledex.DeltaVMobile.Utilities.Realm;
@@ -22,6 +26,8 @@ namespace Velledex.DeltaVMobile.Tests
         {
             FormsPlatform.Install();
             FormsPlatform.ClearAlerts();
+            // A launch in a new process finds no demo data; this one must wait for its own seeding.
+            new DemoDataRealmStore().DeleteStore();
             var activity = new MainActivity();
             if (intent != null)
             {
@@ -44,6 +50,23 @@ namespace Velledex.DeltaVMobile.Tests
         }
 
         /// <summary>
+        /// The app keeps logins in the device's secure storage only on a physical device, and a
+        /// physical device here shows signs of root and is refused at start (StartTests): the app is
+        /// started as on the emulator and runs on a physical device from then on. Disposing goes back
+        /// to the emulator with the stored logins and device id gone.
+        /// </summary>
+        public static IDisposable UsePhysicalDevice()
+        {
+            DeviceInfo.DeviceType = DeviceType.Physical;
+            return Disposable.Create(() =>
+            {
+                DeviceInfo.DeviceType = DeviceType.Virtual;
+                SecureStorage.SetAsync(InfrastructureConstants.LOGIN_INFO_STORAGE_KEY, "");
+                SecureStorage.SetAsync(new DeviceIdStorage().GetKey(), "");
+            });
+        }
+
+        /// <summary>
         /// Waits until the condition holds, letting the main thread run.
         /// </summary>
         public static void WaitFor(Func<bool> condition, int seconds = 20)
@@ -51,7 +74,8 @@ namespace Velledex.DeltaVMobile.Tests
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(seconds), "timed out waiting");
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(seconds),
+                    $"timed out on {FormsPlatform.CurrentPage}; alerts: {string.Join(" | ", FormsPlatform.Alerts.Select(alert => alert.Message))}");
                 FormsPlatform.Flush();
                 Thread.Sleep(50);
             }

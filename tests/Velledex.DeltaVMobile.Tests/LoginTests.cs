@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Windows.Input;
 using Velledex.DeltaVMobile.D.Droid.Notifications;
 using Velledex.DeltaVMobile.Infrastructure;
+using Velledex.DeltaVMobile.ViewModels;
 using Velledex.DeltaVMobile.Views;
 using Firebase.Iid;
 using Splat;
@@ -112,17 +113,17 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.Empty(FormsPlatform.Alerts);
         }
 
-        /// <summary>
-        /// Saved logins live in the device's secure storage, which the app uses only on a physical
-        /// device; a physical device here shows signs of root and the app refuses to start
-        /// (StartTests). On the emulator nothing is kept: no history on the next launch, and a
-        /// revoked token leaves no saved login to log in again with.
-        /// </summary>
         [Fact]
-        public void OnAnEmulatorNoLoginIsKeptForTheHistoryOrForLoggingInAgain()
+        public void SavedLoginsFillTheServerHistoryAndLogInAgainWhenTheServerAnswers401()
         {
             using var server = ServerHost.Start();
+            using var other = ServerHost.Start();
             AndroidHost.Launch();
+            using var physicalDevice = AndroidHost.UsePhysicalDevice();
+
+            LogIn("engineer", "engineer1", other.Address);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
+            LogOut();
             LogIn("operator", "operator1", server.Address);
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
             var home = ((HomePage)FormsPlatform.CurrentPage).ViewModel;
@@ -130,20 +131,31 @@ namespace Velledex.DeltaVMobile.Tests
 
             lock (server.State.Lock) server.State.Tokens.Clear();
             FormsPlatform.RunOnMainThread(() => home.RefreshCommand.Execute(null));
-            AndroidHost.WaitFor(() => home.ShowConnectionError);
-            Assert.Empty(server.State.Tokens);
-            Assert.IsType<HomePage>(FormsPlatform.CurrentPage);
+            AndroidHost.WaitFor(() => server.State.Tokens.Any() && ((ICommand)home.LoadPageCommand).CanExecute(null));
+            Assert.False(home.ShowConnectionError);
 
-            AndroidHost.Launch();
+            LogOut();
             var login = ((Login)FormsPlatform.CurrentPage).ViewModel;
-            Assert.False(login.ServerHistoryVisibility);
-            Assert.Empty(login.ServerList);
-            Assert.True(string.IsNullOrEmpty(login.Username));
+            Assert.True(login.ServerHistoryVisibility);
+            Assert.Equal(new[] { other.Address, server.Address }.OrderBy(address => address), login.ServerList.OrderBy(address => address));
+            FormsPlatform.RunOnMainThread(() =>
+            {
+                login.Password = "typed for another server";
+                login.SelectedIndex = login.ServerList.IndexOf(other.Address);
+                login.ServerFieldOnUnfocusedCommand.Execute(null);
+            });
+            Assert.Equal((other.Address, "engineer", ""), (login.Server, login.Username, login.Password));
         }
 
         private static void Execute(ReactiveUI.IReactiveCommand command)
         {
             FormsPlatform.RunOnMainThread(() => ((ICommand)command).Execute(null));
+        }
+
+        private static void LogOut()
+        {
+            Execute(Locator.Current.GetService<PreferencesViewModel>().LogoutCommand);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is Login);
         }
 
         private static void LogIn(string username, string password, string address)

@@ -58,6 +58,22 @@ namespace Velledex.DeltaVMobile.Tests
         }
 
         [Fact]
+        public void AStoredSendKeyIsReusedAndFetchedAgainOnceWhenRejected()
+        {
+            using var server = ServerHost.Start();
+            PointRelayAt(server);
+            AndroidHost.Launch();
+            using var physicalDevice = AndroidHost.UsePhysicalDevice();
+
+            LogInAndOut();
+            server.State.RotateSendKey("operator");
+            LogInAndOut();
+            Assert.Equal(2, server.State.RelayAccessTokens.Count);
+            LogInAndOut();
+            Assert.Equal(2, server.State.RelayAccessTokens.Count);
+        }
+
+        [Fact]
         public void TheGracePeriodWarningCountsWholeDays()
         {
             using var server = ServerHost.Start();
@@ -95,6 +111,14 @@ namespace Velledex.DeltaVMobile.Tests
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is ParameterDetailsPage);
             var page = (ParameterDetailsPage)FormsPlatform.CurrentPage;
             AndroidHost.WaitFor(() => page.ViewModel.ParameterName == "Drum Level");
+        }
+
+        private static void LogInAndOut()
+        {
+            LogIn("operator", "operator1");
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
+            FormsPlatform.RunOnMainThread(() => ((ICommand)Locator.Current.GetService<PreferencesViewModel>().LogoutCommand).Execute(null));
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is Login);
         }
 
         private static void LogIn(string username, string password)

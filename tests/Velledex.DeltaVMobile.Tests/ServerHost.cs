@@ -34,10 +34,13 @@ namespace Velledex.DeltaVMobile.Tests
             var app = ApiServerHost.Build(new[] { "--urls", "https://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
             app.StartAsync().GetAwaiter().GetResult();
             var host = new ServerHost(app);
-            NativeMessageHandler.ClearTrustedCertificates();
             if (trusted)
             {
                 NativeMessageHandler.AddTrustedCertificate(host.Certificate);
+            }
+            else
+            {
+                NativeMessageHandler.ClearTrustedCertificates();
             }
             return host;
         }
