@@ -5,7 +5,7 @@
 // an animation ticker on that thread, and alerts, action sheets and prompts that are recorded and answered from
 // answers a test or the example queues (otherwise cancelled). Show(app) makes pages appear and disappear as
 // Android's renderers would: the main page when it is set or replaced, and the top page of the main
-// NavigationPage as pages are pushed and popped.
+// NavigationPage as pages are pushed and popped, each laid out on a phone's screen.
 #nullable disable
 using System;
 using System.Collections.Generic;
@@ -18,6 +18,8 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Reactive.Concurrency;
+using ReactiveUI;
 using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Platform.Android
@@ -76,6 +78,9 @@ namespace Xamarin.Forms.Platform.Android
             get { lock (_errors) return _errors.ToArray(); }
         }
 
+        /// <summary>The stand-in phone's screen in device-independent units (1080 x 1920 pixels at 2.625).</summary>
+        public const double ScreenWidth = 411, ScreenHeight = 731;
+
         public static void Install()
         {
             lock (_installLock)
@@ -88,6 +93,8 @@ namespace Xamarin.Forms.Platform.Android
                 _mainThread = new Thread(RunMainLoop) { IsBackground = true, Name = "Forms main thread" };
                 _mainThread.Start();
 
+                // As ReactiveUI's Android build does, its main-thread scheduler is the main thread.
+                RxApp.MainThreadScheduler = new SynchronizationContextScheduler(new MainThreadSynchronizationContext());
                 Device.PlatformServices = new PlatformServices();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
@@ -455,9 +462,11 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         // What a renderer does when it takes a page: Page.DisplayAlert only sends its message once this is set.
+        // It also lays the page out on the stand-in phone's screen, in portrait.
         private static void EnablePlatform(Page page)
         {
             ((IVisualElementController)page).IsPlatformEnabled = true;
+            page.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
         }
 
         private class MainThreadSynchronizationContext : SynchronizationContext

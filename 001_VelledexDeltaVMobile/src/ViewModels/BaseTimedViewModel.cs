@@ -75,7 +75,8 @@ namespace Velledex.DeltaVMobile.ViewModels
 		}
 
 		/// <summary>
-		/// Subscribes the timer only once per instance; with no actions the delay is zero.
+		/// Subscribes the timer only once per instance; with no actions the delay is zero. It ticks
+		/// on the main thread, where the pages start and stop it, so Interval only ever changes there.
 		/// </summary>
 		protected void StartTimer()
 		{
@@ -83,7 +84,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 
 			if (!_started)
 			{
-				Observable.Timer(delay, delay)
+				Observable.Timer(delay, delay).ObserveOn(RxApp.MainThreadScheduler)
 						  .Select(time => Unit.Default)
 						  .InvokeCommand(this, x => x.IntervalCommand);
 				_started = true;
