@@ -51,6 +51,10 @@ namespace ApiServer
                     return Results.Unauthorized();
                 }
                 context.HttpContext.Items[UserKey] = user;
+                lock (state.Lock)
+                {
+                    state.Requests.Add(context.HttpContext.Request.Path + context.HttpContext.Request.QueryString);
+                }
                 return await next(context);
             });
 
@@ -335,7 +339,7 @@ namespace ApiServer
             var alarms = state.Plant.AlarmsOfItem(item).Where(x => !x.Suppressed).ToList();
             var shownAlarm = alarms.OrderByDescending(x => x.IsActive).ThenByDescending(x => x.PriorityInt).FirstOrDefault();
             var tailStep = TimeSpan.FromSeconds(5);
-            var trendTail = new JsonArray(role.History(now.AddSeconds(-99), now, tailStep)
+            var trendTail = new JsonArray(role.History(now.AddSeconds(-100), now, tailStep, fromExclusive: true)
                 .Select(x => (JsonNode)new JsonObject { ["value"] = x.Value, ["timestamp"] = Iso(x.Time) })
                 .ToArray());
 

@@ -162,6 +162,12 @@ namespace ApiServer
         public Dictionary<int, ClaimInfo> NotificationClaims { get; } = new Dictionary<int, ClaimInfo>();
 
         /// <summary>
+        /// The authorised api/ requests served, in order, as path and query as sent
+        /// ("/api/alarmlistitems/1?xaxis=Six").
+        /// </summary>
+        public List<string> Requests { get; } = new List<string>();
+
+        /// <summary>
         /// The relay send keys issued, by user name.
         /// </summary>
         public Dictionary<string, SendKeyInfo> SendKeys { get; } = new Dictionary<string, SendKeyInfo>(StringComparer.OrdinalIgnoreCase);
