@@ -514,9 +514,7 @@ namespace ApiServer
                 state.Unclaim(state.NotificationClaims, id, User(context));
             }
 
-            var properties = NotificationProperties(state, notification, User(context));
-            properties["detailid"] = notification.WatchItemId;
-            return Json(Entity(properties, "activeCustomNotifications"));
+            return Json(Entity(NotificationProperties(state, notification, User(context)), "activeCustomNotifications"));
         }
 
         private static JsonObject NotificationProperties(ServerState state, CustomNotificationDefinition notification, string user)

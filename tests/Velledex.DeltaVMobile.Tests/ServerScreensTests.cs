@@ -78,9 +78,10 @@ namespace Velledex.DeltaVMobile.Tests
 
             // Polls every Config.PollingIntervalInSeconds (3 s) while the page is shown.
             var polls = Requests(server, "/api/alarmlists/1").Length;
+            AndroidHost.WaitFor(() => Requests(server, "/api/alarmlists/1").Length == polls + 1);
             var watch = Stopwatch.StartNew();
-            AndroidHost.WaitFor(() => Requests(server, "/api/alarmlists/1").Length >= polls + 2);
-            Assert.InRange(watch.Elapsed.TotalSeconds, 3, 8);
+            AndroidHost.WaitFor(() => Requests(server, "/api/alarmlists/1").Length == polls + 2);
+            Assert.InRange(watch.Elapsed.TotalSeconds, 2, 4.5);
 
             Tap(page, "AlarmLv", vm.FilteredAlarms[0]);
             Assert.Equal(101, Open<SupAlarmDetailsPage>().ViewModel.Id);

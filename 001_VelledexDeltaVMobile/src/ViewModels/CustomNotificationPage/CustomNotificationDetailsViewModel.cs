@@ -258,7 +258,7 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
         {
             //details props
             Id = notification.Properties.GetValueByPropertyName<int>("id");
-            DetailId = notification.Properties.GetValueByPropertyName<int>("detailid");
+            DetailId = notification.Properties.GetValueByPropertyName<int>("watchListItemId");
             NotificationName = notification.Properties.GetStringValueByPropertyName("title");
             TimeOccurred = notification.Properties.GetUtcTimeStampByPropertyName("transitionTime");
             Expression = notification.Properties.GetStringValueByPropertyName("friendlyExpression");

@@ -160,7 +160,8 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
                 }
 
                 EnableTruncateNamedSet(addTo);
-                // A missing or non-array trendTail gives null, which ConvertTrendTail skips.
+                // The trendTail key must be present (the indexer throws without it); a null or
+                // non-array value gives null, which ConvertTrendTail skips.
                 var jsonTrendTails = properties["trendTail"] as JArray;
                 ConvertTrendTail(addTo.TrendTail, jsonTrendTails);
                 parameterViewModels.Add(addTo);
