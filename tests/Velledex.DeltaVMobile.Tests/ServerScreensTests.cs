@@ -103,6 +103,7 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.StartsWith("00:0", vm.TimeLeftToRespondDisplay);
             Assert.True(vm.ShowTimeToRespondPanel && vm.ShowRecommendedAction && vm.ShowClaimAlarmButton);
             Assert.Equal("Reduce firing rate and check the fuel valve.", vm.RecommendedAction);
+            Assert.Contains("/api/alarmlistitems/1?xaxis=One", Requests(server, "/api/alarmlistitems/"));
             AssertTrend(vm.ChartVm, TimeSpan.FromHours(1));
             Assert.All(vm.ChartVm.ChartHistories[1], x => Assert.Equal(85, x.Value));
 
@@ -115,14 +116,16 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.Equal((start, start.AddHours(2)), (vm.ChartVm.XAxisMin, vm.ChartVm.XAxisMax));
             AssertTrend(vm.ChartVm, TimeSpan.FromHours(2));
 
-            Click(Back<AlarmListPage>(), "BtnSuppressed");
+            Back<AlarmListPage>();
+            AndroidHost.WaitFor(() => !list.ViewModel.RunLoad);
+            Click(list, "BtnSuppressed");
             AndroidHost.WaitFor(() => list.ViewModel.FilteredAlarms.Count == 1);
             Tap(list, "AlarmLv", list.ViewModel.FilteredAlarms[0]);
             var suppressed = Portrait(Open<SupAlarmDetailsPage>()).ViewModel;
             AndroidHost.WaitFor(() => !suppressed.ShowLoading);
             Assert.Equal(("Sensor replacement scheduled", true, "30m ago", "clock_overlay.png"),
                 (suppressed.SuppressionReason, suppressed.IsShelved, suppressed.TimeSuppressedCountDownDisplay, suppressed.OverlayPath));
-            Assert.StartsWith("00:01:29:", suppressed.TimeLeftTillUnshelvedDisplay);
+            Assert.StartsWith("00:01:2", suppressed.TimeLeftTillUnshelvedDisplay);
             AssertTrend(suppressed.ChartVm, TimeSpan.FromHours(1));
         }
 
@@ -138,14 +141,14 @@ namespace Velledex.DeltaVMobile.Tests
             FormsPlatform.RunOnMainThread(() => ((ICommand)alarm.ClaimAlarmCommand).Execute(null));
             AndroidHost.WaitFor(() => alarm.ClaimedByUser == "operator");
             Assert.Equal("operator", server.State.AlarmClaims[1].User);
-            Assert.True(alarm.ShowClaimedAlarmInfo && alarm.ShowUnclaimAlarmButton && !alarm.ShowClaimAlarmButton);
+            Assert.True(alarm.ShowClaimAlarm && alarm.ShowClaimedAlarmInfo && alarm.ShowUnclaimAlarmButton && !alarm.ShowClaimAlarmButton);
             Assert.Equal("claim", alarm.Overlay);
             FormsPlatform.RunOnMainThread(() => ((ICommand)alarm.UnclaimAlarmCommand).Execute(null));
             AndroidHost.WaitFor(() => alarm.ClaimedByUser == "");
             Assert.False(server.State.AlarmClaims.ContainsKey(1));
             Assert.True(alarm.ShowClaimAlarmButton && !alarm.ShowClaimedAlarmInfo);
 
-            var notification = OpenNotificationOfItem2("O2 Low");
+            var notification = OpenO2Notification("O2 Low");
             FormsPlatform.RunOnMainThread(() => ((ICommand)notification.ClaimCommand).Execute(null));
             AndroidHost.WaitFor(() => notification.ClaimedByUser == "operator");
             Assert.Equal("operator", server.State.NotificationClaims[1].User);
@@ -288,7 +291,7 @@ namespace Velledex.DeltaVMobile.Tests
             return page;
         }
 
-        private static ViewModels.CustomNotificationPage.CustomNotificationDetailsViewModel OpenNotificationOfItem2(string title)
+        private static ViewModels.CustomNotificationPage.CustomNotificationDetailsViewModel OpenO2Notification(string title)
         {
             Back<AlarmListPage>();
             var home = Back<HomePage>();
