@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Plugin.Connectivity;
 using Velledex.DeltaVMobile.Custom;
@@ -244,13 +245,13 @@ namespace Velledex.DeltaVMobile.Tests
         }
 
         [Fact]
-        public void AFailedPollShowsTheConnectionBannerAndLostConnectivityAnAlert()
+        public async Task AFailedPollShowsTheConnectionBannerAndLostConnectivityAnAlert()
         {
             using var server = ServerHost.Start();
             var list = OpenAlarmList(server).ViewModel;
             Assert.False(list.ShowConnectionError);
 
-            server.App.StopAsync().GetAwaiter().GetResult();
+            await server.App.StopAsync();
             AndroidHost.WaitFor(() => list.ShowConnectionError);
 
             try
