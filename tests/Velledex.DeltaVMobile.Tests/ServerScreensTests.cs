@@ -94,7 +94,7 @@ namespace Velledex.DeltaVMobile.Tests
             using var server = ServerHost.Start();
             var list = OpenAlarmList(server);
             Tap(list, "AlarmLv", list.ViewModel.FilteredAlarms[0]);
-            var page = Portrait(Open<AnnAlarmDetailsPage>());
+            var page = Open<AnnAlarmDetailsPage>();
             var vm = page.ViewModel;
             AndroidHost.WaitFor(() => !vm.ShowLoading);
 
@@ -122,7 +122,7 @@ namespace Velledex.DeltaVMobile.Tests
             Click(list, "BtnSuppressed");
             AndroidHost.WaitFor(() => list.ViewModel.FilteredAlarms.Count == 1);
             Tap(list, "AlarmLv", list.ViewModel.FilteredAlarms[0]);
-            var suppressed = Portrait(Open<SupAlarmDetailsPage>()).ViewModel;
+            var suppressed = Open<SupAlarmDetailsPage>().ViewModel;
             AndroidHost.WaitFor(() => !suppressed.ShowLoading);
             Assert.Equal(("Sensor replacement scheduled", true, "30m ago", "clock_overlay.png"),
                 (suppressed.SuppressionReason, suppressed.IsShelved, suppressed.TimeSuppressedCountDownDisplay, suppressed.OverlayPath));
@@ -136,7 +136,7 @@ namespace Velledex.DeltaVMobile.Tests
             using var server = ServerHost.Start();
             var list = OpenAlarmList(server);
             Tap(list, "AlarmLv", list.ViewModel.FilteredAlarms[0]);
-            var alarm = Portrait(Open<AnnAlarmDetailsPage>()).ViewModel;
+            var alarm = Open<AnnAlarmDetailsPage>().ViewModel;
             AndroidHost.WaitFor(() => !alarm.ShowLoading);
 
             FormsPlatform.RunOnMainThread(() => ((ICommand)alarm.ClaimAlarmCommand).Execute(null));
@@ -184,7 +184,7 @@ namespace Velledex.DeltaVMobile.Tests
             AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count == 6);
 
             Tap(page, "ParameterLv", o2);
-            var details = Portrait(Open<ParameterDetailsPage>());
+            var details = Open<ParameterDetailsPage>();
             var vm = details.ViewModel;
             AndroidHost.WaitFor(() => vm.DetailsLoaded && vm.ChartVm.ChartHistories.All(x => x.Count > 1));
             Assert.Equal(("O2 Control", "BOILER10:Plant/Area10/Boiler10", "CAS/AUTO"), (vm.ParameterName, vm.TagPath, vm.DisplayMode));
@@ -313,16 +313,6 @@ namespace Velledex.DeltaVMobile.Tests
         {
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is TPage);
             return (TPage)FormsPlatform.CurrentPage;
-        }
-
-        /// <summary>
-        /// Gives a details page a portrait phone's size, as the device's renderer would: the page then shows
-        /// what it shows in portrait.
-        /// </summary>
-        private static TPage Portrait<TPage>(TPage page) where TPage : Page
-        {
-            FormsPlatform.RunOnMainThread(() => page.Layout(new Rectangle(0, 0, 411, 731)));
-            return page;
         }
 
         private static TPage Back<TPage>() where TPage : Page
