@@ -12,7 +12,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
     public class ShareViewHelper
     {
         public static readonly string DemoModeIndicator = "demo";
-        private const string SHAREVIEW_OPA_PREFIX = "http://shareview.example/-";
+        private const string SHAREVIEW_OPA_PREFIX = "http://shared-views.example/-";
 
         public ShareViewHelper()
         {
@@ -60,8 +60,9 @@ namespace Velledex.DeltaVMobile.Infrastructure
             else
             {
                 // The url is kept so that login can finish with LoginRedirect or
-                // ModifyLoginCredsIfNeeded.
+                // ModifyLoginCredsIfNeeded; a new Login page is built so it is prefilled from it.
                 Config.ShareViewUrl = url;
+                App.SetLoginAsRootPage();
                 NavService.PopToRootAsync(true);
             }
         }
@@ -202,7 +203,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
         public string GetConstructedUrl(string serverOrDemoMode, string viewToShare, int id)
         {
-            return $"http://shareview.example/{serverOrDemoMode}/{viewToShare}/{id}";
+            return $"http://shared-views.example/{serverOrDemoMode}/{viewToShare}/{id}";
         }
 
         public string GetViewToShare(string vmString)

@@ -180,6 +180,8 @@ namespace Velledex.DeltaVMobile.D.Droid.Notifications
             {
                 if (IsDemoAlarm(intent))
                 {
+                    // Flagged so the resume that follows a tap does not leave demo mode.
+                    _config.IsNotification = true;
                     GoToAlarmNotificationPage(intent);
                 }
                 else
