@@ -325,10 +325,10 @@ namespace Velledex.DeltaVMobile.D.Droid
 
 		private void ConfiguringScreenRotation()
 		{
-			// Initialize allowing the display of content in landscape 
+			// Landscape is allowed while a page appears, unless the page is locked to portrait
 			MessagingCenter.Subscribe<OrientationAwarePage>(this, "appearing", sender =>
 			{
-				_allowLandscape = true;
+				_allowLandscape = !Locator.Current.GetService<Config>().PagesLockedToPortrait.Contains(sender.GetType().FullName);
 				// A blank Configuration is passed in only to apply the new lock state at once.
 				this.OnConfigurationChanged(new Android.Content.Res.Configuration());
 			});

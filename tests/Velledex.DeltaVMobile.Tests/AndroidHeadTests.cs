@@ -1,22 +1,35 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Threading;
 using System.Windows.Input;
+using Android.Content.PM;
+using Android.Support.V7.Widget;
+using Android.Widget;
+using Velledex.DeltaVMobile.Custom;
 using Velledex.DeltaVMobile.D.Droid;
+using Velledex.DeltaVMobile.D.Droid.Custom;
 using Velledex.DeltaVMobile.Infrastructure;
 using Velledex.DeltaVMobile.Utilities.Realm;
 using Velledex.DeltaVMobile.ViewModels;
 using Velledex.DeltaVMobile.Views;
+using SciChart.Charting.Model.DataSeries;
+using SciChart.Charting.Visuals;
+using SciChart.Charting.Visuals.Axes;
 using Splat;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using Button = Xamarin.Forms.Button;
+using ListView = Xamarin.Forms.ListView;
 using NotificationManager = Android.App.NotificationManager;
 
 namespace Velledex.DeltaVMobile.Tests
 {
-    public class AndroidHeadTests
+    public class AndroidHeadTests : IDisposable
     {
         [Fact]
         public void TheDemoNotificationFromNotificationSettingsOpensAlarmListOne()
@@ -61,7 +74,7 @@ namespace Velledex.DeltaVMobile.Tests
         public void PreferencesOpenFeedbackAndSupportShowTheDeviceAndLogOut()
         {
             using var server = ServerHost.Start();
-            AndroidHost.Launch();
+            LaunchSeeded();
             PushTests.LogIn(server);
             var opened = Launcher.OpenedUris.Count;
 
@@ -108,14 +121,126 @@ namespace Velledex.DeltaVMobile.Tests
             }
         }
 
+        [Fact]
+        public void EachPageTitleReachesTheActionBarAndOnlyUnlockedPagesMayTurn()
+        {
+            var activity = LaunchSeeded();
+            var login = ((Login)FormsPlatform.CurrentPage).ViewModel;
+            try
+            {
+                FormsPlatform.RunOnMainThread(() => ((ICommand)login.DemoModeCommand).Execute(null));
+                AndroidHost.WaitFor(() => ActionBarTitle(activity) == "Home");
+                Assert.Equal(("Home", ScreenOrientation.Sensor), (ActionBarTitle(activity), activity.RequestedOrientation));
+
+                var notificationsButton = ShareTests.Descendants(FormsPlatform.CurrentPage).OfType<Button>().Single(b => b.AutomationId == "BtnActiveNotification");
+                FormsPlatform.RunOnMainThread(() => ((IButtonController)notificationsButton).SendClicked());
+                AndroidHost.WaitFor(() => ActionBarTitle(activity) == "Active Notifications");
+                Assert.IsType<CustomNotificationListPage>(FormsPlatform.CurrentPage);
+                Assert.Equal(("Active Notifications", ScreenOrientation.Portrait), (ActionBarTitle(activity), activity.RequestedOrientation));
+
+                FormsPlatform.RunOnMainThread(() => FormsPlatform.CurrentPage.Navigation.PopAsync());
+                AndroidHost.WaitFor(() => ActionBarTitle(activity) == "Home");
+                Assert.Equal(("Home", ScreenOrientation.Sensor), (ActionBarTitle(activity), activity.RequestedOrientation));
+
+                OpenPreferences();
+                AndroidHost.WaitFor(() => ActionBarTitle(activity) == "Preferences");
+                Assert.Equal(("Preferences", ScreenOrientation.Portrait), (ActionBarTitle(activity), activity.RequestedOrientation));
+            }
+            finally
+            {
+                Config.GetInstance().TurnOffDemoMode();
+            }
+        }
+
+        [Fact]
+        public void TheExportedRenderersAttachAndTheTrendChartDrawsTheChartViewsLines()
+        {
+            var activity = LaunchSeeded();
+            var loginButton = ((Login)FormsPlatform.CurrentPage).FindByName<CustomButton>("LoginButton");
+            var durationButton = new ChartFilterDurationButton { IsSelected = true };
+            var list = new CustomListView();
+            var chart = new DvSciChart
+            {
+                XAxis = new ObservableCollection<DvSciChartXAxis> { new DvSciChartXAxis { ShowXAxis = true } },
+                YAxis = new ObservableCollection<DvSciChartYAxis> { new DvSciChartYAxis { LineThickness = 1f } },
+                LineSeries = new ObservableCollection<DvSciChartLineSeries> { new DvSciChartLineSeries(), new DvSciChartLineSeries(), new DvSciChartLineSeries() }
+            };
+
+            FormsPlatform.RunOnMainThread(() =>
+            {
+                Assert.Equal(Resource.Drawable.clicked_rectangle, Attach<CustomButtonRenderer>(loginButton, activity).Control.BackgroundResource);
+                var duration = Attach<ChartFilterDurationButtonRenderer>(durationButton, activity);
+                Assert.Equal((int)Android.Graphics.Color.White, duration.Control.CurrentTextColor);
+                durationButton.IsSelected = false;
+                Assert.Equal((int)Android.Graphics.Color.Rgb(155, 155, 155), duration.Control.CurrentTextColor);
+                Assert.Same(list, Attach<CustomListViewRenderer>(list, activity).Element);
+            });
+
+            // The renderer is made when the page shows; the page's bindings then hand the chart its lines.
+            var surface = FormsPlatform.RunOnMainThread(() => (SciChartSurface)Attach<DvSciChartAndroid>(chart, activity).Control);
+            var end = DateTime.Now;
+            FormsPlatform.RunOnMainThread(() =>
+            {
+                chart.LinePoints1 = Trend(end, 10, 20);
+                chart.LinePoints2 = Trend(end, 50, 20);
+                chart.LinePoints3 = Trend(end, 90, 5);
+            });
+            FormsPlatform.Flush();
+
+            Assert.Equal(new[] { 20, 20, 5 }, surface.RenderableSeries.Select(series => ((XyDataSeries<DateTime, double>)series.DataSeries).Count));
+            var xAxis = Assert.IsType<DateAxis>(surface.XAxes.Single());
+            Assert.Equal("HH:mm", xAxis.TextFormatting);
+            Assert.Equal(end.AddMinutes(-19), DateTimeOffset.FromUnixTimeMilliseconds(((Java.Util.Date)xAxis.VisibleRange.Min).Time).LocalDateTime, TimeSpan.FromSeconds(1));
+            Assert.IsType<NumericAxis>(surface.YAxes.Single());
+
+            FormsPlatform.RunOnMainThread(() => chart.LinePoints1.AddRange(Trend(end.AddMinutes(1), 30, 1), NotifyCollectionChangedAction.Reset));
+            var first = (XyDataSeries<DateTime, double>)surface.RenderableSeries[0].DataSeries;
+            Assert.Equal(21, first.Count);
+            Assert.Equal(30, first.YValues[20]);
+        }
+
+        private static MvvmHelpers.ObservableRangeCollection<TrendViewModel> Trend(DateTime end, double value, int count)
+        {
+            return new MvvmHelpers.ObservableRangeCollection<TrendViewModel>(Enumerable.Range(0, count)
+                .Select(i => new TrendViewModel { Timestamp = end.AddMinutes(i - count + 1), Value = value + i % 3 }));
+        }
+
+        private static T Attach<T>(VisualElement element, MainActivity activity) where T : IVisualElementRenderer
+        {
+            var renderer = Assert.IsType<T>(Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, activity));
+            renderer.SetElement(element);
+            return renderer;
+        }
+
+        private static string ActionBarTitle(MainActivity activity)
+        {
+            var toolbar = activity.FindViewById<Toolbar>(Resource.Id.toolbar);
+            return ((TextView)toolbar.FindViewById(Resource.Id.toolbar_title)).Text;
+        }
+
         /// <summary>
-        /// AndroidHost.Launch waits for the demo home list, which the last launch's data still holds while this launch
-        /// seeds anew, so the store is emptied first; the launch intent is handled once seeding ends.
+        /// AndroidHost.Launch waits for the demo home list, which an earlier launch's data already holds while this
+        /// launch seeds anew, and an earlier launch's seeding (and the intent handling after it) may still be running.
+        /// So it lets those end, empties the store, and launches; the launch intent is handled once seeding ends.
         /// </summary>
-        internal static MainActivity LaunchSeeded()
+        public void Dispose()
+        {
+            ClearDemoData();
+        }
+
+        /// <summary>
+        /// The demo data of a test's launch is removed, so a later launch's wait for it sees its own seeding.
+        /// </summary>
+        internal static void ClearDemoData()
         {
             Locator.Current.GetService<DemoDataRealmStore>()?.DeleteStore();
-            var activity = AndroidHost.Launch();
+        }
+
+        internal static MainActivity LaunchSeeded(Android.Content.Intent intent = null)
+        {
+            Thread.Sleep(200);
+            ClearDemoData();
+            var activity = AndroidHost.Launch(intent);
             Thread.Sleep(100);
             FormsPlatform.Flush();
             return activity;
@@ -126,7 +251,7 @@ namespace Velledex.DeltaVMobile.Tests
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
             var home = (HomePage)FormsPlatform.CurrentPage;
             FormsPlatform.RunOnMainThread(() => ((IMenuItemController)home.ToolbarItems.Single()).Activate());
-            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is Preferences);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is Preferences page && page.BindingContext != null);
             return (Preferences)FormsPlatform.CurrentPage;
         }
 

@@ -1,24 +1,27 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using NotificationManager = Android.App.NotificationManager;
-using Android.Content;
 using Firebase.Iid;
 using Firebase.Messaging;
-using Velledex.DeltaVMobile.D.Droid;
 using Velledex.DeltaVMobile.D.Droid.Notifications;
 using Velledex.DeltaVMobile.Infrastructure;
-using Velledex.DeltaVMobile.ViewModels;
 using Velledex.DeltaVMobile.Views;
 using Splat;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using NotificationManager = Android.App.NotificationManager;
 
 namespace Velledex.DeltaVMobile.Tests
 {
-    public class PushTests
+    public class PushTests : IDisposable
     {
+        public void Dispose()
+        {
+            AndroidHeadTests.ClearDemoData();
+        }
+
         [Fact]
         public void AfterALoginTheFirebaseTokenIsRegisteredWithTheServer()
         {
@@ -27,7 +30,7 @@ namespace Velledex.DeltaVMobile.Tests
             try
             {
                 new DeltaVFirebaseIIDService().OnTokenRefresh();
-                AndroidHost.Launch();
+                AndroidHeadTests.LaunchSeeded();
 
                 LogIn(server);
                 AndroidHost.WaitFor(() => server.State.NotificationRegistrations.Any());
@@ -50,7 +53,7 @@ namespace Velledex.DeltaVMobile.Tests
         public void AnAlarmPushShowsABannerWhoseTapOpensTheAlarmListOverHome()
         {
             using var server = ServerHost.Start();
-            var activity = AndroidHost.Launch();
+            var activity = AndroidHeadTests.LaunchSeeded();
             LogIn(server);
             NotificationManager.ClearRecords();
             try
@@ -81,7 +84,7 @@ namespace Velledex.DeltaVMobile.Tests
         public void ACustomPushTappedWhileLoggedOutOpensTheParameterAfterLogin()
         {
             using var server = ServerHost.Start();
-            var activity = AndroidHost.Launch();
+            var activity = AndroidHeadTests.LaunchSeeded();
             NotificationManager.ClearRecords();
             try
             {
@@ -106,6 +109,22 @@ namespace Velledex.DeltaVMobile.Tests
             {
                 LogOut();
             }
+        }
+
+        [Fact]
+        public void PushKeysThatCannotOpenAPageGiveAPlainBannerOrNone()
+        {
+            AndroidHeadTests.LaunchSeeded();
+            NotificationManager.ClearRecords();
+            var service = new DeltaVFirebaseMessagingService();
+
+            service.OnMessageReceived(new RemoteMessage("sender", new Dictionary<string, string> { ["AlarmlistId"] = "4", ["AlarmDetail"] = "Level high" }));
+            service.OnMessageReceived(new RemoteMessage("sender", new Dictionary<string, string> { ["AlarmListId"] = "list", ["AlarmDetail"] = "Level low" }));
+            service.OnMessageReceived(new RemoteMessage("sender", new Dictionary<string, string> { ["WatchListItemId"] = "0", ["Detail"] = "Flow" }));
+
+            var banners = NotificationManager.Posted.Select(posted => posted.Notification).ToList();
+            Assert.Equal(new[] { ("DeltaV Mobile Alarm", "Level high", "4"), ("DeltaV Mobile", "Level low", null) },
+                banners.Select(b => (b.ContentTitle, b.ContentText, b.ContentIntent.Intent.GetStringExtra("ALARM_ID"))));
         }
 
         internal static void LogIn(ServerHost server)

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
@@ -15,13 +16,18 @@ using Xunit;
 
 namespace Velledex.DeltaVMobile.Tests
 {
-    public class ShareTests
+    public class ShareTests : IDisposable
     {
+        public void Dispose()
+        {
+            AndroidHeadTests.ClearDemoData();
+        }
+
         [Fact]
         public void TheShareIconHandsTheLinkAndAScreenshotToTheShareSheet()
         {
             using var server = ServerHost.Start();
-            AndroidHost.Launch();
+            AndroidHeadTests.LaunchSeeded();
             PushTests.LogIn(server);
             Context.ClearStartedActivities();
             try
@@ -55,7 +61,7 @@ namespace Velledex.DeltaVMobile.Tests
             using var server = ServerHost.Start();
             try
             {
-                AndroidHost.Launch(ViewIntent($"http://shared-views.example/{server.Address}/annalarmdetails/2"));
+                AndroidHeadTests.LaunchSeeded(ViewIntent($"http://shared-views.example/{server.Address}/annalarmdetails/2"));
                 AndroidHost.WaitFor(() => !string.IsNullOrEmpty(Config.GetInstance().ShareViewUrl));
                 FormsPlatform.Flush();
 
@@ -78,7 +84,7 @@ namespace Velledex.DeltaVMobile.Tests
         [Fact]
         public void ADemoLinkOrALinkToTheServerInUseOpensThePageDirectly()
         {
-            var activity = AndroidHost.Launch(ViewIntent("http://shared-views.example/demo/parameterdetails/3"));
+            var activity = AndroidHeadTests.LaunchSeeded(ViewIntent("http://shared-views.example/demo/parameterdetails/3"));
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is ParameterDetailsPage);
             Assert.True(Config.GetInstance().IsInDemoMode);
             Assert.Equal(3, ((ParameterDetailsPage)FormsPlatform.CurrentPage).ViewModel.Id);
@@ -86,13 +92,12 @@ namespace Velledex.DeltaVMobile.Tests
 
             // Logins are stored only on a physical device (the launch's root check refuses one on this host).
             using var server = ServerHost.Start();
-            activity = AndroidHost.Launch();
+            activity = AndroidHeadTests.LaunchSeeded();
             DeviceInfo.DeviceType = DeviceType.Physical;
             try
             {
                 PushTests.LogIn(server);
                 FormsPlatform.RunOnMainThread(() => activity.PerformNewIntent(ViewIntent($"http://shared-views.example/{server.Address}/supalarmdetails/101")));
-                System.Console.WriteLine("DBG " + FormsPlatform.CurrentPage + " stored=" + Locator.Current.GetService<IDevice>().GetCredentials().Server + " url=" + Config.GetInstance().ShareViewUrl + " tok=" + Config.GetInstance().AuthToken + " errs=" + string.Join(";", FormsPlatform.Errors));
                 AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is SupAlarmDetailsPage);
 
                 Assert.Equal(101, ((SupAlarmDetailsPage)FormsPlatform.CurrentPage).ViewModel.Id);
@@ -105,12 +110,33 @@ namespace Velledex.DeltaVMobile.Tests
             }
         }
 
+        [Fact]
+        public void ALinkNamesItsServerAsTheLoginStoresIt()
+        {
+            AndroidHeadTests.LaunchSeeded();
+            var config = Config.GetInstance();
+            var helper = new ShareViewHelper();
+            try
+            {
+                foreach (var server in new[] { "plant", "plant:8443", "sb://plantrelay.planthc" })
+                {
+                    config.SetApiBaseUrl(server);
+                    var link = helper.GetConstructedUrl(helper.GetAppModeIndicator(config), "parameterdetails", 3);
+                    Assert.Equal(config.GetBaseUrl(), helper.GetServer(link));
+                }
+            }
+            finally
+            {
+                config.SetApiBaseUrl("localhost");
+            }
+        }
+
         private static Intent ViewIntent(string link)
         {
             return new Intent(Intent.ActionView) { Data = Android.Net.Uri.Parse(link) };
         }
 
-        private static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
+        internal static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
         {
             return new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
         }
