@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using System.Threading;
 using System.Windows.Input;
 using Android.Content.PM;
 using Android.Support.V7.Widget;
@@ -29,12 +28,12 @@ using NotificationManager = Android.App.NotificationManager;
 
 namespace Velledex.DeltaVMobile.Tests
 {
-    public class AndroidHeadTests : IDisposable
+    public class AndroidHeadTests
     {
         [Fact]
         public void TheDemoNotificationFromNotificationSettingsOpensAlarmListOne()
         {
-            var activity = LaunchSeeded();
+            var activity = AndroidHost.Launch();
             NotificationManager.ClearRecords();
             try
             {
@@ -74,7 +73,7 @@ namespace Velledex.DeltaVMobile.Tests
         public void PreferencesOpenFeedbackAndSupportShowTheDeviceAndLogOut()
         {
             using var server = ServerHost.Start();
-            LaunchSeeded();
+            AndroidHost.Launch();
             PushTests.LogIn(server);
             var opened = Launcher.OpenedUris.Count;
 
@@ -100,7 +99,7 @@ namespace Velledex.DeltaVMobile.Tests
         [Fact]
         public void WhenNothingCanOpenTheLinksAnAlertSaysSo()
         {
-            LaunchSeeded();
+            AndroidHost.Launch();
             var login = ((Login)FormsPlatform.CurrentPage).ViewModel;
             FormsPlatform.RunOnMainThread(() => ((ICommand)login.DemoModeCommand).Execute(null));
             var preferences = OpenPreferences();
@@ -124,7 +123,7 @@ namespace Velledex.DeltaVMobile.Tests
         [Fact]
         public void EachPageTitleReachesTheActionBarAndOnlyUnlockedPagesMayTurn()
         {
-            var activity = LaunchSeeded();
+            var activity = AndroidHost.Launch();
             var login = ((Login)FormsPlatform.CurrentPage).ViewModel;
             try
             {
@@ -155,7 +154,7 @@ namespace Velledex.DeltaVMobile.Tests
         [Fact]
         public void TheExportedRenderersAttachAndTheTrendChartDrawsTheChartViewsLines()
         {
-            var activity = LaunchSeeded();
+            var activity = AndroidHost.Launch();
             var loginButton = ((Login)FormsPlatform.CurrentPage).FindByName<CustomButton>("LoginButton");
             var durationButton = new ChartFilterDurationButton { IsSelected = true };
             var list = new CustomListView();
@@ -216,34 +215,6 @@ namespace Velledex.DeltaVMobile.Tests
         {
             var toolbar = activity.FindViewById<Toolbar>(Resource.Id.toolbar);
             return ((TextView)toolbar.FindViewById(Resource.Id.toolbar_title)).Text;
-        }
-
-        /// <summary>
-        /// AndroidHost.Launch waits for the demo home list, which an earlier launch's data already holds while this
-        /// launch seeds anew, and an earlier launch's seeding (and the intent handling after it) may still be running.
-        /// So it lets those end, empties the store, and launches; the launch intent is handled once seeding ends.
-        /// </summary>
-        public void Dispose()
-        {
-            ClearDemoData();
-        }
-
-        /// <summary>
-        /// The demo data of a test's launch is removed, so a later launch's wait for it sees its own seeding.
-        /// </summary>
-        internal static void ClearDemoData()
-        {
-            Locator.Current.GetService<DemoDataRealmStore>()?.DeleteStore();
-        }
-
-        internal static MainActivity LaunchSeeded(Android.Content.Intent intent = null)
-        {
-            Thread.Sleep(200);
-            ClearDemoData();
-            var activity = AndroidHost.Launch(intent);
-            Thread.Sleep(100);
-            FormsPlatform.Flush();
-            return activity;
         }
 
         private static Preferences OpenPreferences()

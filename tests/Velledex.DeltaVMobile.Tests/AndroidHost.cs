@@ -26,8 +26,16 @@ namespace Velledex.DeltaVMobile.Tests
         {
             FormsPlatform.Install();
             FormsPlatform.ClearAlerts();
-            // A launch in a new process finds no demo data; this one must wait for its own seeding.
+            // A launch in a new process finds no demo data and a fresh Config; this one must also
+            // wait for its own seeding.
             new DemoDataRealmStore().DeleteStore();
+            var config = Config.GetInstance();
+            config.TurnOffDemoMode();
+            config.AuthToken = null;
+            config.ShareViewUrl = "";
+            config.IsNotification = false;
+            config.NotificationAlarmListId = 0;
+            config.NotificationWatchListItemId = 0;
             var activity = new MainActivity();
             if (intent != null)
             {
@@ -44,6 +52,9 @@ namespace Velledex.DeltaVMobile.Tests
             if (waitForDemoData)
             {
                 WaitFor(() => Locator.Current.GetService<DemoDataRealmStore>().Any<CannedHomeList>());
+                // The home list is the last thing seeded; the launch intent is handled right after
+                // (in demo mode a plain launch intent pops to the root page).
+                Thread.Sleep(500);
             }
             FormsPlatform.Flush();
             return activity;

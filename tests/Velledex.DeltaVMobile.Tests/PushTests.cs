@@ -15,13 +15,8 @@ using NotificationManager = Android.App.NotificationManager;
 
 namespace Velledex.DeltaVMobile.Tests
 {
-    public class PushTests : IDisposable
+    public class PushTests
     {
-        public void Dispose()
-        {
-            AndroidHeadTests.ClearDemoData();
-        }
-
         [Fact]
         public void AfterALoginTheFirebaseTokenIsRegisteredWithTheServer()
         {
@@ -30,7 +25,7 @@ namespace Velledex.DeltaVMobile.Tests
             try
             {
                 new DeltaVFirebaseIIDService().OnTokenRefresh();
-                AndroidHeadTests.LaunchSeeded();
+                AndroidHost.Launch();
 
                 LogIn(server);
                 AndroidHost.WaitFor(() => server.State.NotificationRegistrations.Any());
@@ -45,7 +40,6 @@ namespace Velledex.DeltaVMobile.Tests
             {
                 FirebaseInstanceId.Instance.Token = null;
                 new DeltaVFirebaseIIDService().OnTokenRefresh();
-                LogOut();
             }
         }
 
@@ -53,68 +47,54 @@ namespace Velledex.DeltaVMobile.Tests
         public void AnAlarmPushShowsABannerWhoseTapOpensTheAlarmListOverHome()
         {
             using var server = ServerHost.Start();
-            var activity = AndroidHeadTests.LaunchSeeded();
+            var activity = AndroidHost.Launch();
             LogIn(server);
             NotificationManager.ClearRecords();
-            try
+            new DeltaVFirebaseMessagingService().OnMessageReceived(new RemoteMessage("sender", new Dictionary<string, string>
             {
-                new DeltaVFirebaseMessagingService().OnMessageReceived(new RemoteMessage("sender", new Dictionary<string, string>
-                {
-                    ["AlarmListId"] = "2", ["AlarmTitle"] = "FIC350112 HI_HI", ["AlarmDetail"] = "Fuel Flow Critically High"
-                }));
+                ["AlarmListId"] = "2", ["AlarmTitle"] = "FIC350112 HI_HI", ["AlarmDetail"] = "Fuel Flow Critically High"
+            }));
 
-                var banner = NotificationManager.Posted.Single().Notification;
-                Assert.Equal("DeltaV Mobile Alarm", banner.ContentTitle);
-                Assert.Equal("FIC350112 HI_HI\nFuel Flow Critically High", banner.ContentText);
+            var banner = NotificationManager.Posted.Single().Notification;
+            Assert.Equal("DeltaV Mobile Alarm", banner.ContentTitle);
+            Assert.Equal("FIC350112 HI_HI\nFuel Flow Critically High", banner.ContentText);
 
-                FormsPlatform.RunOnMainThread(() => activity.PerformNewIntent(banner.ContentIntent.Intent));
-                AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is AlarmListPage);
+            FormsPlatform.RunOnMainThread(() => activity.PerformNewIntent(banner.ContentIntent.Intent));
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is AlarmListPage);
 
-                var page = (AlarmListPage)FormsPlatform.CurrentPage;
-                Assert.Equal(2, page.ViewModel.AlarmListId);
-                Assert.IsType<HomePage>(((NavigationPage)Application.Current.MainPage).RootPage);
-            }
-            finally
-            {
-                LogOut();
-            }
+            var page = (AlarmListPage)FormsPlatform.CurrentPage;
+            Assert.Equal(2, page.ViewModel.AlarmListId);
+            Assert.IsType<HomePage>(((NavigationPage)Application.Current.MainPage).RootPage);
         }
 
         [Fact]
         public void ACustomPushTappedWhileLoggedOutOpensTheParameterAfterLogin()
         {
             using var server = ServerHost.Start();
-            var activity = AndroidHeadTests.LaunchSeeded();
+            var activity = AndroidHost.Launch();
             NotificationManager.ClearRecords();
-            try
+            new DeltaVFirebaseMessagingService().OnMessageReceived(new RemoteMessage("sender", new Dictionary<string, string>
             {
-                new DeltaVFirebaseMessagingService().OnMessageReceived(new RemoteMessage("sender", new Dictionary<string, string>
-                {
-                    ["WatchListItemId"] = "3", ["Header"] = "Drum level", ["Detail"] = "Above limit"
-                }));
+                ["WatchListItemId"] = "3", ["Header"] = "Drum level", ["Detail"] = "Above limit"
+            }));
 
-                var banner = NotificationManager.Posted.Single().Notification;
-                Assert.Equal("DeltaV Mobile Custom Notification", banner.ContentTitle);
-                FormsPlatform.RunOnMainThread(() => activity.PerformNewIntent(banner.ContentIntent.Intent));
-                FormsPlatform.Flush();
-                Assert.IsType<Login>(FormsPlatform.CurrentPage);
+            var banner = NotificationManager.Posted.Single().Notification;
+            Assert.Equal("DeltaV Mobile Custom Notification", banner.ContentTitle);
+            FormsPlatform.RunOnMainThread(() => activity.PerformNewIntent(banner.ContentIntent.Intent));
+            FormsPlatform.Flush();
+            Assert.IsType<Login>(FormsPlatform.CurrentPage);
 
-                LogIn(server);
-                AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is ParameterDetailsPage);
+            LogIn(server);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is ParameterDetailsPage);
 
-                Assert.Equal(3, ((ParameterDetailsPage)FormsPlatform.CurrentPage).ViewModel.Id);
-                Assert.IsType<HomePage>(((NavigationPage)Application.Current.MainPage).RootPage);
-            }
-            finally
-            {
-                LogOut();
-            }
+            Assert.Equal(3, ((ParameterDetailsPage)FormsPlatform.CurrentPage).ViewModel.Id);
+            Assert.IsType<HomePage>(((NavigationPage)Application.Current.MainPage).RootPage);
         }
 
         [Fact]
         public void PushKeysThatCannotOpenAPageGiveAPlainBannerOrNone()
         {
-            AndroidHeadTests.LaunchSeeded();
+            AndroidHost.Launch();
             NotificationManager.ClearRecords();
             var service = new DeltaVFirebaseMessagingService();
 
@@ -138,14 +118,6 @@ namespace Velledex.DeltaVMobile.Tests
                 ((ICommand)vm.LoginCommand).Execute(null);
             });
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is not Login);
-        }
-
-        internal static void LogOut()
-        {
-            var config = Config.GetInstance();
-            config.AuthToken = null;
-            config.IsNotification = false;
-            config.ShareViewUrl = "";
         }
     }
 }

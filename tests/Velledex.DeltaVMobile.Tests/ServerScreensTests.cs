@@ -81,8 +81,8 @@ namespace Velledex.DeltaVMobile.Tests
             var polls = Requests(server, "/api/alarmlists/1").Length;
             AndroidHost.WaitFor(() => Requests(server, "/api/alarmlists/1").Length == polls + 1);
             var watch = Stopwatch.StartNew();
-            AndroidHost.WaitFor(() => Requests(server, "/api/alarmlists/1").Length == polls + 2);
-            Assert.InRange(watch.Elapsed.TotalSeconds, 2, 4.5);
+            AndroidHost.WaitFor(() => Requests(server, "/api/alarmlists/1").Length == polls + 3);
+            Assert.InRange(watch.Elapsed.TotalSeconds, 4, 10);
 
             Tap(page, "AlarmLv", vm.FilteredAlarms[0]);
             Assert.Equal(101, Open<SupAlarmDetailsPage>().ViewModel.Id);

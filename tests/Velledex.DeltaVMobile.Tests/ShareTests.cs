@@ -16,75 +16,56 @@ using Xunit;
 
 namespace Velledex.DeltaVMobile.Tests
 {
-    public class ShareTests : IDisposable
+    public class ShareTests
     {
-        public void Dispose()
-        {
-            AndroidHeadTests.ClearDemoData();
-        }
-
         [Fact]
         public void TheShareIconHandsTheLinkAndAScreenshotToTheShareSheet()
         {
             using var server = ServerHost.Start();
-            AndroidHeadTests.LaunchSeeded();
+            AndroidHost.Launch();
             PushTests.LogIn(server);
             Context.ClearStartedActivities();
-            try
-            {
-                var detailsVm = Locator.Current.GetService<ParameterDetailsViewModel>();
-                detailsVm.Id = 3;
-                FormsPlatform.RunOnMainThread(() => Locator.Current.GetService<INavigationService<ReactiveObject>>().PushAsync(detailsVm));
-                AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is ParameterDetailsPage);
+            var detailsVm = Locator.Current.GetService<ParameterDetailsViewModel>();
+            detailsVm.Id = 3;
+            FormsPlatform.RunOnMainThread(() => Locator.Current.GetService<INavigationService<ReactiveObject>>().PushAsync(detailsVm));
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is ParameterDetailsPage);
 
-                var share = Descendants(FormsPlatform.CurrentPage).OfType<Image>().Single(image => image.AutomationId == "Share.png");
-                FormsPlatform.RunOnMainThread(() => ((TapGestureRecognizer)share.GestureRecognizers.Single()).Command.Execute(null));
-                AndroidHost.WaitFor(() => Context.StartedActivities.Any());
+            var share = Descendants(FormsPlatform.CurrentPage).OfType<Image>().Single(image => image.AutomationId == "Share.png");
+            FormsPlatform.RunOnMainThread(() => ((TapGestureRecognizer)share.GestureRecognizers.Single()).Command.Execute(null));
+            AndroidHost.WaitFor(() => Context.StartedActivities.Any());
 
-                var chooser = Context.StartedActivities.Single();
-                Assert.Equal(Intent.ActionChooser, chooser.Action);
-                var send = (Intent)chooser.GetParcelableExtra(Intent.ExtraIntent);
-                Assert.Equal(Intent.ActionSend, send.Action);
-                Assert.Equal($"http://shared-views.example/{server.Address}/parameterdetails/3", send.GetStringExtra(Intent.ExtraText));
-                var screenshot = FileProvider.GetFileForUri((Android.Net.Uri)send.GetParcelableExtra(Intent.ExtraStream));
-                Assert.True(new FileInfo(screenshot.Path).Length > 0);
-            }
-            finally
-            {
-                PushTests.LogOut();
-            }
+            var chooser = Context.StartedActivities.Single();
+            Assert.Equal(Intent.ActionChooser, chooser.Action);
+            var send = (Intent)chooser.GetParcelableExtra(Intent.ExtraIntent);
+            Assert.Equal(Intent.ActionSend, send.Action);
+            Assert.Equal($"http://shared-views.example/{server.Address}/parameterdetails/3", send.GetStringExtra(Intent.ExtraText));
+            var screenshot = FileProvider.GetFileForUri((Android.Net.Uri)send.GetParcelableExtra(Intent.ExtraStream));
+            Assert.True(new FileInfo(screenshot.Path).Length > 0);
         }
 
         [Fact]
         public void ALinkOpenedWhileLoggedOutPrefillsLoginAndOpensThePageAfterLogin()
         {
             using var server = ServerHost.Start();
-            try
-            {
-                AndroidHeadTests.LaunchSeeded(ViewIntent($"http://shared-views.example/{server.Address}/annalarmdetails/2"));
-                AndroidHost.WaitFor(() => !string.IsNullOrEmpty(Config.GetInstance().ShareViewUrl));
-                FormsPlatform.Flush();
+            AndroidHost.Launch(ViewIntent($"http://shared-views.example/{server.Address}/annalarmdetails/2"));
+            AndroidHost.WaitFor(() => !string.IsNullOrEmpty(Config.GetInstance().ShareViewUrl));
+            FormsPlatform.Flush();
 
-                var login = Assert.IsType<Login>(FormsPlatform.CurrentPage);
-                Assert.Equal(server.Address, login.ViewModel.Server);
-                Assert.Equal("", login.ViewModel.Username);
+            var login = Assert.IsType<Login>(FormsPlatform.CurrentPage);
+            Assert.Equal(server.Address, login.ViewModel.Server);
+            Assert.Equal("", login.ViewModel.Username);
 
-                PushTests.LogIn(server);
-                AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is AnnAlarmDetailsPage);
+            PushTests.LogIn(server);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is AnnAlarmDetailsPage);
 
-                Assert.Equal(2, ((AnnAlarmDetailsPage)FormsPlatform.CurrentPage).ViewModel.Id);
-                Assert.IsType<HomePage>(((NavigationPage)Application.Current.MainPage).RootPage);
-            }
-            finally
-            {
-                PushTests.LogOut();
-            }
+            Assert.Equal(2, ((AnnAlarmDetailsPage)FormsPlatform.CurrentPage).ViewModel.Id);
+            Assert.IsType<HomePage>(((NavigationPage)Application.Current.MainPage).RootPage);
         }
 
         [Fact]
         public void ADemoLinkOrALinkToTheServerInUseOpensThePageDirectly()
         {
-            var activity = AndroidHeadTests.LaunchSeeded(ViewIntent("http://shared-views.example/demo/parameterdetails/3"));
+            var activity = AndroidHost.Launch(ViewIntent("http://shared-views.example/demo/parameterdetails/3"));
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is ParameterDetailsPage);
             Assert.True(Config.GetInstance().IsInDemoMode);
             Assert.Equal(3, ((ParameterDetailsPage)FormsPlatform.CurrentPage).ViewModel.Id);
@@ -92,28 +73,20 @@ namespace Velledex.DeltaVMobile.Tests
 
             // Logins are stored only on a physical device (the launch's root check refuses one on this host).
             using var server = ServerHost.Start();
-            activity = AndroidHeadTests.LaunchSeeded();
-            DeviceInfo.DeviceType = DeviceType.Physical;
-            try
-            {
-                PushTests.LogIn(server);
-                FormsPlatform.RunOnMainThread(() => activity.PerformNewIntent(ViewIntent($"http://shared-views.example/{server.Address}/supalarmdetails/101")));
-                AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is SupAlarmDetailsPage);
+            activity = AndroidHost.Launch();
+            using var physicalDevice = AndroidHost.UsePhysicalDevice();
+            PushTests.LogIn(server);
+            FormsPlatform.RunOnMainThread(() => activity.PerformNewIntent(ViewIntent($"http://shared-views.example/{server.Address}/supalarmdetails/101")));
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is SupAlarmDetailsPage);
 
-                Assert.Equal(101, ((SupAlarmDetailsPage)FormsPlatform.CurrentPage).ViewModel.Id);
-                Assert.IsType<HomePage>(((NavigationPage)Application.Current.MainPage).RootPage);
-            }
-            finally
-            {
-                DeviceInfo.DeviceType = DeviceType.Virtual;
-                PushTests.LogOut();
-            }
+            Assert.Equal(101, ((SupAlarmDetailsPage)FormsPlatform.CurrentPage).ViewModel.Id);
+            Assert.IsType<HomePage>(((NavigationPage)Application.Current.MainPage).RootPage);
         }
 
         [Fact]
         public void ALinkNamesItsServerAsTheLoginStoresIt()
         {
-            AndroidHeadTests.LaunchSeeded();
+            AndroidHost.Launch();
             var config = Config.GetInstance();
             var helper = new ShareViewHelper();
             try
