@@ -50,8 +50,8 @@ namespace ApiServer
 
     public class RelaySettings
     {
-        public string HcNamespace { get; set; } = "plant-relay";
-        public string HcName { get; set; } = "plant-hc";
+        public string HcNamespace { get; set; } = "plantrelay";
+        public string HcName { get; set; } = "planthc";
         public string KeyName { get; set; } = "SendKey";
         public string ClientId { get; set; } = "MobileApp";
     }
@@ -160,6 +160,12 @@ namespace ApiServer
         public List<NotificationRegistration> NotificationRegistrations { get; } = new List<NotificationRegistration>();
         public Dictionary<int, ClaimInfo> AlarmClaims { get; } = new Dictionary<int, ClaimInfo>();
         public Dictionary<int, ClaimInfo> NotificationClaims { get; } = new Dictionary<int, ClaimInfo>();
+
+        /// <summary>
+        /// The authorised api/ requests served, in order, as path and query as sent
+        /// ("/api/alarmlistitems/1?xaxis=Six").
+        /// </summary>
+        public List<string> Requests { get; } = new List<string>();
 
         /// <summary>
         /// The relay send keys issued, by user name.
