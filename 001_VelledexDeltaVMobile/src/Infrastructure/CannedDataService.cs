@@ -1102,11 +1102,11 @@ namespace Velledex.DeltaVMobile.Infrastructure
             minDate = minDate.ToUniversalTime();
             TimeSpan dateSpan = maxDate.Subtract(minDate); //find difference in time between both dates
 
-            //Update maxDate and minDate if maxDate is greater than compare to our current utctimenow (if user has foreground and reopens the app)
+            //Update maxDate if maxDate is greater than compare to our current utctimenow (a range ending in the future stops at the present)
             if (maxDate.CompareTo(DateTime.UtcNow) == 1)
             {
                 maxDate = DateTime.UtcNow;
-                minDate = maxDate.Subtract(dateSpan);
+                dateSpan = maxDate.Subtract(minDate);
             }
 
             var numOfDays = Convert.ToInt32(Math.Floor(Convert.ToDouble(dateSpan.Hours/24)));

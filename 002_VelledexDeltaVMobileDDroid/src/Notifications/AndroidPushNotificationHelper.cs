@@ -195,14 +195,15 @@ namespace Velledex.DeltaVMobile.D.Droid.Notifications
             }
             else if (_config.IsUserLoggedIn())
             {
-                // Flags the app as opened from a notification before navigation begins.
-                _config.IsNotification = true;
+                // Flags whether the app was opened from a notification before navigation begins;
+                // a plain launch carries no extras.
+                _config.IsNotification = intent.Extras != null;
                 GoToAlarmNotificationPage(intent);
                 GoToCustomNotificationPage(intent);
             }
             else
             {
-                _config.IsNotification = true;
+                _config.IsNotification = intent.Extras != null;
                 // Without a session the ids are only stored in config, to be used after login.
                 GoToLoginThenAlarmListPage(intent);
                 GoToLoginThenCustomNotificationPage(intent);
