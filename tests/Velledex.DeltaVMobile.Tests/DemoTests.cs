@@ -28,6 +28,8 @@ namespace Velledex.DeltaVMobile.Tests
     /// </summary>
     public class DemoTests : IDisposable
     {
+        private static MainActivity _activity;
+
         /// <summary>
         /// Leaves demo mode and no demo data behind, so a later launch waits for its own seeding.
         /// </summary>
@@ -202,6 +204,27 @@ namespace Velledex.DeltaVMobile.Tests
         }
 
         [Fact]
+        public void AnnunciatedAlarmHistoryOfACustomSpanKeepsToTheSpanAndEndsNow()
+        {
+            StartDemo();
+            var dataService = Locator.Current.GetService<IDataFactory>().GetDataService();
+            var yesterday = DateTime.Today.AddDays(-1);
+            foreach (var (start, end, last) in new[]
+            {
+                (yesterday.AddHours(20), yesterday.AddHours(23), yesterday.AddHours(23)),
+                (yesterday, DateTime.Today, DateTime.Today.AddMinutes(-1)),
+                (DateTime.Today, DateTime.Today.AddDays(1), DateTime.Now),
+            })
+            {
+                var history = (JArray)dataService.GetAnnunciatedAlarmDetailsCustomTimespan(1, start, end).Result.Entities[0].Properties["historyData"];
+                var times = history.Select(x => DateTime.Parse((string)x["timestamp"])).ToList();
+
+                Assert.Equal(start.ToUniversalTime(), times.First());
+                Assert.InRange(times.Last(), last.ToUniversalTime().AddMinutes(-3), last.ToUniversalTime());
+            }
+        }
+
+        [Fact]
         public void ClaimsCopyTheRecordAndDeleteTheOldOne()
         {
             StartDemo();
@@ -230,8 +253,6 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.Null(store.BeginQuery().All<CannedParameterDetailNotification>().Single(x => x.Id == 2).ClaimedBy);
             Assert.Equal(3, store.BeginQuery().All<CannedParameterDetailNotification>().Count());
         }
-
-        private static MainActivity _activity;
 
         /// <summary>
         /// Launches the app as Android does and taps VIEW DEMO once MainActivity has handled its launch intent,

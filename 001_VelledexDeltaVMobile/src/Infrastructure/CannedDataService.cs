@@ -1118,9 +1118,9 @@ namespace Velledex.DeltaVMobile.Infrastructure
                                 ? (((maxDate.Year - minDate.Year) * 365 + maxDate.DayOfYear) - minDate.DayOfYear)
                                 : (maxDate.DayOfYear - minDate.DayOfYear);
 
-            // Whole days between now and the range end. Points are moved back by this amount when
+            // Calendar days between now and the range end. Points are moved back by this amount when
             // the range lies in the past.
-            var maxDateDayOfGraph = (DateTime.UtcNow.Subtract(maxDate)).Days;
+            var maxDateDayOfGraph = (DateTime.UtcNow.Date.Subtract(maxDate.Date)).Days;
 
             // Same lookup as the time-frame overload: the canned day list is matched by hour and
             // minute of minDate.
@@ -1140,9 +1140,9 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
             // Under one hour, exactly Minutes points are taken. Otherwise hours * 60 + minutes + 1
             // are taken so the point at maxDate is included. Example: 2 h 30 min gives 151 points.
-            timeFrame = dateSpan.Hours == 0 
+            timeFrame = dateSpan.TotalHours < 1 
                         ? timeFrame.Take(dateSpan.Minutes)//Gets every minute BETWEEN date range INCLUSIVELY
-                        : timeFrame.Take((dateSpan.Hours * 60) + dateSpan.Minutes + 1)//Gets Every Minute BETWEEN date range INCLUSIVELY INCLUSIVELY  (add 1) to get the timestamp at the max date
+                        : timeFrame.Take(((int)dateSpan.TotalHours * 60) + dateSpan.Minutes + 1)//Gets Every Minute BETWEEN date range INCLUSIVELY INCLUSIVELY  (add 1) to get the timestamp at the max date
                                     .Where((x, i) => i % (numOfDays + 1) == 0);
 
             var jArray = new JArray();
