@@ -83,7 +83,11 @@ namespace Velledex.DeltaVMobile.ViewModels
 
 			if (!_started)
 			{
+				// Ticks run on the thread that starts the timer (the main thread, whose context the
+				// awaits in ExecuteOverdueTasksAsync return to), so a tick never races an Interval
+				// change made on another thread; those two deadlock in the command's locks.
 				Observable.Timer(delay, delay)
+						  .ObserveOn(SynchronizationContext.Current ?? new SynchronizationContext())
 						  .Select(time => Unit.Default)
 						  .InvokeCommand(this, x => x.IntervalCommand);
 				_started = true;
