@@ -131,7 +131,7 @@ namespace Velledex.DeltaVMobile.Tests
                 AndroidHost.WaitFor(() => ActionBarTitle(activity) == "Home");
                 Assert.Equal(("Home", ScreenOrientation.Sensor), (ActionBarTitle(activity), activity.RequestedOrientation));
 
-                var notificationsButton = ShareTests.Descendants(FormsPlatform.CurrentPage).OfType<Button>().Single(b => b.AutomationId == "BtnActiveNotification");
+                var notificationsButton = DemoTests.Descendants<Button>(FormsPlatform.CurrentPage).Single(b => b.AutomationId == "BtnActiveNotification");
                 FormsPlatform.RunOnMainThread(() => ((IButtonController)notificationsButton).SendClicked());
                 AndroidHost.WaitFor(() => ActionBarTitle(activity) == "Active Notifications");
                 Assert.IsType<CustomNotificationListPage>(FormsPlatform.CurrentPage);

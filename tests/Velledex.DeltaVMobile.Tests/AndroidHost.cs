@@ -33,7 +33,8 @@ namespace Velledex.DeltaVMobile.Tests
             config.TurnOffDemoMode();
             config.AuthToken = null;
             config.ShareViewUrl = "";
-            config.IsNotification = false;
+            // MainActivity clears this when it has handled a plain launch intent, after seeding.
+            config.IsNotification = intent == null;
             config.NotificationAlarmListId = 0;
             config.NotificationWatchListItemId = 0;
             var activity = new MainActivity();
@@ -52,9 +53,16 @@ namespace Velledex.DeltaVMobile.Tests
             if (waitForDemoData)
             {
                 WaitFor(() => Locator.Current.GetService<DemoDataRealmStore>().Any<CannedHomeList>());
-                // The home list is the last thing seeded; the launch intent is handled right after
-                // (in demo mode a plain launch intent pops to the root page).
-                Thread.Sleep(500);
+                // The launch intent is handled after seeding; in demo mode a plain launch intent
+                // pops to the root page, so a test acts only once it has been handled.
+                if (intent == null)
+                {
+                    WaitFor(() => !config.IsNotification);
+                }
+                else
+                {
+                    Thread.Sleep(500);
+                }
             }
             FormsPlatform.Flush();
             return activity;

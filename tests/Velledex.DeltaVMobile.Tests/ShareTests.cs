@@ -30,7 +30,7 @@ namespace Velledex.DeltaVMobile.Tests
             FormsPlatform.RunOnMainThread(() => Locator.Current.GetService<INavigationService<ReactiveObject>>().PushAsync(detailsVm));
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is ParameterDetailsPage);
 
-            var share = Descendants(FormsPlatform.CurrentPage).OfType<Image>().Single(image => image.AutomationId == "Share.png");
+            var share = DemoTests.Descendants<Image>(FormsPlatform.CurrentPage).Single(image => image.AutomationId == "Share.png");
             FormsPlatform.RunOnMainThread(() => ((TapGestureRecognizer)share.GestureRecognizers.Single()).Command.Execute(null));
             AndroidHost.WaitFor(() => Context.StartedActivities.Any());
 
@@ -107,11 +107,6 @@ namespace Velledex.DeltaVMobile.Tests
         private static Intent ViewIntent(string link)
         {
             return new Intent(Intent.ActionView) { Data = Android.Net.Uri.Parse(link) };
-        }
-
-        internal static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
-        {
-            return new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
         }
     }
 }
