@@ -86,15 +86,16 @@ namespace Velledex.DeltaVMobile.Tests
         }
 
         /// <summary>
-        /// Waits until the condition holds, letting the main thread run.
+        /// Waits until the condition holds, letting the main thread run. The condition is read on
+        /// the main thread, between two pieces of its work, as the user would see the screen.
         /// </summary>
         public static void WaitFor(Func<bool> condition, int seconds = 20)
         {
             var watch = Stopwatch.StartNew();
-            while (!condition())
+            while (!FormsPlatform.RunOnMainThread(condition))
             {
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(seconds),
-                    $"timed out on {FormsPlatform.CurrentPage}; alerts: {string.Join(" | ", FormsPlatform.Alerts.Select(alert => alert.Message))}");
+                    $"timed out on {FormsPlatform.CurrentPage}; alerts: {string.Join(" | ", FormsPlatform.Alerts.Select(alert => alert.Message))}; errors: {string.Join(" | ", FormsPlatform.Errors)}");
                 FormsPlatform.Flush();
                 Thread.Sleep(50);
             }

@@ -116,7 +116,7 @@ namespace Velledex.DeltaVMobile.Tests
         private static void LogInAndOut()
         {
             LogIn("operator", "operator1");
-            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
+            AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage page && page.ViewModel.FilteredListViewModels.Count > 0 && ((ICommand)page.ViewModel.LoadPageCommand).CanExecute(null));
             FormsPlatform.RunOnMainThread(() => ((ICommand)Locator.Current.GetService<PreferencesViewModel>().LogoutCommand).Execute(null));
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is Login);
         }
