@@ -20,6 +20,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Reactive.Concurrency;
 using ReactiveUI;
+using Splat;
 using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Platform.Android
@@ -93,7 +94,10 @@ namespace Xamarin.Forms.Platform.Android
                 _mainThread = new Thread(RunMainLoop) { IsBackground = true, Name = "Forms main thread" };
                 _mainThread.Start();
 
-                // As ReactiveUI's Android build does, its main-thread scheduler is the main thread.
+                // As ReactiveUI's Android build does, its main-thread scheduler is the main thread, on
+                // every thread: a phone runs no unit test runner, whose schedulers ReactiveUI would
+                // otherwise choose.
+                ModeDetector.OverrideModeDetector(new PhoneModeDetector());
                 RxApp.MainThreadScheduler = new SynchronizationContextScheduler(new MainThreadSynchronizationContext());
                 Device.PlatformServices = new PlatformServices();
                 Device.SetIdiom(TargetIdiom.Phone);
@@ -467,6 +471,11 @@ namespace Xamarin.Forms.Platform.Android
         {
             ((IVisualElementController)page).IsPlatformEnabled = true;
             page.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
+        }
+
+        private class PhoneModeDetector : IModeDetector
+        {
+            public bool? InUnitTestRunner() => false;
         }
 
         private class MainThreadSynchronizationContext : SynchronizationContext
