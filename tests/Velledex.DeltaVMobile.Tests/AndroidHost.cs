@@ -22,7 +22,7 @@ namespace Velledex.DeltaVMobile.Tests
     /// </summary>
     public static class AndroidHost
     {
-        public static MainActivity Launch(Intent intent = null, bool waitForDemoData = true)
+        public static MainActivity Launch(Intent intent = null)
         {
             FormsPlatform.Install();
             FormsPlatform.ClearAlerts();
@@ -50,19 +50,17 @@ namespace Velledex.DeltaVMobile.Tests
                 activity.PerformResume();
             });
 
-            if (waitForDemoData)
+            // The seeding goes on after a test that does not wait for it, into the next launch.
+            WaitFor(() => Locator.Current.GetService<DemoDataRealmStore>().Any<CannedHomeList>());
+            // The launch intent is handled after seeding; in demo mode a plain launch intent
+            // pops to the root page, so a test acts only once it has been handled.
+            if (intent == null)
             {
-                WaitFor(() => Locator.Current.GetService<DemoDataRealmStore>().Any<CannedHomeList>());
-                // The launch intent is handled after seeding; in demo mode a plain launch intent
-                // pops to the root page, so a test acts only once it has been handled.
-                if (intent == null)
-                {
-                    WaitFor(() => !config.IsNotification);
-                }
-                else
-                {
-                    Thread.Sleep(500);
-                }
+                WaitFor(() => !config.IsNotification);
+            }
+            else
+            {
+                Thread.Sleep(500);
             }
             FormsPlatform.Flush();
             return activity;

@@ -40,7 +40,7 @@ namespace Velledex.DeltaVMobile.Tests
             DeviceInfo.DeviceType = DeviceType.Physical;
             try
             {
-                AndroidHost.Launch(waitForDemoData: false);
+                AndroidHost.Launch();
                 AndroidHost.WaitFor(() => FormsPlatform.Alerts.Any());
 
                 Assert.Equal("Rooted Device Detected", FormsPlatform.Alerts.Single().Title);
