@@ -86,6 +86,7 @@ namespace Velledex.DeltaVMobile.Tests
                 LogIn("operator", "operator1");
                 AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
                 Assert.Contains("will stop working " + warning, FormsPlatform.Alerts.Single().Message);
+                LogOut();
             }
         }
 
@@ -103,6 +104,7 @@ namespace Velledex.DeltaVMobile.Tests
             var link = Locator.Current.GetService<ShareViewHelper>().GetShareViewUrl(details);
             Assert.Contains("/-sb-plantrelay.planthc/parameterdetails/3", link);
 
+            LogOut();
             AndroidHost.Launch();
             // As MainActivity.HandleIntent does with a shared-view link.
             FormsPlatform.RunOnMainThread(() => Locator.Current.GetService<ShareViewHelper>().OpenShareView(link));
@@ -116,6 +118,16 @@ namespace Velledex.DeltaVMobile.Tests
         private static void LogInAndOut()
         {
             LogIn("operator", "operator1");
+            LogOut();
+        }
+
+        /// <summary>
+        /// Logs out once the home list has loaded. A launch in the same test finds no request of the
+        /// last login still running, which would log in again with the saved login when the launch
+        /// drops the token (a new process has no such requests).
+        /// </summary>
+        private static void LogOut()
+        {
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage page && page.ViewModel.FilteredListViewModels.Count > 0 && ((ICommand)page.ViewModel.LoadPageCommand).CanExecute(null));
             FormsPlatform.RunOnMainThread(() => ((ICommand)Locator.Current.GetService<PreferencesViewModel>().LogoutCommand).Execute(null));
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is Login);
