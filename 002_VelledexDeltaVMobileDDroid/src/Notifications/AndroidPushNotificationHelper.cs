@@ -197,14 +197,14 @@ namespace Velledex.DeltaVMobile.D.Droid.Notifications
             }
             else if (_config.IsUserLoggedIn())
             {
-                // Flags whether the app was opened from a notification before navigation begins;
-                // a plain launch carries no extras.
-                _config.IsNotification = intent.Extras != null;
+                // Flags the app as opened from a notification before navigation begins.
+                _config.IsNotification = true;
                 GoToAlarmNotificationPage(intent);
                 GoToCustomNotificationPage(intent);
             }
             else
             {
+                // A plain launch carries no extras, so it is not flagged as opened from a notification.
                 _config.IsNotification = intent.Extras != null;
                 // Without a session the ids are only stored in config, to be used after login.
                 GoToLoginThenAlarmListPage(intent);
