@@ -1,6 +1,7 @@
 // What the example prints: the screen (the current page, its title and what it shows, through the Forms
 // platform stand-in's Screen) and what happened since the last print: alerts and action sheets, toasts,
-// notifications posted, activities started, URIs opened and exceptions on the main thread.
+// notifications posted, activities started, URIs opened and exceptions on the main thread (and in renderers).
+// A chart is printed from what the app's chart renderer handed its SciChart surface.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +9,8 @@ using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Widget;
+using SciChart.Charting.Visuals;
+using Velledex.DeltaVMobile.D.Droid.Custom;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
 
@@ -57,7 +60,8 @@ namespace Example
             {
                 var buttons = new[] { a.Accept, a.Destruction }.Concat(a.Buttons).Append(a.Cancel).Where(b => b != null);
                 var answer = a.Answer is bool accepted ? (accepted ? a.Accept : a.Cancel) : a.Answer as string ?? "(cancelled)";
-                Console.WriteLine($"{a.Kind.ToLowerInvariant()}: {a.Title} / {OneLine(a.Message)} [{string.Join("|", buttons)}] -> {answer}");
+                var text = string.Join(" / ", new[] { a.Title, OneLine(a.Message) }.Where(t => t != null));
+                Console.WriteLine($"{a.Kind.ToLowerInvariant()}: {text} [{string.Join("|", buttons)}] -> {answer}");
             }
             foreach (var toast in Toast.Shown.Skip(_toasts))
             {
@@ -96,10 +100,23 @@ namespace Example
                 var lines = new List<string> { $"== {page?.GetType().Name} '{page?.Title}'" };
                 if (page != null)
                 {
-                    lines.AddRange(Screen.Describe(page).Select(l => "  " + l));
+                    lines.AddRange(Screen.Describe(page, DrawChart).Select(l => "  " + l));
                 }
                 return lines;
             });
+        }
+
+        // One line a series on the surface, with its points; a chart without its renderer draws nothing.
+        private static string DrawChart(Xamarin.Forms.VisualElement chart)
+        {
+            if (!(FormsPlatform.GetRenderer(chart) is DvSciChartAndroid renderer) || !(renderer.Control is SciChartSurface surface))
+            {
+                return "[chart: not drawn]";
+            }
+            var points = surface.RenderableSeries.Select(series => series.DataSeries?.Count ?? 0).ToList();
+            return points.Count == 0
+                ? "[chart: no lines]"
+                : $"[chart: {points.Count} line{(points.Count == 1 ? "" : "s")}, {string.Join("/", points)} points]";
         }
 
         // The intent's action (or class), type, data, flags, and the extras the app puts (the Bundle stand-in

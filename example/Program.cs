@@ -2,7 +2,8 @@
 // launches the app's MainActivity (a MAIN intent, or a VIEW intent for the link), then reads the user's touches
 // and the system's events from standard input, one command a line, hands each to the app as Android would and
 // prints the screen after it. Commands: tap <target>, enter <target> <text>, pick <target> <index>,
-// refresh [target], back, answer <accept|cancel|button text> (for the next alert, given before the tap),
+// refresh [target], back, answer <accept|cancel|button text|yyyy-MM-dd|HH:mm> (for the next alert, or date or
+// time dialog, given before the tap),
 // wait <seconds>, link <url>, push <key>=<value>;..., open-notification [n], background, foreground,
 // offline, online, show; "#" lines are comments. Closing standard input ends the activity.
 using System;

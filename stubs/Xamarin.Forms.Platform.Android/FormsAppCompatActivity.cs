@@ -96,7 +96,7 @@ namespace Xamarin.Forms.Platform.Android
                 throw new ArgumentNullException(nameof(application));
             }
             _application = application;
-            FormsPlatform.Show(application);
+            FormsPlatform.Show(application, this);
         }
     }
 }

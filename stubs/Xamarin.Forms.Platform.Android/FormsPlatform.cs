@@ -3,9 +3,11 @@
 // Install() gives Forms its platform services ("Android", a phone): one long-lived main thread that runs queued
 // work in order (with a SynchronizationContext that posts back to it, as Android's main looper does), timers and
 // an animation ticker on that thread, and alerts, action sheets and prompts that are recorded and answered from
-// answers a test or the example queues (otherwise cancelled). Show(app) makes pages appear and disappear as
+// answers a test or the example queues (otherwise cancelled). Show(app, activity) makes pages appear and disappear as
 // Android's renderers would: the main page when it is set or replaced, and the top page of the main
-// NavigationPage as pages are pushed and popped, each laid out on a phone's screen.
+// NavigationPage as pages are pushed and popped, each laid out on a phone's screen, and, as Android's platform
+// does, creates the renderer registered for each view of a page it shows (and for views added to it later).
+// A DatePicker's or TimePicker's renderer opens the date or time dialog on focus, answered from the same queue.
 #nullable disable
 using System;
 using System.Collections.Generic;
@@ -14,6 +16,8 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -22,6 +26,7 @@ using System.Reactive.Concurrency;
 using ReactiveUI;
 using Splat;
 using Xamarin.Forms.Internals;
+using AContext = Android.Content.Context;
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -36,6 +41,8 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly Queue<object> _answers = new Queue<object>();
         private static readonly List<Uri> _openedUris = new List<Uri>();
         private static readonly object _subscriber = new object();
+        private static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> _renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        private static AContext _context;
         private static Thread _mainThread;
         private static int _pending;
         private static int _quitRequests;
@@ -109,11 +116,14 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        /// <summary>Puts the application on screen: its main page appears, and so do the pages it shows later.</summary>
-        public static void Show(Application application)
+        /// <summary>
+        /// Puts the application on screen in the activity: its main page appears, and so do the pages it shows later.
+        /// </summary>
+        public static void Show(Application application, AContext activity)
         {
             RunOnMainThread(() =>
             {
+                _context = activity;
                 if (application == _application)
                 {
                     return;
@@ -243,13 +253,22 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>The renderer made for the view when it was shown (null if none is registered for its type).</summary>
+        public static IVisualElementRenderer GetRenderer(VisualElement view)
+        {
+            return view != null && _renderers.TryGetValue(view, out var renderer) ? renderer : null;
+        }
+
         /// <summary>Queues the answer to the next alert (true = accept).</summary>
         public static void QueueAnswer(bool accept)
         {
             lock (_answers) _answers.Enqueue(accept);
         }
 
-        /// <summary>Queues the answer to the next action sheet (the button's text) or prompt (the text typed).</summary>
+        /// <summary>
+        /// Queues the answer to the next action sheet (the button's text), prompt (the text typed), date dialog
+        /// (yyyy-MM-dd) or time dialog (HH:mm).
+        /// </summary>
         public static void QueueAnswer(string text)
         {
             lock (_answers) _answers.Enqueue(text);
@@ -301,8 +320,7 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 catch (Exception e)
                 {
-                    lock (_errors) _errors.Add(e);
-                    Console.Error.WriteLine("Unhandled exception on the main thread: " + e);
+                    RecordError(e);
                 }
 
                 lock (_queueLock)
@@ -311,6 +329,12 @@ namespace Xamarin.Forms.Platform.Android
                     Monitor.PulseAll(_queueLock);
                 }
             }
+        }
+
+        private static void RecordError(Exception e)
+        {
+            lock (_errors) _errors.Add(e);
+            Console.Error.WriteLine("Unhandled exception on the main thread: " + e);
         }
 
         private static void StartTimer(TimeSpan interval, Func<bool> callback)
@@ -376,6 +400,47 @@ namespace Xamarin.Forms.Platform.Android
             var typed = answer is string text ? text : answer is true ? arguments.InitialValue ?? "" : null;
             alert.Answer = typed;
             Enqueue(() => arguments.SetResult(typed));
+        }
+
+        /// <summary>
+        /// The dialog a DatePicker's or TimePicker's renderer opens when the picker takes focus; the picker stays
+        /// focused while it shows. A date (yyyy-MM-dd) or time (HH:mm) at the head of the answers is chosen with OK
+        /// and sets the picker; with none, the dialog is cancelled.
+        /// </summary>
+        internal static void ShowPickerDialog(View picker)
+        {
+            picker.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            var datePicker = picker as DatePicker;
+            var shown = datePicker != null ? datePicker.Date.ToString("yyyy-MM-dd") : ((TimePicker)picker).Time.ToString(@"hh\:mm");
+            var alert = new ShownAlert(datePicker != null ? "DateDialog" : "TimeDialog", CurrentPage, null, shown, "OK", "Cancel", null, new string[0]);
+            lock (_alerts) _alerts.Add(alert);
+            AlertShown?.Invoke(alert);
+
+            object value = null;
+            lock (_answers)
+            {
+                var text = _answers.Count > 0 ? _answers.Peek() as string : null;
+                if (datePicker != null && DateTime.TryParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
+                {
+                    value = date;
+                }
+                else if (datePicker == null && TimeSpan.TryParseExact(text, new[] { @"h\:mm", @"hh\:mm" }, CultureInfo.InvariantCulture, out var time))
+                {
+                    value = time;
+                }
+                if (value != null)
+                {
+                    alert.Answer = _answers.Dequeue();
+                }
+            }
+            Enqueue(() =>
+            {
+                if (value != null)
+                {
+                    picker.SetValueFromRenderer(datePicker != null ? DatePicker.DateProperty : TimePicker.TimeProperty, value);
+                }
+                picker.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            });
         }
 
         private static void OnApplicationPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -471,6 +536,56 @@ namespace Xamarin.Forms.Platform.Android
         {
             ((IVisualElementController)page).IsPlatformEnabled = true;
             page.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
+            CreateRenderers(page);
+        }
+
+        // As Android's platform does for a page it shows: each view gets, once, the renderer registered for its
+        // type, made with the activity as its context and handed the view; views added later get theirs when
+        // added, and a list's row views when the list makes its rows. A renderer's exception is recorded.
+        private static void CreateRenderers(Element element)
+        {
+            if (element is VisualElement view)
+            {
+                if (_renderers.TryGetValue(view, out _))
+                {
+                    return;
+                }
+
+                IVisualElementRenderer renderer = null;
+                try
+                {
+                    renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(view, _context);
+                    renderer?.SetElement(view);
+                }
+                catch (Exception e)
+                {
+                    RecordError(e);
+                }
+                _renderers.Add(view, renderer);
+                view.ChildAdded += (sender, e) => CreateRenderers(e.Element);
+                if (view is ListView list)
+                {
+                    list.TemplatedItems.CollectionChanged += (sender, e) => CreateRowRenderers(list);
+                    CreateRowRenderers(list);
+                }
+            }
+
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                CreateRenderers(child);
+            }
+        }
+
+        private static void CreateRowRenderers(ListView list)
+        {
+            var rows = list.TemplatedItems;
+            for (var i = 0; i < rows.Count; i++)
+            {
+                if (rows[i] is ViewCell cell && cell.View != null)
+                {
+                    CreateRenderers(cell.View);
+                }
+            }
         }
 
         private class PhoneModeDetector : IModeDetector
@@ -643,7 +758,7 @@ namespace Xamarin.Forms.Platform.Android
             Buttons = buttons;
         }
 
-        /// <summary>"Alert", "ActionSheet" or "Prompt".</summary>
+        /// <summary>"Alert", "ActionSheet", "Prompt", "DateDialog" or "TimeDialog".</summary>
         public string Kind { get; }
 
         public Page Page { get; }
@@ -660,7 +775,10 @@ namespace Xamarin.Forms.Platform.Android
 
         public IReadOnlyList<string> Buttons { get; }
 
-        /// <summary>true/false for an alert, the chosen button for an action sheet, the text for a prompt (null = cancelled).</summary>
+        /// <summary>
+        /// true/false for an alert, the chosen button for an action sheet, the text for a prompt, the date or time
+        /// chosen in a dialog (null = cancelled).
+        /// </summary>
         public object Answer { get; internal set; }
     }
 }

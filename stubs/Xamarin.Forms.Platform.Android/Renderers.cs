@@ -2,7 +2,9 @@
 // process with no device. A renderer is an Android view group that takes a Forms element through SetElement
 // (as the platform does when the element is shown), raises OnElementChanged, passes the element's property
 // changes to OnElementPropertyChanged, and holds its native control (created by the stock renderers when an
-// element arrives) as its child view. They draw nothing. ColorExtensions turns Forms colours into Android ones.
+// element arrives) as its child view. They draw nothing. The platform's own renderers for DatePicker and
+// TimePicker are registered: focus on the picker opens its dialog. ColorExtensions turns Forms colours into
+// Android ones.
 using System;
 using System.ComponentModel;
 using AButton = Android.Widget.Button;
@@ -14,6 +16,9 @@ using ASearchView = Android.Widget.SearchView;
 using ATextView = Android.Widget.TextView;
 using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.DatePicker), typeof(Xamarin.Forms.Platform.Android.DatePickerRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TimePicker), typeof(Xamarin.Forms.Platform.Android.TimePickerRenderer))]
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -61,12 +66,14 @@ namespace Xamarin.Forms.Platform.Android
             if (oldElement != null)
             {
                 oldElement.PropertyChanged -= OnElementPropertyChanged;
+                oldElement.FocusChangeRequested -= OnFocusChangeRequested;
             }
 
             Element = element;
             if (element != null)
             {
                 element.PropertyChanged += OnElementPropertyChanged;
+                element.FocusChangeRequested += OnFocusChangeRequested;
             }
 
             OnElementChanged(new ElementChangedEventArgs<TView>(oldElement, element));
@@ -82,6 +89,11 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+        }
+
+        /// <summary>VisualElement.Focus and Unfocus; a view that takes no focus leaves the request unmet.</summary>
+        protected virtual void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
         {
         }
 
@@ -181,6 +193,46 @@ namespace Xamarin.Forms.Platform.Android
             {
                 Control.QueryHint = e.NewElement.Placeholder;
             }
+        }
+    }
+
+    /// <summary>The renderer of a DatePicker or TimePicker: focus on the picker opens its dialog.</summary>
+    public abstract class PickerDialogRenderer<TPicker> : ViewRenderer<TPicker, AEditText> where TPicker : View
+    {
+        protected PickerDialogRenderer(AContext context) : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<TPicker> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement != null && Control == null)
+            {
+                SetNativeControl(new AEditText(Context));
+            }
+        }
+
+        protected override void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            if (e.Focus)
+            {
+                e.Result = true;
+                FormsPlatform.ShowPickerDialog(Element);
+            }
+        }
+    }
+
+    public class DatePickerRenderer : PickerDialogRenderer<DatePicker>
+    {
+        public DatePickerRenderer(AContext context) : base(context)
+        {
+        }
+    }
+
+    public class TimePickerRenderer : PickerDialogRenderer<TimePicker>
+    {
+        public TimePickerRenderer(AContext context) : base(context)
+        {
         }
     }
 

@@ -15,8 +15,11 @@ namespace Xamarin.Forms.Platform.Android
 {
     public static class Screen
     {
-        /// <summary>The lines a user would read on the page, top to bottom; list rows start with "  - ".</summary>
-        public static IReadOnlyList<string> Describe(Page page)
+        /// <summary>
+        /// The lines a user would read on the page, top to bottom; list rows start with "  - ". A chart is drawn
+        /// by drawChart when given (from what its renderer draws), else from the chart view's own points.
+        /// </summary>
+        public static IReadOnlyList<string> Describe(Page page, Func<VisualElement, string> drawChart = null)
         {
             var lines = new List<string>();
             if (page.ToolbarItems.Count > 0)
@@ -25,7 +28,7 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (page is ContentPage contentPage && contentPage.Content != null)
             {
-                Describe(contentPage.Content, lines, false);
+                Describe(contentPage.Content, lines, false, drawChart);
             }
             return lines;
         }
@@ -131,7 +134,7 @@ namespace Xamarin.Forms.Platform.Android
             return true;
         }
 
-        private static void Describe(Element element, List<string> lines, bool inRow)
+        private static void Describe(Element element, List<string> lines, bool inRow, Func<VisualElement, string> drawChart)
         {
             if (element is VisualElement visual && !visual.IsVisible)
             {
@@ -140,12 +143,16 @@ namespace Xamarin.Forms.Platform.Android
 
             if (element is ListView list)
             {
-                var rows = Rows(list).Select(r => "  - " + RowText(r.Cell)).ToList();
+                var rows = Rows(list).Select(r => "  - " + RowText(r.Cell, drawChart)).ToList();
                 lines.AddRange(rows.Count > 0 ? rows : new List<string> { "  (no rows)" });
                 return;
             }
 
             var chart = Chart(element);
+            if (chart != null && drawChart != null)
+            {
+                chart = drawChart((VisualElement)element);
+            }
             var text = chart ?? Leaf(element, inRow);
             if (text != null)
             {
@@ -162,7 +169,7 @@ namespace Xamarin.Forms.Platform.Android
                 var childLines = new List<string>();
                 foreach (var child in children)
                 {
-                    Describe(child, childLines, inRow);
+                    Describe(child, childLines, inRow, drawChart);
                 }
                 if (childLines.Count > 0)
                 {
@@ -179,11 +186,11 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         if (Grid.GetColumnSpan(child) >= grid.ColumnDefinitions.Count)
                         {
-                            Describe(child, lines, inRow);
+                            Describe(child, lines, inRow, drawChart);
                         }
                         else
                         {
-                            Describe(child, rowLines, inRow);
+                            Describe(child, rowLines, inRow, drawChart);
                         }
                     }
                     if (rowLines.Count > 0)
@@ -196,7 +203,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 foreach (var child in children)
                 {
-                    Describe(child, lines, inRow);
+                    Describe(child, lines, inRow, drawChart);
                 }
             }
         }
@@ -274,13 +281,13 @@ namespace Xamarin.Forms.Platform.Android
                 : $"[chart: {points.Count} line{(points.Count == 1 ? "" : "s")}, {string.Join("/", points)} points]";
         }
 
-        private static string RowText(Cell cell)
+        private static string RowText(Cell cell, Func<VisualElement, string> drawChart = null)
         {
             switch (cell)
             {
                 case ViewCell viewCell when viewCell.View != null:
                     var lines = new List<string>();
-                    Describe(viewCell.View, lines, true);
+                    Describe(viewCell.View, lines, true, drawChart);
                     return string.Join(" | ", lines.Where(l => l.Length > 0));
                 case TextCell textCell:
                     return string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : textCell.Text + " | " + textCell.Detail;

@@ -152,63 +152,50 @@ namespace Velledex.DeltaVMobile.Tests
         }
 
         [Fact]
-        public void TheExportedRenderersAttachAndTheTrendChartDrawsTheChartViewsLines()
+        public void TheExportedRenderersDrawTheViewsOfThePagesShown()
         {
-            var activity = AndroidHost.Launch();
+            AndroidHost.Launch();
             var loginButton = ((Login)FormsPlatform.CurrentPage).FindByName<CustomButton>("LoginButton");
-            var durationButton = new ChartFilterDurationButton { IsSelected = true };
-            var list = new CustomListView();
-            var chart = new DvSciChart
+            Assert.Equal(Resource.Drawable.clicked_rectangle, FormsPlatform.RunOnMainThread(() => Renderer<CustomButtonRenderer>(loginButton).Control.BackgroundResource));
+            var login = ((Login)FormsPlatform.CurrentPage).ViewModel;
+            try
             {
-                XAxis = new ObservableCollection<DvSciChartXAxis> { new DvSciChartXAxis { ShowXAxis = true } },
-                YAxis = new ObservableCollection<DvSciChartYAxis> { new DvSciChartYAxis { LineThickness = 1f } },
-                LineSeries = new ObservableCollection<DvSciChartLineSeries> { new DvSciChartLineSeries(), new DvSciChartLineSeries(), new DvSciChartLineSeries() }
-            };
+                FormsPlatform.RunOnMainThread(() => ((ICommand)login.DemoModeCommand).Execute(null));
+                DemoTests.Shown<HomePage>();
+                var viewModel = DemoTests.ViewModel<ParameterDetailsViewModel>(2);
+                var page = DemoTests.Open<ParameterDetailsPage>(viewModel);
+                AndroidHost.WaitFor(() => !viewModel.ShowLoading);
 
-            FormsPlatform.RunOnMainThread(() =>
+                // The page's chart view hands its lines to the SciChart surface the renderer made.
+                var surface = (SciChartSurface)Renderer<DvSciChartAndroid>(page.FindByName<DvSciChart>("Chart")).Control;
+                var trend = viewModel.ChartVm.ChartHistories[0];
+                DemoTests.Select(DemoTests.Descendants<ChartFilterWithCustomFilter>(page).Single().CustomSwitch, 1);
+                AndroidHost.WaitFor(() => trend.Count > 100 && FormsPlatform.RunOnMainThread(() => surface.RenderableSeries[0].DataSeries.Count) == trend.Count);
+                FormsPlatform.RunOnMainThread(() =>
+                {
+                    Assert.Equal(viewModel.ChartVm.ChartHistories.Select(line => line.Count), surface.RenderableSeries.Select(series => series.DataSeries.Count));
+                    var xAxis = Assert.IsType<DateAxis>(surface.XAxes.Single());
+                    Assert.Equal("HH:mm", xAxis.TextFormatting);
+                    Assert.Equal(viewModel.ChartVm.XAxisMin.Value, DateTimeOffset.FromUnixTimeMilliseconds(((Java.Util.Date)xAxis.VisibleRange.Min).Time).LocalDateTime, TimeSpan.FromSeconds(1));
+                    Assert.IsType<NumericAxis>(surface.YAxes.Single());
+                });
+
+                FormsPlatform.RunOnMainThread(() => ((IButtonController)DemoTests.Descendants<Button>(page).Single(x => x.AutomationId == "ImageSettings")).SendClicked());
+                var buttons = DemoTests.Descendants<ChartFilterDurationButton>(DemoTests.Shown<ChartFilterPage>());
+                FormsPlatform.RunOnMainThread(() => ((IButtonController)buttons.Single(x => x.Duration == 4)).SendClicked());
+                var textColors = FormsPlatform.RunOnMainThread(() => buttons.ToDictionary(x => x.Duration, x => Renderer<ChartFilterDurationButtonRenderer>(x).Control.CurrentTextColor));
+                Assert.Equal((int)Android.Graphics.Color.White, textColors[4]);
+                Assert.All(textColors.Where(x => x.Key != 4), x => Assert.Equal((int)Android.Graphics.Color.Rgb(155, 155, 155), x.Value));
+            }
+            finally
             {
-                Assert.Equal(Resource.Drawable.clicked_rectangle, Attach<CustomButtonRenderer>(loginButton, activity).Control.BackgroundResource);
-                var duration = Attach<ChartFilterDurationButtonRenderer>(durationButton, activity);
-                Assert.Equal((int)Android.Graphics.Color.White, duration.Control.CurrentTextColor);
-                durationButton.IsSelected = false;
-                Assert.Equal((int)Android.Graphics.Color.Rgb(155, 155, 155), duration.Control.CurrentTextColor);
-                Assert.Same(list, Attach<CustomListViewRenderer>(list, activity).Element);
-            });
-
-            // The renderer is made when the page shows; the page's bindings then hand the chart its lines.
-            var surface = FormsPlatform.RunOnMainThread(() => (SciChartSurface)Attach<DvSciChartAndroid>(chart, activity).Control);
-            var end = DateTime.Now;
-            FormsPlatform.RunOnMainThread(() =>
-            {
-                chart.LinePoints1 = Trend(end, 10, 20);
-                chart.LinePoints2 = Trend(end, 50, 20);
-                chart.LinePoints3 = Trend(end, 90, 5);
-            });
-            FormsPlatform.Flush();
-
-            Assert.Equal(new[] { 20, 20, 5 }, surface.RenderableSeries.Select(series => ((XyDataSeries<DateTime, double>)series.DataSeries).Count));
-            var xAxis = Assert.IsType<DateAxis>(surface.XAxes.Single());
-            Assert.Equal("HH:mm", xAxis.TextFormatting);
-            Assert.Equal(end.AddMinutes(-19), DateTimeOffset.FromUnixTimeMilliseconds(((Java.Util.Date)xAxis.VisibleRange.Min).Time).LocalDateTime, TimeSpan.FromSeconds(1));
-            Assert.IsType<NumericAxis>(surface.YAxes.Single());
-
-            FormsPlatform.RunOnMainThread(() => chart.LinePoints1.AddRange(Trend(end.AddMinutes(1), 30, 1), NotifyCollectionChangedAction.Reset));
-            var first = (XyDataSeries<DateTime, double>)surface.RenderableSeries[0].DataSeries;
-            Assert.Equal(21, first.Count);
-            Assert.Equal(30, first.YValues[20]);
+                Config.GetInstance().TurnOffDemoMode();
+            }
         }
 
-        private static MvvmHelpers.ObservableRangeCollection<TrendViewModel> Trend(DateTime end, double value, int count)
+        private static T Renderer<T>(VisualElement element) where T : IVisualElementRenderer
         {
-            return new MvvmHelpers.ObservableRangeCollection<TrendViewModel>(Enumerable.Range(0, count)
-                .Select(i => new TrendViewModel { Timestamp = end.AddMinutes(i - count + 1), Value = value + i % 3 }));
-        }
-
-        private static T Attach<T>(VisualElement element, MainActivity activity) where T : IVisualElementRenderer
-        {
-            var renderer = Assert.IsType<T>(Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, activity));
-            renderer.SetElement(element);
-            return renderer;
+            return Assert.IsType<T>(FormsPlatform.GetRenderer(element));
         }
 
         private static string ActionBarTitle(MainActivity activity)
@@ -217,7 +204,7 @@ namespace Velledex.DeltaVMobile.Tests
             return ((TextView)toolbar.FindViewById(Resource.Id.toolbar_title)).Text;
         }
 
-        private static Preferences OpenPreferences()
+        internal static Preferences OpenPreferences()
         {
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage);
             var home = (HomePage)FormsPlatform.CurrentPage;

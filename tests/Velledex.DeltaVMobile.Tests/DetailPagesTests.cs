@@ -71,11 +71,9 @@ namespace Velledex.DeltaVMobile.Tests
             Click(DemoTests.Descendants<Button>(page).Single(x => x.AutomationId == "ImageSettings"));
             var filter = DemoTests.Shown<ChartFilterPage>();
             var start = DateTime.Today.AddDays(-1).AddHours(6);
-            FormsPlatform.RunOnMainThread(() =>
-            {
-                DemoTests.Descendants<DatePicker>(filter).Single().Date = start.Date;
-                DemoTests.Descendants<TimePicker>(filter).Single().Time = start.TimeOfDay;
-            });
+            FormsPlatform.QueueAnswer(start.ToString("yyyy-MM-dd"));
+            FormsPlatform.QueueAnswer(start.ToString("HH:mm"));
+            Click(DemoTests.Descendants<DateTimePicker>(filter).Single());
             Click(DemoTests.Descendants<ChartFilterDurationButton>(filter).Single(x => x.Duration == 4));
             Click(DemoTests.Descendants<Button>(filter).Single(x => x.AutomationId == "BtnApply"));
 

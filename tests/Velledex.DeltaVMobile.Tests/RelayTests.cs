@@ -122,14 +122,16 @@ namespace Velledex.DeltaVMobile.Tests
         }
 
         /// <summary>
-        /// Logs out once the home list has loaded. A launch in the same test finds no request of the
-        /// last login still running, which would log in again with the saved login when the launch
-        /// drops the token (a new process has no such requests).
+        /// Logs out from Preferences, as the user does, once the home list has loaded: the home page's
+        /// polling has stopped, so a launch in the same test finds no request of the last login
+        /// still running, which would log in again with the saved login when the launch drops the
+        /// token (a new process has no such requests).
         /// </summary>
         private static void LogOut()
         {
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is HomePage page && page.ViewModel.FilteredListViewModels.Count > 0 && ((ICommand)page.ViewModel.LoadPageCommand).CanExecute(null));
-            FormsPlatform.RunOnMainThread(() => ((ICommand)Locator.Current.GetService<PreferencesViewModel>().LogoutCommand).Execute(null));
+            var preferences = AndroidHeadTests.OpenPreferences();
+            FormsPlatform.RunOnMainThread(() => ((ICommand)preferences.ViewModel.LogoutCommand).Execute(null));
             AndroidHost.WaitFor(() => FormsPlatform.CurrentPage is Login);
         }
 
