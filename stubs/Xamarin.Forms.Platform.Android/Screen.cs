@@ -6,7 +6,6 @@
 // visible element and deliver what its renderer would on a touch. Call these on the main thread.
 #nullable disable
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -16,10 +15,10 @@ namespace Xamarin.Forms.Platform.Android
     public static class Screen
     {
         /// <summary>
-        /// The lines a user would read on the page, top to bottom; list rows start with "  - ". A chart is drawn
-        /// by drawChart when given (from what its renderer draws), else from the chart view's own points.
+        /// The lines a user would read on the page, top to bottom; list rows start with "  - ". A chart's line
+        /// comes from drawChart, which reads what the chart's renderer draws.
         /// </summary>
-        public static IReadOnlyList<string> Describe(Page page, Func<VisualElement, string> drawChart = null)
+        public static IReadOnlyList<string> Describe(Page page, Func<VisualElement, string> drawChart)
         {
             var lines = new List<string>();
             if (page.ToolbarItems.Count > 0)
@@ -41,7 +40,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             var targets = Targets(page);
             var found = Find(targets, target, t => new[] { AutomationId(t.Element), t.Name, Text(t.Element), ImageFile(t.Element) })
-                ?? targets.FirstOrDefault(t => t.Cell != null && t.Element == t.Cell && Contains(RowText(t.Cell), target));
+                ?? targets.FirstOrDefault(t => t.Cell != null && t.Element == t.Cell && Contains(RowText(t.Cell, chart => ""), target));
             if (found == null)
             {
                 return false;
@@ -148,12 +147,7 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             }
 
-            var chart = Chart(element);
-            if (chart != null && drawChart != null)
-            {
-                chart = drawChart((VisualElement)element);
-            }
-            var text = chart ?? Leaf(element, inRow);
+            var text = IsChart(element) ? drawChart((VisualElement)element) : Leaf(element, inRow);
             if (text != null)
             {
                 if (text.Length > 0)
@@ -257,31 +251,14 @@ namespace Xamarin.Forms.Platform.Android
             return "{" + (isPassword ? new string('•', text.Length) : text) + "}";
         }
 
-        // The app's chart control (public LineSeries and LinePoints1..3): its renderer draws one line per
-        // series, from LinePoints1, 2 and 3 in turn, stopping at the first points collection that is null.
-        private static string Chart(Element element)
+        // The app's chart control (public LineSeries and LinePoints1..3), drawn by its own renderer.
+        private static bool IsChart(Element element)
         {
             var type = element.GetType();
-            var series = type.GetProperty("LineSeries")?.GetValue(element) as ICollection;
-            if (series == null || type.GetProperty("LinePoints1") == null)
-            {
-                return null;
-            }
-            var points = new List<int>();
-            for (var i = 1; i <= 3 && points.Count < series.Count; i++)
-            {
-                if (!(type.GetProperty("LinePoints" + i)?.GetValue(element) is ICollection linePoints))
-                {
-                    break;
-                }
-                points.Add(linePoints.Count);
-            }
-            return points.Count == 0
-                ? "[chart: no lines]"
-                : $"[chart: {points.Count} line{(points.Count == 1 ? "" : "s")}, {string.Join("/", points)} points]";
+            return type.GetProperty("LineSeries") != null && type.GetProperty("LinePoints1") != null;
         }
 
-        private static string RowText(Cell cell, Func<VisualElement, string> drawChart = null)
+        private static string RowText(Cell cell, Func<VisualElement, string> drawChart)
         {
             switch (cell)
             {
@@ -344,7 +321,7 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 return;
             }
-            if (Chart(element) != null)
+            if (IsChart(element))
             {
                 return;
             }
