@@ -101,6 +101,11 @@ namespace Velledex.DeltaVMobile.Tests
 
             var details = Locator.Current.GetService<ParameterDetailsViewModel>();
             details.Id = 3;
+            // Let the load the Id starts finish and stop its polling, as the page does when it
+            // disappears, so no request of this login is left running at the logout.
+            AndroidHost.WaitFor(() => details.DetailsLoaded);
+            details.StopTimer();
+            details.DisposeTask();
             var link = Locator.Current.GetService<ShareViewHelper>().GetShareViewUrl(details);
             Assert.Contains("/-sb-plantrelay.planthc/parameterdetails/3", link);
 
