@@ -200,11 +200,12 @@ namespace Velledex.DeltaVMobile.Tests
             StartDemo();
             var dataService = Locator.Current.GetService<IDataFactory>().GetDataService();
             var yesterday = DateTime.Today.AddDays(-1);
-            foreach (var (start, end, last) in new[]
+            // A span of a day or more keeps every (days + 1)th minute.
+            foreach (var (start, end, last, step) in new[]
             {
-                (yesterday.AddHours(20), yesterday.AddHours(23), yesterday.AddHours(23)),
-                (yesterday, DateTime.Today, DateTime.Today.AddMinutes(-1)),
-                (DateTime.Today, DateTime.Today.AddDays(1), DateTime.Now),
+                (yesterday.AddHours(20), yesterday.AddHours(23), yesterday.AddHours(23), 1),
+                (yesterday, DateTime.Today, DateTime.Today, 2),
+                (DateTime.Today, DateTime.Today.AddDays(1), DateTime.Now, 1),
             })
             {
                 var history = (JArray)dataService.GetAnnunciatedAlarmDetailsCustomTimespan(1, start, end).Result.Entities[0].Properties["historyData"];
@@ -212,6 +213,7 @@ namespace Velledex.DeltaVMobile.Tests
 
                 Assert.Equal(start.ToUniversalTime(), times.First());
                 Assert.InRange(times.Last(), last.ToUniversalTime().AddMinutes(-3), last.ToUniversalTime());
+                Assert.All(times.Zip(times.Skip(1)), x => Assert.Equal(step, (x.Second - x.First).TotalMinutes));
             }
         }
 

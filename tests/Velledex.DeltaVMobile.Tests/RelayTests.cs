@@ -50,6 +50,7 @@ namespace Velledex.DeltaVMobile.Tests
             AndroidHost.WaitFor(() => FormsPlatform.Alerts.Any());
             Assert.Equal(LoginFailure.UnknownError.GetUserErrorMessage(), FormsPlatform.Alerts.Single().Message);
             Assert.Equal(2, server.State.RelayAccessTokens.Count);
+            Assert.False(Locator.Current.GetService<IAuthService>().IsUserLoggedIn());
 
             server.State.Clock = () => DateTime.UtcNow;
             LogIn("operator", "operator1");

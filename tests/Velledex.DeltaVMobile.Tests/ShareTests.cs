@@ -91,7 +91,7 @@ namespace Velledex.DeltaVMobile.Tests
             var helper = new ShareViewHelper();
             try
             {
-                foreach (var server in new[] { "plant", "plant:8443", "sb://plantrelay.planthc" })
+                foreach (var server in new[] { "plant", "plant:8443", "sb://plant-relay.planthc" })
                 {
                     config.SetApiBaseUrl(server);
                     var link = helper.GetConstructedUrl(helper.GetAppModeIndicator(config), "parameterdetails", 3);

@@ -2,6 +2,7 @@ using Velledex.DeltaVMobile.Models;
 using static Velledex.DeltaVMobile.Models.AzureRelayModel;
 using Splat;
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -177,7 +178,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
         private string GetArgs(HistoryTimeFrame dataTimeFrame, DateTime? lastPollTime)
         {
             var args = lastPollTime.HasValue && lastPollTime.Value != DateTime.MinValue
-                ? $"?timeStamp={lastPollTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")}"
+                ? $"?timeStamp={lastPollTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}"
                 : string.Empty;
 
             // The separator is added unconditionally, so a null time frame leaves a trailing "?"
@@ -204,7 +205,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
             {
                 // %2B00:00 is the URL-encoded "+00:00" offset, which matches the times being
                 // converted to UTC first.
-                return $"?start={minTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")}%2B00:00&end={maxTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")}%2B00:00";
+                return $"?start={minTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}%2B00:00&end={maxTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}%2B00:00";
             }
 
             return string.Empty;
@@ -220,7 +221,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
             if (isValidMin && endTime.HasValue && endTime > startTime)
             {
-                return $"?startTime={startTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")}%2B00:00&endTime={endTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")}%2B00:00&includeHistoryData={includeHistoryData}";
+                return $"?startTime={startTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}%2B00:00&endTime={endTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}%2B00:00&includeHistoryData={includeHistoryData}";
             }
             return string.Empty;
         }

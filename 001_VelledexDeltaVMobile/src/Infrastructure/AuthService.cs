@@ -184,8 +184,8 @@ namespace Velledex.DeltaVMobile.Infrastructure
         }
 
         /// <summary>
-        /// Gets a client-credentials token, stores it as AuthToken, and uses it to ask the server
-        /// for relay connection data; it returns null on any failure.
+        /// Gets a client-credentials token, stores it as AuthToken while it asks the server for
+        /// relay connection data, then clears it; it returns null on any failure.
         /// </summary>
         private async Task<HybridConnection> RequestRelayInfo(AuthRequestModel authRequestModel)
         {
@@ -210,6 +210,9 @@ namespace Velledex.DeltaVMobile.Infrastructure
             _config.RelayCredentials.PhoneIdentifierType = authRequestModel.PhoneIdentifierType;
 
             var azureData = await apiDataService.GetAzureRelayData(_config.RelayCredentials);
+            // The client token was only for the relay key request; the user's own login sets
+            // AuthToken again, so a failed login leaves no one logged in.
+            _config.AuthToken = null;
 
             if (azureData == null || azureData.HybridConnection == null)
             {

@@ -1109,13 +1109,13 @@ namespace Velledex.DeltaVMobile.Infrastructure
                 dateSpan = maxDate.Subtract(minDate);
             }
 
-            var numOfDays = Convert.ToInt32(Math.Floor(Convert.ToDouble(dateSpan.Hours/24)));
+            var numOfDays = Convert.ToInt32(Math.Floor(dateSpan.TotalHours/24));
 
             var yearsHaveChanged = maxDate.Year > minDate.Year;
-            // Counts calendar days between the range ends, using 365 days per year step when the
+            // Counts calendar days between the range ends, from the dates themselves when the
             // year changes. Example: 22:00 yesterday to 01:00 today gives 1.
             var isOnNextDay = yearsHaveChanged
-                                ? (((maxDate.Year - minDate.Year) * 365 + maxDate.DayOfYear) - minDate.DayOfYear)
+                                ? (maxDate.Date - minDate.Date).Days
                                 : (maxDate.DayOfYear - minDate.DayOfYear);
 
             // Calendar days between now and the range end. Points are moved back by this amount when
@@ -1161,10 +1161,11 @@ namespace Velledex.DeltaVMobile.Infrastructure
                     DateTime dataPointDate = DateTime.Parse(t.Timestamp);
                     if (dataPointDate.Hour == 23) 
                     {
-                        if (dataPointDate.Minute == 59)
+                        if (dataPointDate.Minute >= 59 - numOfDays)
                         {
-                            // Passing 23:59 means the following points fall on the next calendar
-                            // day, so one day less is subtracted from then on.
+                            // Passing 23:59, or the last point kept before it when every
+                            // (numOfDays + 1)th minute is kept, means the following points fall on
+                            // the next calendar day, so one day less is subtracted from then on.
                             isOnNextDay--;
                         }
                     }

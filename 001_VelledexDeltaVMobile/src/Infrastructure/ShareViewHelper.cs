@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Velledex.DeltaVMobile.Custom;
 using Velledex.DeltaVMobile.Models;
 using Velledex.DeltaVMobile.ViewModels;
@@ -69,7 +70,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
         public string GetRebuiltShareViewUrl(string url)
         {
-            return url.Substring(1).Replace("-", "://");
+            return new Regex("-").Replace(url.Substring(1), "://", 1);
         }
 
         private bool StoredLoginMatchesUrl(string url)

@@ -49,7 +49,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 
             // Stored lowercased, so the field, the history lookup and the base URL all see the
             // same lowercase text.
-            set => this.RaiseAndSetIfChanged(ref _server, value.ToLower());
+            set => this.RaiseAndSetIfChanged(ref _server, value?.ToLower());
         }
 
         public List<string> ServerList

@@ -65,7 +65,7 @@ namespace Velledex.DeltaVMobile.Infrastructure.Startup
             {
                 // Every type marked with the attribute must have a parameterless constructor, or
                 // startup throws.
-                if (type.GetTypeInfo().DeclaredConstructors.SingleOrDefault(ctor => ctor.GetParameters().Length == 0) == null)
+                if (type.GetTypeInfo().DeclaredConstructors.SingleOrDefault(ctor => !ctor.IsStatic && ctor.GetParameters().Length == 0) == null)
                 {
                     throw new NotSupportedException(
                         "Scanned registration currently only supports classes with default constructors.");

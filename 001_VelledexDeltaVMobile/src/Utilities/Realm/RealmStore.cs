@@ -77,7 +77,8 @@ namespace Velledex.DeltaVMobile.Utilities.Realm
         }
         
         /// <summary>
-        /// Create operation.
+        /// Create operation. As with BeginQuery, the instance is not disposed, so the returned
+        /// object stays valid.
         /// </summary>
         /// <typeparam name="T">The specific type.</typeparam>
         /// <param name="action">The action to perform.</param>
@@ -85,7 +86,7 @@ namespace Velledex.DeltaVMobile.Utilities.Realm
         public T Create<T>(Action<T> action) where T : RealmObject, new()
         {
             T createdObject;
-            using (Realms.Realm store = GetRealmInstance())
+            Realms.Realm store = GetRealmInstance();
             {
                 createdObject = null;
                 store.Write(() =>
@@ -104,7 +105,8 @@ namespace Velledex.DeltaVMobile.Utilities.Realm
         }
 
         /// <summary>
-        /// Create operation.
+        /// Create operation. As with BeginQuery, the instance is not disposed, so the returned
+        /// object stays valid.
         /// </summary>
         /// <typeparam name="T">The specific type.</typeparam>
         /// <param name="obj">The object we're adding</param>
@@ -116,7 +118,7 @@ namespace Velledex.DeltaVMobile.Utilities.Realm
             {
                 return default;
             }
-            using (Realms.Realm store = GetRealmInstance())
+            Realms.Realm store = GetRealmInstance();
             {
                 createdObject = null;
 
