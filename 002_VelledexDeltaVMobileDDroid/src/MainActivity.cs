@@ -130,7 +130,7 @@ namespace Velledex.DeltaVMobile.D.Droid
 
 				var url = this.Intent?.Data;
 
-				if (url != null && url.ToString().Contains("shared-views.example"))
+				if (url != null && url.Host == "shared-views.example")
 				{
 					result = url.ToString();
 				}

@@ -122,7 +122,7 @@ namespace Android.Util
 
 namespace Android.Net
 {
-    /// <summary>A URI as Android keeps it: the text it was made from, with its decoded path.</summary>
+    /// <summary>A URI as Android keeps it: the text it was made from, with its host and decoded path.</summary>
     public class Uri : Java.Lang.Object, Android.OS.IParcelable
     {
         private readonly string _text;
@@ -139,6 +139,14 @@ namespace Android.Net
                 return System.Uri.TryCreate(_text, UriKind.Absolute, out var uri)
                     ? System.Uri.UnescapeDataString(uri.AbsolutePath)
                     : null;
+            }
+        }
+
+        public string Host
+        {
+            get
+            {
+                return System.Uri.TryCreate(_text, UriKind.Absolute, out var uri) ? uri.Host : null;
             }
         }
 

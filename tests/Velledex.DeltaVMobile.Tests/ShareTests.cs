@@ -84,6 +84,15 @@ namespace Velledex.DeltaVMobile.Tests
         }
 
         [Fact]
+        public void ALinkToAnotherHostIsNoSharedViewThoughItsPathNamesTheSharedViewsHost()
+        {
+            AndroidHost.Launch(ViewIntent("http://plant.example/shared-views.example/demo/parameterdetails/3"));
+
+            Assert.IsType<Login>(FormsPlatform.CurrentPage);
+            Assert.False(Config.GetInstance().IsInDemoMode);
+        }
+
+        [Fact]
         public void ALinkNamesItsServerAsTheLoginStoresIt()
         {
             AndroidHost.Launch();
