@@ -13,6 +13,7 @@ using Velledex.DeltaVMobile.Infrastructure;
 using Velledex.DeltaVMobile.Utilities.Realm;
 using Velledex.DeltaVMobile.ViewModels;
 using Velledex.DeltaVMobile.Views;
+using MvvmHelpers;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Axes;
@@ -191,6 +192,21 @@ namespace Velledex.DeltaVMobile.Tests
             {
                 Config.GetInstance().TurnOffDemoMode();
             }
+        }
+
+        [Fact]
+        public void AChartGivenNewLinePointsShowsThemInPlaceOfTheOldOnes()
+        {
+            var activity = AndroidHost.Launch();
+            ObservableRangeCollection<TrendViewModel> Trend(int count) => new ObservableRangeCollection<TrendViewModel>(
+                Enumerable.Range(0, count).Select(i => new TrendViewModel { Timestamp = DateTime.Now.AddMinutes(i - count), Value = i }));
+            var chart = new DvSciChart { LineSeries = new ObservableCollection<DvSciChartLineSeries> { new DvSciChartLineSeries() }, LinePoints1 = Trend(20) };
+            var renderer = new DvSciChartAndroid(activity);
+            FormsPlatform.RunOnMainThread(() => renderer.SetElement(chart));
+
+            FormsPlatform.RunOnMainThread(() => chart.LinePoints1 = Trend(5));
+
+            Assert.Equal(5, FormsPlatform.RunOnMainThread(() => ((SciChartSurface)renderer.Control).RenderableSeries[0].DataSeries.Count));
         }
 
         private static T Renderer<T>(VisualElement element) where T : IVisualElementRenderer

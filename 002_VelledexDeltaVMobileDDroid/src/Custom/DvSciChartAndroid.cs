@@ -279,7 +279,11 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                 CreateXAxis(dvSciChart, minDate, maxDate);
             }
 
-            // Add the data to the chart
+            // Add the data to the chart, in place of the points of any collection the line had before
+            using (_chart.SuspendUpdates())
+            {
+                lineData.Clear();
+            }
             foreach (var d in data.ToList())
             {
                 lineData.Append(d.Timestamp, d.Value);
