@@ -110,11 +110,11 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                     if (dvSciChart.EnablePanZoom)
                     {
                         _PanModifier = new DvSciChartCustomPanModifier();
-                        // A long press on the pan modifier turns on the rollover tooltip. When the
-                        // tooltip goes off, TooltipOff above turns panning back on.
+                        // A long press on the pan modifier turns on the rollover tooltip, if rollover
+                        // is enabled. When the tooltip goes off, TooltipOff above turns panning back on.
                         _PanModifier.LongPressed += (lpS, lpE) =>
                         {
-                            _RolloverModifier.TurnOnTooltip();
+                            _RolloverModifier?.TurnOnTooltip();
                         };
                         _PanModifier.SetReceiveHandledEvents(true);
 
@@ -123,7 +123,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                             // While a pinch zoom is active, the pan event does not push dates.
                             // This leaves ZoomPerformed as the only one that reports the new
                             // window.
-                            if (!_PinchModifier.IsZooming)
+                            if (_PinchModifier == null || !_PinchModifier.IsZooming)
                             {
                                 ChangedXAxisDates();
                             }
@@ -422,9 +422,9 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
             if ((e.PropertyName.Equals("Renderer")) && sender is DvSciChart)
             {
                 DvSciChart dvSciChart = (DvSciChart)sender;
-                // Only a sender whose hash code differs from the stored one causes line 0 to be
-                // cleared and reloaded from LinePoints1.
-                if (_dvSciChartid != sender.GetHashCode())
+                // Only a sender whose hash code differs from the stored one, on a chart that has a
+                // line, causes line 0 to be cleared and reloaded from LinePoints1.
+                if (_dvSciChartid != sender.GetHashCode() && _chart.RenderableSeries.Count >= 1)
                 {
                     _dvSciChartid = sender.GetHashCode();
 
