@@ -169,8 +169,8 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
             _chartView.GetLocationOnScreen(location);
 
             Rect B = new Rect(location[0], location[1],
-                _chartView.Right + location[0],
-                _chartView.Bottom + location[1]);
+                _chartView.Width + location[0],
+                _chartView.Height + location[1]);
 
             Paint mClearPaint = new Paint
             {
