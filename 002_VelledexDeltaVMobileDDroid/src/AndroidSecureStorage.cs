@@ -34,12 +34,12 @@ namespace Velledex.DeltaVMobile.D.Droid
 
             try
             {
-                SecureStorage.SetAsync(GetKey(), value);
+                SecureStorage.SetAsync(GetKey(), value).Wait();
             }
             catch (Exception)
             {
-                // Any exception while starting the write returns an empty string. Callers treat
-                // that as a failed add.
+                // Any exception from the write returns an empty string. Callers treat that as a
+                // failed add.
                 return "";
             }
 
@@ -96,10 +96,11 @@ namespace Velledex.DeltaVMobile.D.Droid
                 string value = JsonConvert.SerializeObject(logins);
                 // All migrated logins are stored as one JSON dictionary string under the login
                 // information key.
-                SecureStorage.SetAsync("VelledexDeltaVLoginInformation", value);
+                SecureStorage.SetAsync("VelledexDeltaVLoginInformation", value).Wait();
 
-                // The old store is deleted only after the write has been started. An exception at
-                // any earlier step skips the delete, so the next run tries the migration again.
+                // The old store is deleted only after the write has finished. An exception at any
+                // earlier step, the write included, skips the delete, so the next run tries the
+                // migration again.
                 serverRealmStore.DeleteStore();
             }
             catch (Exception)
