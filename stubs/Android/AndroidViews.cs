@@ -313,6 +313,11 @@ namespace Android.Views
         {
             return new MotionEvent(downTime, eventTime, action, x, y, metaState);
         }
+
+        /// <summary>Hands the event back to Android's pool; the stand-in keeps no pool.</summary>
+        public void Recycle()
+        {
+        }
     }
 
     public interface IMenuItem
@@ -366,6 +371,9 @@ namespace Android.Widget
         /// <summary>The number of lines set with SetLines, or 0.</summary>
         public int Lines { get; private set; }
 
+        /// <summary>The most lines set with SetMaxLines, or 0.</summary>
+        public int MaxLines { get; private set; }
+
         public TextUtils.TruncateAt? Ellipsize { get; set; }
 
         /// <summary>The text colour as ARGB.</summary>
@@ -379,6 +387,11 @@ namespace Android.Widget
         public void SetLines(int lines)
         {
             Lines = lines;
+        }
+
+        public void SetMaxLines(int maxLines)
+        {
+            MaxLines = maxLines;
         }
 
         public void SetTextColor(Color color)

@@ -63,12 +63,14 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                 // every move.
                 if (_direction != Direction.Down)
                 {
-                    DispatchTouchEvent(
-                        MotionEvent.Obtain(ev.DownTime, ev.EventTime, MotionEventActions.Cancel, ev.GetX(),
-                            ev.GetY(), ev.MetaState));
-                    DispatchTouchEvent(
-                        MotionEvent.Obtain(ev.DownTime, ev.EventTime, MotionEventActions.Down, ev.GetX(), ev.GetY(),
-                            ev.MetaState));
+                    var cancel = MotionEvent.Obtain(ev.DownTime, ev.EventTime, MotionEventActions.Cancel, ev.GetX(),
+                            ev.GetY(), ev.MetaState);
+                    DispatchTouchEvent(cancel);
+                    cancel.Recycle();
+                    var down = MotionEvent.Obtain(ev.DownTime, ev.EventTime, MotionEventActions.Down, ev.GetX(), ev.GetY(),
+                            ev.MetaState);
+                    DispatchTouchEvent(down);
+                    down.Recycle();
                 }
 
                 _direction = Direction.Down;

@@ -32,7 +32,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                 if (labelView.IsMultiLineTruncated)
                 {
                     Control.SetSingleLine(false);
-                    Control.SetLines(3);
+                    Control.SetMaxLines(3);
                     Control.Ellipsize = TextUtils.TruncateAt.End;
                 }
                 else
