@@ -170,6 +170,7 @@ namespace Android.Graphics
     {
         public enum Mode
         {
+            SrcIn = 5,
             SrcAtop = 9
         }
     }

@@ -293,7 +293,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
             try
             {
                 var result = base.OnTouchMove(args);
-                if (!ShowTooltip)
+                if (!ShowTooltip && RolloverActive)
                     ShowTooltip = true;
                 return result;
             }

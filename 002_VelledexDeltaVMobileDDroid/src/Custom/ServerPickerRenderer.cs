@@ -32,7 +32,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
             }
             else
             { 
-                Control.Background.SetColorFilter(new Color(0, 0, 0, 0), PorterDuff.Mode.SrcAtop);
+                Control.Background.SetColorFilter(new Color(0, 0, 0, 0), PorterDuff.Mode.SrcIn);
             }
         }
     }
