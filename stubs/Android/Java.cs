@@ -130,20 +130,6 @@ namespace Java.Lang
         {
             _process = process;
         }
-
-        /// <summary>Kills the program if it still runs and releases it.</summary>
-        public void Destroy()
-        {
-            try
-            {
-                _process.Kill();
-            }
-            catch (InvalidOperationException)
-            {
-                // It has already ended.
-            }
-            _process.Dispose();
-        }
     }
 }
 

@@ -62,8 +62,8 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
             try
             {
                 // Exec throws when no su binary can be found, so returning normally is taken as
-                // root access. The su process is not needed past that and is destroyed.
-                Runtime.GetRuntime().Exec("su").Destroy();
+                // root access.
+                Runtime.GetRuntime().Exec("su");
                 return true;
             }
             catch
