@@ -7,6 +7,7 @@ using MvvmHelpers;
 using Newtonsoft.Json;
 using Splat;
 using Velledex.DeltaVMobile.Infrastructure;
+using Velledex.DeltaVMobile.Infrastructure.Caching;
 using Velledex.DeltaVMobile.Utilities;
 using Velledex.DeltaVMobile.ViewModels;
 using Xunit;
@@ -134,6 +135,17 @@ namespace Velledex.DeltaVMobile.Tests
             {
                 config.Version = version;
             }
+        }
+
+        [Fact]
+        public void PassThruCacheAnswersFromTheCacheWhileAnEntryIsStored()
+        {
+            var cache = new InMemoryCacheService();
+            var calls = 0;
+
+            Assert.Equal(1, cache.PassThruCache("7", () => ++calls));
+            Assert.Equal(1, cache.PassThruCache("7", () => ++calls));
+            Assert.Equal(1, calls);
         }
 
         private static ObservableRangeCollection<TrendViewModel> Line(params double[] values)

@@ -757,7 +757,9 @@ namespace Velledex.DeltaVMobile.ViewModels
                 CustomChartFilterVm.SetCustomPeriod(vm.StartDateTime, vm.EndDateTime);
                 // This relies on SetCustomPeriod having filled both custom dates, because .Value
                 // is read on both. The period is cached under the alarm id for
-                // LoadPageCommandHook.
+                // LoadPageCommandHook; a period cached earlier is removed first, so this one
+                // replaces it.
+                _cacheService.RemoveFromCacheDirectly<CachedDateTimePeriod>(Id.ToString());
                 _cacheService.PassThruCache(Id.ToString(),()=> new CachedDateTimePeriod(CustomChartFilterVm.CustomStartDateTime.Value, CustomChartFilterVm.CustomEndDateTime.Value), 5);
                 // Resetting the flag makes the next custom-period request fetch history again.
                 _customTimespanHistoryProcessed = false;

@@ -176,7 +176,9 @@ namespace Velledex.DeltaVMobile.ViewModels
                 CustomChartFilterVm.SetCustomPeriod(vm.StartDateTime, vm.EndDateTime);
 
                 // The custom period is cached under this parameter's Id, so reopening the same
-                // parameter restores it in LoadPageCommandHook. Reset removes the same key.
+                // parameter restores it in LoadPageCommandHook. Reset removes the same key, and
+                // so does a new period, so that it replaces the cached one.
+                _cacheService.RemoveFromCacheDirectly<CachedDateTimePeriod>(this.Id.ToString());
                 _cacheService.PassThruCache(this.Id.ToString(), () => new CachedDateTimePeriod(CustomChartFilterVm.CustomStartDateTime.Value
                 , CustomChartFilterVm.CustomEndDateTime.Value), 5);
 

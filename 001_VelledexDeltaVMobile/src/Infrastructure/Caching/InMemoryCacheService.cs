@@ -18,7 +18,8 @@ namespace Velledex.DeltaVMobile.Infrastructure.Caching
         private MemoryCache _cache;
         
         /// <summary>
-        /// Calls the operation and stores its result in the cache for the given period.
+        /// Returns the cached item when one is stored under the key; otherwise calls the operation
+        /// and stores its result in the cache for the given period.
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="cacheKey"></param>
@@ -27,7 +28,10 @@ namespace Velledex.DeltaVMobile.Infrastructure.Caching
         /// <returns></returns>
         public T PassThruCache<T>(string cacheKey, Func<T> operation, int periodInMinutes = DEFAULT_CACHE_PERIOD_IN_MINUTES)
         {
-            // The operation runs on every call; the cache is written but never read here.
+            // The operation runs only when nothing is stored under the key yet.
+            if (_cache.TryGetValue(cacheKey, out T cached))
+                return cached;
+
             var result = operation();
 
             // Null results are not cached.
