@@ -10,6 +10,7 @@ using Velledex.DeltaVMobile.Infrastructure;
 using Velledex.DeltaVMobile.Infrastructure.Caching;
 using Velledex.DeltaVMobile.Utilities;
 using Velledex.DeltaVMobile.ViewModels;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Velledex.DeltaVMobile.Tests
@@ -146,6 +147,31 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.Equal(1, cache.PassThruCache("7", () => ++calls));
             Assert.Equal(1, cache.PassThruCache("7", () => ++calls));
             Assert.Equal(1, calls);
+        }
+
+        [Fact]
+        public void AFailedPageLoadEndsSoThatTheNextRefreshLoadsAgain()
+        {
+            FormsPlatform.Install();
+            var page = FormsPlatform.RunOnMainThread(() => new FailingFirstLoad());
+
+            FormsPlatform.RunOnMainThread(() => page.RefreshCommandHandler());
+            AndroidHost.WaitFor(() => page.Loads == 1 && !page.IsRefreshing);
+            FormsPlatform.RunOnMainThread(() => page.RefreshCommandHandler());
+            AndroidHost.WaitFor(() => page.Loads == 2 && !page.IsRefreshing, seconds: 3);
+        }
+
+        /// <summary>
+        /// A page whose first load fails, as on a lost connection.
+        /// </summary>
+        private class FailingFirstLoad : BaseAppViewModel
+        {
+            public int Loads { get; private set; }
+
+            public override Task LoadPageCommandHook()
+            {
+                return ++Loads == 1 ? Task.FromException(new HttpRequestException()) : Task.CompletedTask;
+            }
         }
 
         private static ObservableRangeCollection<TrendViewModel> Line(params double[] values)

@@ -1,4 +1,5 @@
 using Velledex.DeltaVMobile.Custom;
+using Velledex.DeltaVMobile.Extensions;
 using Velledex.DeltaVMobile.Infrastructure;
 using MvvmHelpers;
 using ReactiveUI;
@@ -43,6 +44,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 
 		protected void ReactiveCommandExceptionHandler(Exception exception, string reactiveCommandName)
 		{
+			exception.Report<BaseAppViewModel>(reactiveCommandName, "catching exception in " + reactiveCommandName);
 		}
 
 		public void SetupManualRefresh()
@@ -70,15 +72,21 @@ namespace Velledex.DeltaVMobile.ViewModels
 		}
 
 		/// <summary>
-		/// The flags are reset only when the hook completes; if it throws, RunLoad stays true and a
-		/// later refresh does not re-trigger it.
+		/// The flags are reset when the hook ends, also when it throws, so a later refresh sets
+		/// RunLoad to true again and re-triggers it.
 		/// </summary>
 		public async Task LoadPageCommandHandler()
 		{
-			await LoadPageCommandHook();
-			RunLoad = false;
-			ShowLoading = false;
-			IsRefreshing = false;
+			try
+			{
+				await LoadPageCommandHook();
+			}
+			finally
+			{
+				RunLoad = false;
+				ShowLoading = false;
+				IsRefreshing = false;
+			}
 		}
 
 
