@@ -161,6 +161,16 @@ namespace Velledex.DeltaVMobile.Tests
             AndroidHost.WaitFor(() => page.Loads == 2 && !page.IsRefreshing, seconds: 3);
         }
 
+        [Fact]
+        public void TimedActionsRunAgainAfterOneThrows()
+        {
+            FormsPlatform.Install();
+            var timed = FormsPlatform.RunOnMainThread(() => new FailingFirstTimedAction());
+
+            AndroidHost.WaitFor(() => timed.Runs >= 2, seconds: 3);
+            FormsPlatform.RunOnMainThread(() => timed.StopTimer());
+        }
+
         /// <summary>
         /// A page whose first load fails, as on a lost connection.
         /// </summary>
@@ -172,6 +182,24 @@ namespace Velledex.DeltaVMobile.Tests
             {
                 return ++Loads == 1 ? Task.FromException(new HttpRequestException()) : Task.CompletedTask;
             }
+        }
+
+        /// <summary>
+        /// A timed action every 200 ms whose first run fails.
+        /// </summary>
+        private class FailingFirstTimedAction : BaseTimedViewModel
+        {
+            public FailingFirstTimedAction()
+            {
+                TimedActions.Add(new TimeSpanAction(false, TimeSpan.FromMilliseconds(200),
+                    () => ++Runs == 1 ? Task.FromException(new HttpRequestException()) : Task.CompletedTask));
+                StartTimer();
+                KickStartTimer();
+            }
+
+            public int Runs { get; private set; }
+
+            public override Task LoadPageCommandHook() => Task.CompletedTask;
         }
 
         private static ObservableRangeCollection<TrendViewModel> Line(params double[] values)

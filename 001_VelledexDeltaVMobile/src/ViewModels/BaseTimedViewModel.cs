@@ -48,13 +48,19 @@ namespace Velledex.DeltaVMobile.ViewModels
 		async Task ExecuteOverdueTasksAsync(CancellationToken cancellationToken)
 		{
 			// Interval is set to zero for the whole run so overlapping timer ticks cannot execute
-			// the command.
+			// the command; it is set again even when an action throws.
 			StopTimer();
-			var dueActions = TimedActions.Where(x => x.WaitingToBeActivated()).ToList();
-			// Actions not marked for the main thread finish before main-thread ones start.
-			await Task.WhenAll(dueActions.Where(x => x.RunOnMainThread == false).Select(a => a.Activate()));
-			await Task.WhenAll(dueActions.Where(x => x.RunOnMainThread == true).Select(a => a.Activate()));
-			KickStartTimer();
+			try
+			{
+				var dueActions = TimedActions.Where(x => x.WaitingToBeActivated()).ToList();
+				// Actions not marked for the main thread finish before main-thread ones start.
+				await Task.WhenAll(dueActions.Where(x => x.RunOnMainThread == false).Select(a => a.Activate()));
+				await Task.WhenAll(dueActions.Where(x => x.RunOnMainThread == true).Select(a => a.Activate()));
+			}
+			finally
+			{
+				KickStartTimer();
+			}
 		}
 
 		public ReactiveCommand<Unit, Unit> IntervalCommand { get; set; }
