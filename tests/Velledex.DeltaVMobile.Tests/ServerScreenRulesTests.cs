@@ -6,10 +6,12 @@ using System.Threading.Tasks;
 using MvvmHelpers;
 using Newtonsoft.Json;
 using Splat;
+using Newtonsoft.Json.Linq;
 using Velledex.DeltaVMobile.Infrastructure;
 using Velledex.DeltaVMobile.Infrastructure.Caching;
 using Velledex.DeltaVMobile.Utilities;
 using Velledex.DeltaVMobile.ViewModels;
+using Velledex.DeltaVMobile.ViewModels.Common;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -136,6 +138,17 @@ namespace Velledex.DeltaVMobile.Tests
             {
                 config.Version = version;
             }
+        }
+
+        [Fact]
+        public void ChartHistoryReadsDecimalCommasInEveryValue()
+        {
+            var chart = new ChartViewModel(1);
+            chart.SetChartData(0, JArray.Parse(@"[
+                { ""timestamp"": ""2024-01-02T03:04:00Z"", ""value"": ""12"", ""quality"": ""Good"" },
+                { ""timestamp"": ""2024-01-02T03:05:00Z"", ""value"": ""12,5"", ""quality"": ""Good"" } ]"));
+
+            Assert.Equal(new[] { 12, 12.5 }, chart.ChartHistories[0].Select(x => x.Value));
         }
 
         [Fact]

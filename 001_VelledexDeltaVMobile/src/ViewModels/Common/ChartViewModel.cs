@@ -232,7 +232,7 @@ namespace Velledex.DeltaVMobile.ViewModels.Common
 				{
 					var str = jToken["value"].ToString();
 					if (!str.Contains(","))
-						break;
+						continue;
 					else
 					{
 						jToken["value"] = str.Replace(',', '.');
