@@ -131,6 +131,40 @@ namespace Velledex.DeltaVMobile.Tests
         }
 
         [Fact]
+        public void AlarmDetailsFollowTheAlarmsDescriptionStateAndSuppression()
+        {
+            using var server = ServerHost.Start();
+            var plant = server.State.Plant;
+            plant.FindAlarm(1).ModuleDescription = null;
+            plant.FindAlarm(101).IsShelved = false;
+            var list = OpenAlarmList(server);
+            Tap(list, "AlarmLv", list.ViewModel.FilteredAlarms.Single(x => x.Id == 1));
+            var page = Open<AnnAlarmDetailsPage>();
+            var vm = page.ViewModel;
+            AndroidHost.WaitFor(() => !vm.ShowLoading);
+            // Without a module description the title is the alarm's own description.
+            Assert.Equal(("Fuel flow high high", "Circle05_active"), (page.Title, vm.IconPath));
+
+            lock (server.State.Lock)
+            {
+                plant.FindAlarm(1).State = "INACTUNACK";
+            }
+            FormsPlatform.RunOnMainThread(() => vm.RefreshCommand.Execute(null));
+            AndroidHost.WaitFor(() => !vm.RunLoad);
+            Assert.Equal("Circle05_inactive", vm.IconPath);
+
+            // Suppressed, but neither shelved nor out of service: the server's overlay, no clock.
+            Back<AlarmListPage>();
+            AndroidHost.WaitFor(() => !list.ViewModel.RunLoad);
+            Click(list, "BtnSuppressed");
+            AndroidHost.WaitFor(() => list.ViewModel.FilteredAlarms.Count == 1);
+            Tap(list, "AlarmLv", list.ViewModel.FilteredAlarms[0]);
+            var suppressed = Open<SupAlarmDetailsPage>().ViewModel;
+            AndroidHost.WaitFor(() => !suppressed.ShowLoading);
+            Assert.Equal((101, ""), (suppressed.Id, suppressed.Overlay));
+        }
+
+        [Fact]
         public void ClaimingAndUnclaimingAnAlarmAndANotificationChangesTheServerAndShowsWhoClaimed()
         {
             using var server = ServerHost.Start();

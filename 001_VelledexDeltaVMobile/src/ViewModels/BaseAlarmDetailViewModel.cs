@@ -323,13 +323,9 @@ namespace Velledex.DeltaVMobile.ViewModels
             // Two lines are needed: HistoryLineIndex and LimitLineIndex.
             ChartVm = new ChartViewModel(2);
             _tagAndAlarmDisplay =
-                this.WhenAnyValue(x => x.ModuleTagName)
+                this.WhenAnyValue(x => x.ModuleTagName, x => x.PrimaryAlarm)
                     .Select(x => ModuleTagName + " - " + PrimaryAlarm).ToProperty(this,
                         x => x.TagAndAlarmDisplay);
-
-            _tagAndAlarmDisplay = this.WhenAnyValue(x => x.PrimaryAlarm)
-                .Select(x => ModuleTagName + " - " + PrimaryAlarm).ToProperty(this,
-                    x => x.TagAndAlarmDisplay);
 
             // The tag and role are joined with " / " only when both are present. For example,
             // "FIC-101" and "Operator" give "FIC-101 / Operator", and a blank tag gives just
@@ -354,21 +350,13 @@ namespace Velledex.DeltaVMobile.ViewModels
                     return tagAndRoleDisplay;
                 };
             _tagAndRoleDisplay =
-                this.WhenAnyValue(x => x.ModuleTagName)
-                    .Select(tagAndRoleDisplayFunction).ToProperty(this, x => x.TagAndRoleDisplay);
-
-            _tagAndRoleDisplay = this.WhenAnyValue(x => x.PrimaryRole)
-                .Select(tagAndRoleDisplayFunction).ToProperty(this, x => x.TagAndRoleDisplay);
+                this.WhenAnyValue(x => x.ModuleTagName, x => x.PrimaryRole)
+                    .Select(x => tagAndRoleDisplayFunction(x.Item1)).ToProperty(this, x => x.TagAndRoleDisplay);
 
            
             // If the resolver has no icon for the state, the path is empty. Otherwise it is the
             // icon name, an underscore, and the resolved suffix.
-            _iconPath = this.WhenAnyValue(x => x.State)
-                .Select(x => string.IsNullOrEmpty(_alarmIconResolver.GetIcon(State)) ? "" :
-                        Icon + "_" + _alarmIconResolver.GetIcon(State))
-                .ToProperty(this,
-                    x => x.IconPath);
-            _iconPath = this.WhenAnyValue(x => x.Icon)
+            _iconPath = this.WhenAnyValue(x => x.State, x => x.Icon)
                 .Select(x => string.IsNullOrEmpty(_alarmIconResolver.GetIcon(State)) ? "" :
                         Icon + "_" + _alarmIconResolver.GetIcon(State))
                 .ToProperty(this,
@@ -380,13 +368,7 @@ namespace Velledex.DeltaVMobile.ViewModels
                                                            !string.IsNullOrWhiteSpace(PrimaryUnit);
 
             _showUnitTagRole =
-            this.WhenAnyValue(x => x.ModuleTagName).Select(showUnitTagRoleCheck)
-                .ToProperty(this, x => x.ShowUnitTagRole, false, false);
-
-            _showUnitTagRole = this.WhenAnyValue(x => x.PrimaryRole).Select(showUnitTagRoleCheck)
-                .ToProperty(this, x => x.ShowUnitTagRole, false, false);
-
-            _showUnitTagRole = this.WhenAnyValue(x => x.PrimaryUnit).Select(showUnitTagRoleCheck)
+            this.WhenAnyValue(x => x.ModuleTagName, x => x.PrimaryRole, x => x.PrimaryUnit).Select(x => showUnitTagRoleCheck(x.Item1))
                 .ToProperty(this, x => x.ShowUnitTagRole, false, false);
 
             var service = Locator.Current.GetService<IDataFactory>();
@@ -432,10 +414,18 @@ namespace Velledex.DeltaVMobile.ViewModels
             ShowClaimAlarmButton = false;
             ShowUpdatingClaimMessage = true;
 
-            var response = await DataService.ClaimAlarm(Id);
-            // The flag is cleared before the response is applied. Otherwise
-            // SetAlarmClaimInformation would return early and ignore the response.
-            HasRequestedClaimingOperation = false;
+            ApiData response;
+            try
+            {
+                response = await DataService.ClaimAlarm(Id);
+            }
+            finally
+            {
+                // The flag is cleared before the response is applied, and also when the call
+                // throws. Otherwise SetAlarmClaimInformation would return early and ignore the
+                // response and every later poll.
+                HasRequestedClaimingOperation = false;
+            }
             if (IsRelease3)
                 SetAlarmClaimInformation(response);
         }
@@ -446,8 +436,15 @@ namespace Velledex.DeltaVMobile.ViewModels
             ShowUnclaimAlarmButton = false;
             ShowUpdatingClaimMessage = true;
             
-            var response = await DataService.UnclaimAlarm(Id);
-            HasRequestedClaimingOperation = false;
+            ApiData response;
+            try
+            {
+                response = await DataService.UnclaimAlarm(Id);
+            }
+            finally
+            {
+                HasRequestedClaimingOperation = false;
+            }
             if(IsRelease3)
                 SetAlarmClaimInformation(response);
         }
@@ -516,7 +513,9 @@ namespace Velledex.DeltaVMobile.ViewModels
                 RecommendedAction = details.Properties.GetStringValueByPropertyName("recommendedAction");
                 ProbableCause = details.Properties.GetStringValueByPropertyName("probableCause");
                 DesignInformation = details.Properties.GetStringValueByPropertyName("designInformation");
-                AlarmOrModuleDescription = string.IsNullOrWhiteSpace(ModuleName) ? Description : ModuleName;
+                // Without a module description the title falls back to the alarm description,
+                // which Description does not hold then.
+                AlarmOrModuleDescription = string.IsNullOrWhiteSpace(ModuleName) ? details.Properties.GetStringValueByPropertyName("alarmDescription") : ModuleName;
                 AlarmNameAndAttribute = GetAlarmNameAndAttribute(details);
                 SetVisibilityBasedOnOrientation();
                 // GetOverlay runs first. SetAlarmClaimInformation may then swap the overlay for a
@@ -584,24 +583,24 @@ namespace Velledex.DeltaVMobile.ViewModels
             ShowUpdatingClaimMessage = false;
             isShelvedAlarm = details.Properties.GetValueByPropertyName<bool>("isShelved");
 
-            // When either the shelved or out-of-service key is present, a bell or clock overlay is
-            // chosen from isOutOfService alone.
-            if (details.Properties.ContainsKey("isShelved") || details.Properties.ContainsKey("isOutOfService"))
+            // When the alarm is shelved or out of service, a bell or clock overlay is chosen from
+            // isOutOfService alone.
+            var outOfService = details.Properties.GetValueByPropertyName<bool>("isOutOfService");
+            if (isShelvedAlarm || outOfService)
             {
-                var outOfService = details.Properties.GetValueByPropertyName<bool>("isOutOfService");
-
                 if (outOfService)
                 {
                     // A hidden claim button on a version other than 1.0 means the alarm is
                     // claimed. In that case the claim variant of the overlay is shown and the
-                    // previous overlay is kept in OriginalOverlay.
+                    // previous overlay is kept in OriginalOverlay; a claim overlay set by an
+                    // earlier poll does not replace it.
                     if (ShowClaimAlarmButton || Config.Version == 1.0)
                     {
                         Overlay = "bell";
                     }
                     else
                     {
-                        OriginalOverlay = Overlay;
+                        OriginalOverlay = Overlay != null && Overlay.StartsWith("claim") ? OriginalOverlay : Overlay;
                         Overlay = "claimBell";
                     }
                 }
@@ -613,7 +612,7 @@ namespace Velledex.DeltaVMobile.ViewModels
                     }
                     else
                     {
-                        OriginalOverlay = Overlay;
+                        OriginalOverlay = Overlay != null && Overlay.StartsWith("claim") ? OriginalOverlay : Overlay;
                         Overlay = "claimClock";
                     }
                 }
@@ -626,7 +625,7 @@ namespace Velledex.DeltaVMobile.ViewModels
                 }
                 else
                 {
-                    OriginalOverlay = Overlay;
+                    OriginalOverlay = Overlay != null && Overlay.StartsWith("claim") ? OriginalOverlay : Overlay;
                     Overlay = "claim";
                 }
             }
