@@ -257,7 +257,7 @@ namespace Velledex.DeltaVMobile.Custom
             }
         }
 
-        public static readonly BindableProperty SelectedParameterProperty = BindableProperty.Create(			nameof(SelectedParameterProperty),
+        public static readonly BindableProperty SelectedParameterProperty = BindableProperty.Create(			nameof(SelectedParameter),
             typeof(int?),
 			typeof(int?),
 			null,

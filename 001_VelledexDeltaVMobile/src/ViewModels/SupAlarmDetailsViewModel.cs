@@ -54,8 +54,8 @@ namespace Velledex.DeltaVMobile.ViewModels
             // values just computed.
             await Task.WhenAll(SetTimeSinceSuppressionAsync(), SetTimeLeftTillUnshelvedAsync());
 
-            // Both displays are set only here, when the details load. The timed actions refresh
-            // the TimeSpan properties but not these strings.
+            // Both displays are set here, when the details load, and again by the timed actions
+            // that refresh the TimeSpan properties once a suppressed timestamp has loaded.
             TimeSuppressedCountDownDisplay = TimeSuppressedCountDown.AlarmTimeIn() + " ago";
             // Shown as days, hours, minutes and seconds. Example: 1 day 2 h 3 m 4 s shows
             // "01:02:03:04".
@@ -90,12 +90,16 @@ namespace Velledex.DeltaVMobile.ViewModels
             TimeSpan positiveTimeLeft = timeLeft > TimeSpan.Zero ? timeLeft : TimeSpan.Zero;
             timeLeft = positiveTimeLeft;
             TimeLeftTillUnshelved = positiveTimeLeft;
+            if (TimestampsAvailable)
+                TimeLeftTillUnshelvedDisplay = TimeLeftTillUnshelved.ToString("dd\\:hh\\:mm\\:ss");
             return Task.FromResult(timeLeft);
         }
         
        private Task<TimeSpan> SetTimeSinceSuppressionAsync()
         {
             var timeOut = TimeSuppressedCountDown = CalculateTimeSinceSuppression;
+            if (TimestampsAvailable)
+                TimeSuppressedCountDownDisplay = TimeSuppressedCountDown.AlarmTimeIn() + " ago";
             return Task.FromResult(timeOut);
         }
 
