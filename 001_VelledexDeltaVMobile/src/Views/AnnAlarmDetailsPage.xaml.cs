@@ -27,6 +27,7 @@ namespace Velledex.DeltaVMobile.Views
         ActivityIndicator ActivityIndicator;
 
         private readonly ChartHeightHelper _chartHeightHelper;
+        private IDisposable _errorsHandler;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="AnnAlarmDetailsPage"/> class.
@@ -35,7 +36,6 @@ namespace Velledex.DeltaVMobile.Views
         {
             InitializeComponent();
 
-            Interactions.Errors.RegisterHandler(HandleConnectionError);
             var deviceInfo = Splat.Locator.Current.GetService<IDeviceInfoWrapper>();
 
             // The chart height calculation takes the scroll view padding as read at construction.
@@ -93,6 +93,8 @@ namespace Velledex.DeltaVMobile.Views
             // Binding is reset on every appearance because the ViewModel property can be replaced
             // while the page is hidden.
             BindingContext = ViewModel;
+            // The shared error interaction is handled by this page only while it is shown.
+            _errorsHandler = Interactions.Errors.RegisterHandler(HandleConnectionError);
             // Update CustomSwitch to point to the latest ChartSwitchViewModel instance
             CustomChartFilter.SetCustomSwitchViewModel(ViewModel.ChartSwitch.ViewModel);
 
@@ -107,6 +109,7 @@ namespace Velledex.DeltaVMobile.Views
         {
             ViewModel.StopTimer();
             ViewModel.DisposeTask();
+            _errorsHandler?.Dispose();
             base.OnDisappearing();
         }
 

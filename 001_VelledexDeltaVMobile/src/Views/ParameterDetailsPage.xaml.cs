@@ -8,6 +8,7 @@ using Splat;
 using System;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -24,6 +25,8 @@ namespace Velledex.DeltaVMobile.Views
     public partial class ParameterDetailsPage : OrientationAwarePage, IViewFor<ParameterDetailsViewModel>
     {
         private readonly ChartHeightHelper _chartHeightHelper;
+        private IDisposable _errorsHandler;
+        private readonly CompositeDisposable _processDataSubscriptions = new CompositeDisposable();
 
         public ParameterDetailsPage()
         {
@@ -37,8 +40,6 @@ namespace Velledex.DeltaVMobile.Views
             ConditionsList.ItemTemplate = ConditionTemplate;
             AlarmsList.ItemTemplate = CreateAlarmItemTemplate();
             NotificationsList.ItemTemplate = new DataTemplate(CreateNotificationCell);
-
-            Interactions.Errors.RegisterHandler(OnConnectionError);
 
             IDeviceInfoWrapper deviceInfo = Locator.Current.GetService<IDeviceInfoWrapper>();
             _chartHeightHelper = new ChartHeightHelper(deviceInfo)
@@ -104,6 +105,8 @@ namespace Velledex.DeltaVMobile.Views
             // the page is built.
             BindingContext = ViewModel;
             ViewModel.DetailsLoaded = false;
+            // The shared error interaction is handled by this page only while it is shown.
+            _errorsHandler = Interactions.Errors.RegisterHandler(OnConnectionError);
 
             // Select the correct view mode button based on current view mode 
             CustomChartFilter.SetCustomSwitchViewModel(((ParameterDetailsViewModel)BindingContext).ChartSwitch.ViewModel);
@@ -139,6 +142,8 @@ namespace Velledex.DeltaVMobile.Views
             // OnAppearing.
             ViewModel.StopTimer();
             ViewModel.DisposeTask();
+            _errorsHandler?.Dispose();
+            _processDataSubscriptions.Clear();
 
             base.OnDisappearing();
         }
@@ -147,8 +152,8 @@ namespace Velledex.DeltaVMobile.Views
         {
             try
             {
-                // A new command is created on every appearance, and each WhenAnyValue subscription
-                // below is never disposed, so subscriptions from earlier appearances stay
+                // A new command is created on every appearance; the WhenAnyValue subscriptions
+                // below are disposed in OnDisappearing, so none from earlier appearances stay
                 // attached.
                 UpdateProcessData = ReactiveCommand.CreateFromTask(UpdateUIHackHandler);
 
@@ -163,21 +168,24 @@ namespace Velledex.DeltaVMobile.Views
                 {
                     this.WhenAnyValue(x => x.ViewModel.ProcessDatas[0].Value)
                         .Select(x => Unit.Default)
-                        .InvokeCommand(UpdateProcessData);
+                        .InvokeCommand(UpdateProcessData)
+                        .DisposeWith(_processDataSubscriptions);
                 }
 
                 if (!string.IsNullOrWhiteSpace(ViewModel.ProcessDatas[1].Value))
                 {
                     this.WhenAnyValue(x => x.ViewModel.ProcessDatas[1].Value)
                         .Select(x => Unit.Default)
-                        .InvokeCommand(UpdateProcessData);
+                        .InvokeCommand(UpdateProcessData)
+                        .DisposeWith(_processDataSubscriptions);
                 }
 
                 if (!string.IsNullOrWhiteSpace(ViewModel.ProcessDatas[2].Value))
                 {
                     this.WhenAnyValue(x => x.ViewModel.ProcessDatas[2].Value)
                         .Select(x => Unit.Default)
-                        .InvokeCommand(UpdateProcessData);
+                        .InvokeCommand(UpdateProcessData)
+                        .DisposeWith(_processDataSubscriptions);
                 }
             }
             catch (Exception)

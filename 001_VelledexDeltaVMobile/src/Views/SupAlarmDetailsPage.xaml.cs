@@ -42,6 +42,7 @@ namespace Velledex.DeltaVMobile.Views
         private ActivityIndicator ActivityIndicator;
 
         private readonly ChartHeightHelper _chartHeightHelper;
+        private IDisposable _errorsHandler;
         /// <summary>
         /// Creates the chart height helper from the registered device info service, seeded with the
         /// scroll view padding so chart sizing can take that padding into account.
@@ -49,7 +50,6 @@ namespace Velledex.DeltaVMobile.Views
         public SupAlarmDetailsPage()
         {
             InitializeComponent();
-            Interactions.Errors.RegisterHandler(HandleInteraction);
             var deviceInfoWrapper = Locator.Current.GetService<IDeviceInfoWrapper>();
             _chartHeightHelper = new ChartHeightHelper(deviceInfoWrapper)
             {
@@ -96,6 +96,8 @@ namespace Velledex.DeltaVMobile.Views
             // The binding context is set here rather than in the constructor, because ViewModel is
             // assigned from outside after construction.
             BindingContext = ViewModel;
+            // The shared error interaction is handled by this page only while it is shown.
+            _errorsHandler = Interactions.Errors.RegisterHandler(HandleInteraction);
             // Assumes the view model derives from BaseAlarmDetailViewModel; if it does not, this
             // cast throws.
             CustomChartFilter.SetCustomSwitchViewModel(((BaseAlarmDetailViewModel)BindingContext).ChartSwitch.ViewModel);
@@ -114,6 +116,7 @@ namespace Velledex.DeltaVMobile.Views
         {
             ViewModel.StopTimer();
             ViewModel.DisposeTask();
+            _errorsHandler?.Dispose();
             base.OnDisappearing();
         }
 
