@@ -6,9 +6,13 @@ using System.Threading.Tasks;
 using MvvmHelpers;
 using Newtonsoft.Json;
 using Splat;
+using Newtonsoft.Json.Linq;
 using Velledex.DeltaVMobile.Infrastructure;
+using Velledex.DeltaVMobile.Infrastructure.Caching;
 using Velledex.DeltaVMobile.Utilities;
 using Velledex.DeltaVMobile.ViewModels;
+using Velledex.DeltaVMobile.ViewModels.Common;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Velledex.DeltaVMobile.Tests
@@ -134,6 +138,81 @@ namespace Velledex.DeltaVMobile.Tests
             {
                 config.Version = version;
             }
+        }
+
+        [Fact]
+        public void ChartHistoryReadsDecimalCommasInEveryValue()
+        {
+            var chart = new ChartViewModel(1);
+            chart.SetChartData(0, JArray.Parse(@"[
+                { ""timestamp"": ""2024-01-02T03:04:00Z"", ""value"": ""12"", ""quality"": ""Good"" },
+                { ""timestamp"": ""2024-01-02T03:05:00Z"", ""value"": ""12,5"", ""quality"": ""Good"" } ]"));
+
+            Assert.Equal(new[] { 12, 12.5 }, chart.ChartHistories[0].Select(x => x.Value));
+        }
+
+        [Fact]
+        public void PassThruCacheAnswersFromTheCacheWhileAnEntryIsStored()
+        {
+            var cache = new InMemoryCacheService();
+            var calls = 0;
+
+            Assert.Equal(1, cache.PassThruCache("7", () => ++calls));
+            Assert.Equal(1, cache.PassThruCache("7", () => ++calls));
+            Assert.Equal(1, calls);
+        }
+
+        [Fact]
+        public void AFailedPageLoadEndsSoThatTheNextRefreshLoadsAgain()
+        {
+            FormsPlatform.Install();
+            var page = FormsPlatform.RunOnMainThread(() => new FailingFirstLoad());
+
+            FormsPlatform.RunOnMainThread(() => page.RefreshCommandHandler());
+            AndroidHost.WaitFor(() => page.Loads == 1 && !page.IsRefreshing);
+            FormsPlatform.RunOnMainThread(() => page.RefreshCommandHandler());
+            AndroidHost.WaitFor(() => page.Loads == 2 && !page.IsRefreshing, seconds: 3);
+        }
+
+        [Fact]
+        public void TimedActionsRunAgainAfterOneThrows()
+        {
+            FormsPlatform.Install();
+            var timed = FormsPlatform.RunOnMainThread(() => new FailingFirstTimedAction());
+
+            AndroidHost.WaitFor(() => timed.Runs >= 2, seconds: 3);
+            FormsPlatform.RunOnMainThread(() => timed.StopTimer());
+        }
+
+        /// <summary>
+        /// A page whose first load fails, as on a lost connection.
+        /// </summary>
+        private class FailingFirstLoad : BaseAppViewModel
+        {
+            public int Loads { get; private set; }
+
+            public override Task LoadPageCommandHook()
+            {
+                return ++Loads == 1 ? Task.FromException(new HttpRequestException()) : Task.CompletedTask;
+            }
+        }
+
+        /// <summary>
+        /// A timed action every 200 ms whose first run fails.
+        /// </summary>
+        private class FailingFirstTimedAction : BaseTimedViewModel
+        {
+            public FailingFirstTimedAction()
+            {
+                TimedActions.Add(new TimeSpanAction(false, TimeSpan.FromMilliseconds(200),
+                    () => ++Runs == 1 ? Task.FromException(new HttpRequestException()) : Task.CompletedTask));
+                StartTimer();
+                KickStartTimer();
+            }
+
+            public int Runs { get; private set; }
+
+            public override Task LoadPageCommandHook() => Task.CompletedTask;
         }
 
         private static ObservableRangeCollection<TrendViewModel> Line(params double[] values)
