@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using ApiServer;
 using Plugin.Connectivity;
 using Velledex.DeltaVMobile.Custom;
 using Velledex.DeltaVMobile.ViewModels;
@@ -58,6 +61,7 @@ namespace Velledex.DeltaVMobile.Tests
             using var server = ServerHost.Start();
             var page = OpenAlarmList(server);
             var vm = page.ViewModel;
+            var onMainThread = ChangedOnMainThreadOnly(vm.FilteredAlarms);
 
             Assert.Equal(new[] { "Annunciated (4)", "Suppressed (1)" }, vm.SwitchViewModel.SwitchOptions.Select(x => x.Label));
             Assert.Equal("3 active 1 inactive", $"{vm.LblOneNum} {vm.LblOneText} {vm.LblTwoNum} {vm.LblTwoText}");
@@ -77,14 +81,21 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.Equal("1 shelved 0 OOS", $"{vm.LblOneNum} {vm.LblOneText} {vm.LblTwoNum} {vm.LblTwoText}");
             Assert.Equal((101, "clock_overlay.png"), (vm.FilteredAlarms[0].Id, vm.FilteredAlarms[0].OverlayPath));
 
-            // Polls every Config.PollingIntervalInSeconds (3 s) while the page is shown.
+            // Polls every Config.PollingIntervalInSeconds (3 s) while the page is shown, and shows what they bring:
+            // here Feedwater's out-of-service alarm joins the list.
             var polls = Requests(server, "/api/alarmlists/1").Length;
+            var list = server.State.Plant.AlarmLists[0];
+            list.AlarmIds = list.AlarmIds.Append(102).ToList();
             AndroidHost.WaitFor(() => Requests(server, "/api/alarmlists/1").Length == polls + 1);
             var watch = Stopwatch.StartNew();
             AndroidHost.WaitFor(() => Requests(server, "/api/alarmlists/1").Length == polls + 3);
             Assert.InRange(watch.Elapsed.TotalSeconds, 4, 10);
+            Assert.Equal(new[] { "Annunciated (4)", "Suppressed (2)" }, vm.SwitchViewModel.SwitchOptions.Select(x => x.Label));
+            Assert.Equal("1 shelved 1 OOS", $"{vm.LblOneNum} {vm.LblOneText} {vm.LblTwoNum} {vm.LblTwoText}");
+            Assert.Equal(new[] { 101, 102 }, vm.FilteredAlarms.Select(x => x.Id).OrderBy(x => x));
+            Assert.True(onMainThread());
 
-            Tap(page, "AlarmLv", vm.FilteredAlarms[0]);
+            Tap(page, "AlarmLv", vm.FilteredAlarms.Single(x => x.Id == 101));
             Assert.Equal(101, Open<SupAlarmDetailsPage>().ViewModel.Id);
         }
 
@@ -357,6 +368,16 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.InRange(history.Count, 100, 121);
             Assert.InRange(history.First().Timestamp, chart.XAxisMin.Value.AddSeconds(-1), chart.XAxisMin.Value.Add(frame / 60));
             Assert.InRange(history.Last().Timestamp, chart.XAxisMax.Value.Add(-frame / 60), chart.XAxisMax.Value);
+        }
+
+        /// <summary>
+        /// Whether every change of the list shown so far came on the main thread, where its list view reads it.
+        /// </summary>
+        private static Func<bool> ChangedOnMainThreadOnly(INotifyCollectionChanged list)
+        {
+            var offMainThread = false;
+            list.CollectionChanged += (sender, e) => offMainThread |= !FormsPlatform.IsMainThread;
+            return () => !offMainThread;
         }
 
         private static string Counts(HomeViewModel list)

@@ -215,8 +215,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 
         /// <summary>
         /// Besides building view models, this sets _annunciatedLabel, _suppressedLabel and
-        /// OriginalOverlay as side effects. Callers that discard the result still depend on those
-        /// fields.
+        /// OriginalOverlay as side effects, which callers also depend on.
         /// </summary>
         private IEnumerable<AlarmViewModel> ConvertToAlarmViewModels(ApiData alarmList)
         {
@@ -395,17 +394,16 @@ namespace Velledex.DeltaVMobile.ViewModels
 
         private async Task RunFilter()
         {  
-            // The filter runs on a thread-pool thread, and FilteredAlarms raises its change events
-            // from that thread.
-            await Task.Run(() =>
+            // The filter runs on the main thread, where the list view reads FilteredAlarms and its
+            // change events.
+            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() =>
                 {
                     if (string.IsNullOrWhiteSpace(SearchText))
                     {
                         FilteredAlarms.Clear();
 
-                        // The two branches sort differently. With no search text the order is
-                        // descending by the comparer; with search text it is ascending. Search
-                        // fields must not be null, or Contains throws.
+                        // Both branches sort descending by the comparer. Search fields must not be
+                        // null, or Contains throws.
                         FilteredAlarms.AddRange(AllAlarms.Where(x => 
                             SwitchViewModel.SelectedSwitchOption.Filter(x)).OrderByDescending(x => x, _alarmComparer), NotifyCollectionChangedAction.Add);
                     }
@@ -418,7 +416,7 @@ namespace Velledex.DeltaVMobile.ViewModels
                                 || x.AlarmOrModuleDescription.Contains(SearchText, StringComparison.OrdinalIgnoreCase)
                                 || x.PrimaryAlarm.Contains(SearchText, StringComparison.OrdinalIgnoreCase)
                                 || x.FunctionalClassification.Contains(SearchText, StringComparison.OrdinalIgnoreCase))
-                                && SwitchViewModel.SelectedSwitchOption.Filter(x)).OrderBy(x => x, _alarmComparer).ToList(), NotifyCollectionChangedAction.Add);
+                                && SwitchViewModel.SelectedSwitchOption.Filter(x)).OrderByDescending(x => x, _alarmComparer).ToList(), NotifyCollectionChangedAction.Add);
                     }
                 });
 
@@ -433,9 +431,13 @@ namespace Velledex.DeltaVMobile.ViewModels
         {
             SetAlarmListHeader();
             
-            // Polling recomputes only the tab labels and overlay state. The returned alarms are
-            // dropped, so AllAlarms and the list stay unchanged.
-            _ = ConvertToAlarmViewModels(data);
+            // Polling replaces the alarms and the tab labels, then filters the list again, which
+            // also sets the header.
+            AllAlarms.Clear();
+            AllAlarms.AddRange(ConvertToAlarmViewModels(data));
+            _annunciated.Label = _annunciatedLabel;
+            _suppressed.Label = _suppressedLabel;
+            _ = RunFilter();
         }
 
         protected override Task<ApiData> GetResourcesFromApi()
