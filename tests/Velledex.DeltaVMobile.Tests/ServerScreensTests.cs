@@ -25,6 +25,7 @@ namespace Velledex.DeltaVMobile.Tests
             using var server = ServerHost.Start();
             var home = LogIn(server);
             var vm = home.ViewModel;
+            var onMainThread = ChangedOnMainThreadOnly(vm.FilteredListViewModels);
 
             Assert.Equal(new[] { "Boiler Overview", "Feedwater", "Boiler Alarms", "Feedwater Alarms" }, vm.FilteredListViewModels.Select(x => x.ListName));
             var boiler = vm.FilteredListViewModels[0];
@@ -48,6 +49,7 @@ namespace Velledex.DeltaVMobile.Tests
             var homeRequests = Requests(server, "/api/home?").Length;
             FormsPlatform.RunOnMainThread(() => vm.RefreshCommand.Execute(null));
             AndroidHost.WaitFor(() => Requests(server, "/api/home?").Length == homeRequests + 2 && !vm.IsRefreshing);
+            Assert.True(onMainThread());
 
             Tap(home, "HomeLv", vm.FilteredListViewModels[3]);
             var list = Open<AlarmListPage>().ViewModel;

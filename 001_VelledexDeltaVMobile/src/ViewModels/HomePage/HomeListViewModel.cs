@@ -95,9 +95,10 @@ namespace Velledex.DeltaVMobile.ViewModels.HomePage
             FilterButtonPressedCommand.ThrownExceptions.Subscribe(exception => ReactiveCommandExceptionHandler(exception, nameof(FilterButtonPressedCommand)));
 
             // Typing is throttled to half a second so the filter runs once per pause rather than
-            // on every keystroke.
+            // on every keystroke, on the main thread, where the lists are rebuilt and shown.
             this.WhenAnyValue(x => x.SearchText)
                 .Throttle(TimeSpan.FromSeconds(.5))
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Select(x => Unit.Default)
                 .InvokeCommand(FilterButtonPressedCommand);
             
@@ -159,13 +160,12 @@ namespace Velledex.DeltaVMobile.ViewModels.HomePage
         }
 
         /// <summary>
-        /// The await uses ConfigureAwait(false), so the code after it may run off the UI thread.
+        /// The await resumes on the UI thread, where the master list is rebuilt and filtered.
         /// </summary>
         private async Task FetchHomeLists()
         {
             ApiData homeLists = await DataService
-                .HomeLists(false)
-                .ConfigureAwait(false);
+                .HomeLists(false);
 
             if (homeLists != null)
             {
