@@ -182,6 +182,7 @@ namespace Velledex.DeltaVMobile.Tests
             var page = Open<WatchListPage>();
             var watch = page.ViewModel;
             AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count == 6);
+            var onMainThread = ChangedOnMainThreadOnly(watch.FilteredParameterViewModels);
 
             Assert.Equal("Boiler Overview", watch.PageTitle);
             var o2 = watch.FilteredParameterViewModels[1];
@@ -193,8 +194,15 @@ namespace Velledex.DeltaVMobile.Tests
             AndroidHost.WaitFor(() => o2.OverlayPath == "claim_overlay.png");
             FormsPlatform.RunOnMainThread(() => watch.ParameterSearchText = "fic-10-30");
             AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count == 2);
+            // Air Flow leaves the list: a poll drops its row, and it stays gone when the search is cleared.
+            var list = server.State.Plant.WatchLists[0];
+            list.ItemIds = list.ItemIds.Where(x => x != 7).ToList();
+            AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count == 1);
             FormsPlatform.RunOnMainThread(() => watch.ParameterSearchText = "");
-            AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count == 6);
+            AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count >= 5);
+            Assert.Equal(new[] { "Steam Header Pressure", "O2 Control", "Drum Level", "Fuel Flow", "Stack Temperature" },
+                watch.FilteredParameterViewModels.Select(x => x.FriendlyName));
+            Assert.True(onMainThread());
 
             Tap(page, "ParameterLv", o2);
             var details = Open<ParameterDetailsPage>();

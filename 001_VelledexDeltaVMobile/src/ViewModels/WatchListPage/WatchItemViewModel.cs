@@ -72,7 +72,7 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
         /// Word wrapping is only allowed when there is no trend to show beside the text.
         /// </summary>
         public LineBreakMode LineBreakMode => TrendTail.Count <= 0
-            ? LineBreakMode.NoWrap
+            ? LineBreakMode.WordWrap
             : LineBreakMode.TailTruncation;
 
 

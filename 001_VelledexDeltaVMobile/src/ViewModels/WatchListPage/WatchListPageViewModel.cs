@@ -219,9 +219,11 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
 
             FilterButtonPressedCommand.ThrownExceptions.Subscribe(exception => ReactiveCommandExceptionHandler(exception, nameof(FilterButtonPressedCommand)));
 
-            // A search runs 500 ms after typing stops, so each keystroke does not refilter.
+            // A search runs 500 ms after typing stops, so each keystroke does not refilter, and on
+            // the main thread, where the list view reads FilteredParameterViewModels.
             this.WhenAnyValue(x => x.ParameterSearchText)
                 .Throttle(TimeSpan.FromSeconds(500 * 0.001))
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Select(x => System.Reactive.Unit.Default)
                 .InvokeCommand(FilterButtonPressedCommand);
         }
@@ -245,19 +247,21 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
         }
 
         /// <summary>
-        /// Goes backwards so that Remove does not shift rows that have not been checked yet. Rows
-        /// missing from the poll are removed, but new rows are never added here.
+        /// Goes backwards so that Remove does not shift rows that have not been checked yet. Every
+        /// row is updated, shown or hidden by the search; rows missing from the poll are removed
+        /// from both lists, but new rows are never added here.
         /// </summary>
         private void UpdateFilteredCollection(ApiData data)
         {
             List<WatchItemViewModel> updatedParameterViewModels = GetParameterViewModels(data);
 
-            for (int i = FilteredParameterViewModels.Count - 1; i >= 0; i--)
+            for (int i = AllParameterViewModels.Count - 1; i >= 0; i--)
             {
-                var existingItem = FilteredParameterViewModels[i];
+                var existingItem = AllParameterViewModels[i];
                 var updatedViewModel = updatedParameterViewModels.FirstOrDefault(u => u.ParameterId == existingItem.ParameterId);
                 if (updatedViewModel == null)
                 {
+                    AllParameterViewModels.Remove(existingItem);
                     FilteredParameterViewModels.Remove(existingItem);
                 }
                 else
