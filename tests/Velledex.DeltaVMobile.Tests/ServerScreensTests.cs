@@ -243,6 +243,7 @@ namespace Velledex.DeltaVMobile.Tests
             var page = Open<CustomNotificationListPage>();
             var vm = page.ViewModel;
             AndroidHost.WaitFor(() => vm.FilteredParameterViewModels.Count == 3);
+            var onMainThread = ChangedOnMainThreadOnly(vm.FilteredParameterViewModels);
 
             Assert.Equal("Active Notifications", page.Title);
             Assert.Equal(new[] { "O2 Control", "Drum Level", "Air Flow" }, vm.FilteredParameterViewModels.Select(x => x.FriendlyName));
@@ -251,6 +252,7 @@ namespace Velledex.DeltaVMobile.Tests
             AndroidHost.WaitFor(() => vm.FilteredParameterViewModels[0].OverlayPath == "claim_overlay.png");
             FormsPlatform.RunOnMainThread(() => vm.SearchText = "air");
             AndroidHost.WaitFor(() => vm.FilteredParameterViewModels.Count == 1);
+            Assert.True(onMainThread());
 
             Tap(page, "ParameterLv", vm.FilteredParameterViewModels[0]);
             var parameter = Open<ParameterDetailsPage>().ViewModel;
@@ -263,6 +265,31 @@ namespace Velledex.DeltaVMobile.Tests
                 (details.Id, details.DetailId, details.NotificationName, details.Expression, details.Message));
             Assert.InRange(server.State.StartTime.AddMinutes(-5) - details.TimeOccurred, TimeSpan.Zero, TimeSpan.FromSeconds(1));
             Assert.True(details.ShowClaimButton && !details.ShowClaimedNotificationInfo);
+        }
+
+        [Fact]
+        public void ActiveCustomNotificationsPollOnAfterAFailedPollAndAReloadShowsWhenNoneAreLeft()
+        {
+            using var server = ServerHost.Start();
+            Click(LogIn(server), "BtnActiveNotification");
+            var vm = Open<CustomNotificationListPage>().ViewModel;
+            AndroidHost.WaitFor(() => vm.FilteredParameterViewModels.Count == 3);
+            var plant = server.State.Plant;
+            var (items, notifications) = (plant.WatchItems, plant.CustomNotifications);
+
+            // A notification on a parameter without roles makes the server fail the list's request.
+            var polls = Requests(server, "/api/watchlists/activecustomnotifications").Length;
+            plant.WatchItems = items.Append(new WatchItemDefinition { Id = 99 }).ToList();
+            plant.CustomNotifications = notifications.Append(new CustomNotificationDefinition { Id = 99, WatchItemId = 99 }).ToList();
+            AndroidHost.WaitFor(() => Requests(server, "/api/watchlists/activecustomnotifications").Length > polls);
+            (plant.WatchItems, plant.CustomNotifications) = (items, notifications);
+            AndroidHost.WaitFor(() => Requests(server, "/api/watchlists/activecustomnotifications").Length > polls + 2);
+
+            // With no active notifications left, a reload shows none.
+            plant.CustomNotifications = new List<CustomNotificationDefinition>();
+            FormsPlatform.RunOnMainThread(() => vm.RefreshCommand.Execute(null));
+            AndroidHost.WaitFor(() => !vm.IsRefreshing);
+            Assert.Empty(vm.FilteredParameterViewModels);
         }
 
         [Fact]

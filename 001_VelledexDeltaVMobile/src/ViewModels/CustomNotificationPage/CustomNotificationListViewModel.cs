@@ -62,7 +62,8 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
 
         private async Task RunFilter()
         {
-            await Task.Run(() =>
+            // Filtered on the main thread, where the list view reads FilteredParameterViewModels.
+            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() =>
             {
                 FilterParameters();
             });
@@ -103,13 +104,13 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
                 return;
             }
 
-            // An empty list is not treated as an error, but no polling starts for it.
+            // An empty list is shown, not treated as an error, but no polling starts for it.
+            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => {
+                FilterParameters();
+            });
+
             if (watchlist.Entities.Count > 0)
             {
-                await Task.Run(() => {
-                    FilterParameters();
-                });
-
                 StartTimer();
             }
         }
@@ -152,20 +153,21 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
         }
 
         /// <summary>
-        /// Refreshes the shown items in place and drops any the server no longer returns; polled
-        /// items are never added here.
+        /// Refreshes every item in place, shown or hidden by the search, and drops any the server no
+        /// longer returns from both lists; polled items are never added here.
         /// </summary>
         private void UpdateFilteredCollection(ApiData data)
         {
             List<WatchItemViewModel> apiData = GetParameterViewModels(data);
 
             // Iterates backwards so removing an item does not shift indexes not yet visited.
-            for (int itemIndex = FilteredParameterViewModels.Count - 1; itemIndex >= 0; itemIndex--)
+            for (int itemIndex = AllParameterViewModels.Count - 1; itemIndex >= 0; itemIndex--)
             {
-                WatchItemViewModel item = FilteredParameterViewModels[itemIndex];
+                WatchItemViewModel item = AllParameterViewModels[itemIndex];
                 WatchItemViewModel match = apiData.FirstOrDefault(u => u.ParameterId == item.ParameterId);
                 if (match == null)
                 {
+                    AllParameterViewModels.Remove(item);
                     FilteredParameterViewModels.Remove(item);
                 }
                 else
@@ -266,8 +268,9 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
         {
             ApiData apiData = await DataService.GetActiveCustomNotificationList(LastPollingTime);
             // Claim flags come from extra requests made on every poll before the list is returned
-            // to the UI.
-            notifClaimed = await apiData.GetClaimedNotif();
+            // to the UI; a failed request has no list to look them up for.
+            if (apiData != null)
+                notifClaimed = await apiData.GetClaimedNotif();
 
             return apiData;
         }
