@@ -127,6 +127,8 @@ namespace Velledex.DeltaVMobile.Tests
                 Assert.Equal((0, 5, ""), (notifications[0].Id, notifications[0].DetailId, notifications[0].OverlayPath));
 
                 config.Version = 3;
+                // A parameter without active notifications has no claims to look up.
+                Assert.Empty(await new ApiData().GetNotifClaimUsers());
                 notifications.GetParameterNotifications(data, claims);
                 Assert.Equal((2, 5, "claim_overlay.png", "cn_flag.png"), (notifications.Single().Id, notifications[0].DetailId, notifications[0].OverlayPath, notifications[0].NotificationFlag));
             }

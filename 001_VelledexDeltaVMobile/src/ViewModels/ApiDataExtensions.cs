@@ -27,9 +27,13 @@ namespace Velledex.DeltaVMobile.ViewModels
             {
                 return notifClaimUsers;
             }
-            // Only the data null check comes before this; a missing key or a non-array value
-            // leaves notificationItems null and the foreach throws.
-            var notificationItems = data.Properties["activeCustomNotifications"] as JArray;
+            // A missing key or a non-array value leaves notificationItems null: there is nothing to
+            // look up, and the map comes back empty.
+            var notificationItems = data.Properties.ContainsKey("activeCustomNotifications") ? data.Properties["activeCustomNotifications"] as JArray : null;
+            if (notificationItems == null)
+            {
+                return notifClaimUsers;
+            }
             foreach (JToken item in notificationItems)
             {
                 var notifId = Convert.ToInt32(item.GetStringValueByPropertyName("id"));
