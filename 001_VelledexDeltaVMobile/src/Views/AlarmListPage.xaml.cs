@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 
 using Xamarin.Forms;
@@ -26,6 +27,21 @@ namespace Velledex.DeltaVMobile.Views
             this.AlarmTypeSwitch.ViewModel = this.ViewModel.SwitchViewModel;
 
             this.AlarmLv.ItemsSource = this.ViewModel.FilteredAlarms;
+
+            // Communication errors go to this page while it is shown; OnDisappearing disposes the
+            // registration.
+            Interactions.Errors.RegisterHandler(
+                interaction =>
+                {
+                    interaction?.Input?.Report<AlarmListPage>(".ctor", $"User is going to see the communication error because of this: {interaction.Input.Message}");
+
+                    ViewModel.ToggleConnectionErrorBanner(true);
+
+                    // Abort makes the failing operation give up rather than retry, so the banner
+                    // stays the only thing the user sees of the error.
+                    interaction.SetOutput(ErrorRecoveryOption.Abort);
+                })
+                .DisposeWith(disposables);
 
             ViewModel.KickStartTimer();
 
@@ -86,18 +102,6 @@ namespace Velledex.DeltaVMobile.Views
             // Clearing the selection right away stops a row from staying highlighted and lets the
             // same alarm be tapped again; navigation runs off ItemTapped, not ItemSelected.
             AlarmLv.ItemSelected += (sender, e) => ((ListView)sender).SelectedItem = null;
-
-            Interactions.Errors.RegisterHandler(
-                interaction =>
-                {
-                    interaction?.Input?.Report<AlarmListPage>(".ctor", $"User is going to see the communication error because of this: {interaction.Input.Message}");
-
-                    ViewModel.ToggleConnectionErrorBanner(true);
-
-                    // Abort makes the failing operation give up rather than retry, so the banner
-                    // stays the only thing the user sees of the error.
-                    interaction.SetOutput(ErrorRecoveryOption.Abort);
-                });
 
 
         }

@@ -2,6 +2,7 @@ using Velledex.DeltaVMobile.Custom;
 using Velledex.DeltaVMobile.Infrastructure;
 using Velledex.DeltaVMobile.ViewModels;
 using System;
+using System.Reactive.Disposables;
 using Xamarin.Forms;
 using ReactiveUI;
 using Splat;
@@ -25,10 +26,6 @@ namespace Velledex.DeltaVMobile.Views
             // Clearing the selection means tapping the same row again still raises ItemTapped and
             // avoids leaving a highlighted row.
             ParameterLv.ItemSelected += (sender, e) => ((ListView) sender).SelectedItem = null;
-
-            // Registered once in the constructor; the handler writes to ViewModel, which must be
-            // set by then or the handler throws when an error arrives.
-            Interactions.Errors.RegisterHandler(HandleConnectionError);
         }
 
         private void ItemTapped(ItemTappedEventArgs args)
@@ -78,6 +75,10 @@ namespace Velledex.DeltaVMobile.Views
             // ItemsSource is set in code as well as BindingContext, so a ViewModel swapped between
             // appearances takes effect on the next OnAppearing.
             ParameterLv.ItemsSource = ((CustomNotificationListViewModel) BindingContext).FilteredParameterViewModels;
+            // Communication errors go to this page while it is shown; OnDisappearing disposes the
+            // registration.
+            Interactions.Errors.RegisterHandler(HandleConnectionError)
+                .DisposeWith(disposables);
             ViewModel.RunLoad = true;
             ViewModel.KickStartTimer();
 
@@ -132,7 +133,7 @@ namespace Velledex.DeltaVMobile.Views
         private void HandleConnectionError(IInteractionContext<Exception, ErrorRecoveryOption> interaction)
         {
             Exception exc = interaction?.Input;
-            exc?.Report<AlarmListPage>(".ctor",
+            exc?.Report<CustomNotificationListPage>(".ctor",
                 "User is going to see the communication error because of this: " + exc.Message);
 
             ViewModel.ToggleConnectionErrorBanner(true);

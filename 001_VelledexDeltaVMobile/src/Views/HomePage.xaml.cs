@@ -30,10 +30,6 @@ namespace Velledex.DeltaVMobile.Views
             // again; navigation happens in ItemTapped, not here.
             HomeLv.ItemSelected += (sender, e) => ((ListView)sender).SelectedItem = null;
             NavigationPage.SetHasBackButton(this, false);
-
-            // Communication errors raised through this interaction show the connection banner on
-            // this page and are answered with Abort.
-            Infrastructure.Interactions.Errors.RegisterHandler(HandleError);
         }
 
         /// <summary>
@@ -63,6 +59,11 @@ namespace Velledex.DeltaVMobile.Views
                 ViewModel,
                 x => x.SearchText,
                 x => x.Search.Text)
+                .DisposeWith(disposables);
+
+            // Communication errors raised through this interaction show the connection banner on
+            // this page and are answered with Abort, while the page is shown.
+            Infrastructure.Interactions.Errors.RegisterHandler(HandleError)
                 .DisposeWith(disposables);
 
             // The content is hidden in XAML until the view model is bound, so an unbound list is

@@ -31,10 +31,6 @@ namespace Velledex.DeltaVMobile.Views
                 // from staying highlighted after navigation.
                 list.SelectedItem = null;
             };
-
-            // The handler is registered once per page instance, in the constructor, so it does not
-            // depend on the page appearing.
-            Interactions.Errors.RegisterHandler(HandleCommunicationError);
         }
 
         /// <summary>
@@ -91,6 +87,10 @@ namespace Velledex.DeltaVMobile.Views
             // Binds search bar text value to the property in ViewModel to filter through the parameter list.
             this.Bind(ViewModel, x => x.ParameterSearchText, x => x.ParameterSearch.Text)
                 .DisposeWith(disposables);
+
+            // Communication errors go to this page while it is shown.
+            Interactions.Errors.RegisterHandler(HandleCommunicationError)
+                .DisposeWith(disposables);
             
             // The view model's loading flag is set before the timer starts, so the first tick
             // already sees loading enabled; both are reversed in OnDisappearing.
@@ -120,6 +120,8 @@ namespace Velledex.DeltaVMobile.Views
             _isCurrentlyAppeared = false;
 
             Title = null;
+
+            base.OnDisappearing();
         }
 
         protected override void OnLandscape()
