@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using ApiServer;
 using Plugin.Connectivity;
 using Velledex.DeltaVMobile.Custom;
 using Velledex.DeltaVMobile.ViewModels;
@@ -22,6 +25,7 @@ namespace Velledex.DeltaVMobile.Tests
             using var server = ServerHost.Start();
             var home = LogIn(server);
             var vm = home.ViewModel;
+            var onMainThread = ChangedOnMainThreadOnly(vm.FilteredListViewModels);
 
             Assert.Equal(new[] { "Boiler Overview", "Feedwater", "Boiler Alarms", "Feedwater Alarms" }, vm.FilteredListViewModels.Select(x => x.ListName));
             var boiler = vm.FilteredListViewModels[0];
@@ -45,6 +49,7 @@ namespace Velledex.DeltaVMobile.Tests
             var homeRequests = Requests(server, "/api/home?").Length;
             FormsPlatform.RunOnMainThread(() => vm.RefreshCommand.Execute(null));
             AndroidHost.WaitFor(() => Requests(server, "/api/home?").Length == homeRequests + 2 && !vm.IsRefreshing);
+            Assert.True(onMainThread());
 
             Tap(home, "HomeLv", vm.FilteredListViewModels[3]);
             var list = Open<AlarmListPage>().ViewModel;
@@ -58,6 +63,7 @@ namespace Velledex.DeltaVMobile.Tests
             using var server = ServerHost.Start();
             var page = OpenAlarmList(server);
             var vm = page.ViewModel;
+            var onMainThread = ChangedOnMainThreadOnly(vm.FilteredAlarms);
 
             Assert.Equal(new[] { "Annunciated (4)", "Suppressed (1)" }, vm.SwitchViewModel.SwitchOptions.Select(x => x.Label));
             Assert.Equal("3 active 1 inactive", $"{vm.LblOneNum} {vm.LblOneText} {vm.LblTwoNum} {vm.LblTwoText}");
@@ -77,14 +83,21 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.Equal("1 shelved 0 OOS", $"{vm.LblOneNum} {vm.LblOneText} {vm.LblTwoNum} {vm.LblTwoText}");
             Assert.Equal((101, "clock_overlay.png"), (vm.FilteredAlarms[0].Id, vm.FilteredAlarms[0].OverlayPath));
 
-            // Polls every Config.PollingIntervalInSeconds (3 s) while the page is shown.
+            // Polls every Config.PollingIntervalInSeconds (3 s) while the page is shown, and shows what they bring:
+            // here Feedwater's out-of-service alarm joins the list.
             var polls = Requests(server, "/api/alarmlists/1").Length;
+            var list = server.State.Plant.AlarmLists[0];
+            list.AlarmIds = list.AlarmIds.Append(102).ToList();
             AndroidHost.WaitFor(() => Requests(server, "/api/alarmlists/1").Length == polls + 1);
             var watch = Stopwatch.StartNew();
             AndroidHost.WaitFor(() => Requests(server, "/api/alarmlists/1").Length == polls + 3);
             Assert.InRange(watch.Elapsed.TotalSeconds, 4, 10);
+            Assert.Equal(new[] { "Annunciated (4)", "Suppressed (2)" }, vm.SwitchViewModel.SwitchOptions.Select(x => x.Label));
+            Assert.Equal("1 shelved 1 OOS", $"{vm.LblOneNum} {vm.LblOneText} {vm.LblTwoNum} {vm.LblTwoText}");
+            Assert.Equal(new[] { 101, 102 }, vm.FilteredAlarms.Select(x => x.Id).OrderBy(x => x));
+            Assert.True(onMainThread());
 
-            Tap(page, "AlarmLv", vm.FilteredAlarms[0]);
+            Tap(page, "AlarmLv", vm.FilteredAlarms.Single(x => x.Id == 101));
             Assert.Equal(101, Open<SupAlarmDetailsPage>().ViewModel.Id);
         }
 
@@ -203,6 +216,7 @@ namespace Velledex.DeltaVMobile.Tests
             var page = Open<WatchListPage>();
             var watch = page.ViewModel;
             AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count == 6);
+            var onMainThread = ChangedOnMainThreadOnly(watch.FilteredParameterViewModels);
 
             Assert.Equal("Boiler Overview", watch.PageTitle);
             var o2 = watch.FilteredParameterViewModels[1];
@@ -214,8 +228,15 @@ namespace Velledex.DeltaVMobile.Tests
             AndroidHost.WaitFor(() => o2.OverlayPath == "claim_overlay.png");
             FormsPlatform.RunOnMainThread(() => watch.ParameterSearchText = "fic-10-30");
             AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count == 2);
+            // Air Flow leaves the list: a poll drops its row, and it stays gone when the search is cleared.
+            var list = server.State.Plant.WatchLists[0];
+            list.ItemIds = list.ItemIds.Where(x => x != 7).ToList();
+            AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count == 1);
             FormsPlatform.RunOnMainThread(() => watch.ParameterSearchText = "");
-            AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count == 6);
+            AndroidHost.WaitFor(() => watch.FilteredParameterViewModels.Count >= 5);
+            Assert.Equal(new[] { "Steam Header Pressure", "O2 Control", "Drum Level", "Fuel Flow", "Stack Temperature" },
+                watch.FilteredParameterViewModels.Select(x => x.FriendlyName));
+            Assert.True(onMainThread());
 
             Tap(page, "ParameterLv", o2);
             var details = Open<ParameterDetailsPage>();
@@ -256,6 +277,7 @@ namespace Velledex.DeltaVMobile.Tests
             var page = Open<CustomNotificationListPage>();
             var vm = page.ViewModel;
             AndroidHost.WaitFor(() => vm.FilteredParameterViewModels.Count == 3);
+            var onMainThread = ChangedOnMainThreadOnly(vm.FilteredParameterViewModels);
 
             Assert.Equal("Active Notifications", page.Title);
             Assert.Equal(new[] { "O2 Control", "Drum Level", "Air Flow" }, vm.FilteredParameterViewModels.Select(x => x.FriendlyName));
@@ -264,6 +286,7 @@ namespace Velledex.DeltaVMobile.Tests
             AndroidHost.WaitFor(() => vm.FilteredParameterViewModels[0].OverlayPath == "claim_overlay.png");
             FormsPlatform.RunOnMainThread(() => vm.SearchText = "air");
             AndroidHost.WaitFor(() => vm.FilteredParameterViewModels.Count == 1);
+            Assert.True(onMainThread());
 
             Tap(page, "ParameterLv", vm.FilteredParameterViewModels[0]);
             var parameter = Open<ParameterDetailsPage>().ViewModel;
@@ -276,6 +299,31 @@ namespace Velledex.DeltaVMobile.Tests
                 (details.Id, details.DetailId, details.NotificationName, details.Expression, details.Message));
             Assert.InRange(server.State.StartTime.AddMinutes(-5) - details.TimeOccurred, TimeSpan.Zero, TimeSpan.FromSeconds(1));
             Assert.True(details.ShowClaimButton && !details.ShowClaimedNotificationInfo);
+        }
+
+        [Fact]
+        public void ActiveCustomNotificationsPollOnAfterAFailedPollAndAReloadShowsWhenNoneAreLeft()
+        {
+            using var server = ServerHost.Start();
+            Click(LogIn(server), "BtnActiveNotification");
+            var vm = Open<CustomNotificationListPage>().ViewModel;
+            AndroidHost.WaitFor(() => vm.FilteredParameterViewModels.Count == 3);
+            var plant = server.State.Plant;
+            var (items, notifications) = (plant.WatchItems, plant.CustomNotifications);
+
+            // A notification on a parameter without roles makes the server fail the list's request.
+            var polls = Requests(server, "/api/watchlists/activecustomnotifications").Length;
+            plant.WatchItems = items.Append(new WatchItemDefinition { Id = 99 }).ToList();
+            plant.CustomNotifications = notifications.Append(new CustomNotificationDefinition { Id = 99, WatchItemId = 99 }).ToList();
+            AndroidHost.WaitFor(() => Requests(server, "/api/watchlists/activecustomnotifications").Length > polls);
+            (plant.WatchItems, plant.CustomNotifications) = (items, notifications);
+            AndroidHost.WaitFor(() => Requests(server, "/api/watchlists/activecustomnotifications").Length > polls + 2);
+
+            // With no active notifications left, a reload shows none.
+            plant.CustomNotifications = new List<CustomNotificationDefinition>();
+            FormsPlatform.RunOnMainThread(() => vm.RefreshCommand.Execute(null));
+            AndroidHost.WaitFor(() => !vm.IsRefreshing);
+            Assert.Empty(vm.FilteredParameterViewModels);
         }
 
         [Fact]
@@ -391,6 +439,16 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.InRange(history.Count, 100, 121);
             Assert.InRange(history.First().Timestamp, chart.XAxisMin.Value.AddSeconds(-1), chart.XAxisMin.Value.Add(frame / 60));
             Assert.InRange(history.Last().Timestamp, chart.XAxisMax.Value.Add(-frame / 60), chart.XAxisMax.Value);
+        }
+
+        /// <summary>
+        /// Whether every change of the list shown so far came on the main thread, where its list view reads it.
+        /// </summary>
+        private static Func<bool> ChangedOnMainThreadOnly(INotifyCollectionChanged list)
+        {
+            var offMainThread = false;
+            list.CollectionChanged += (sender, e) => offMainThread |= !FormsPlatform.IsMainThread;
+            return () => !offMainThread;
         }
 
         private static string Counts(HomeViewModel list)
