@@ -83,6 +83,12 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.Equal(start, viewModel.ChartVm.XAxisMin);
             var trend = viewModel.ChartVm.ChartHistories[0];
             Assert.Equal((241, start, start.AddHours(4)), (trend.Count, trend.First().Timestamp, trend.Last().Timestamp));
+
+            // The span is kept for this parameter, not for the alarm with the same id.
+            var alarm = DemoTests.ViewModel<AnnAlarmDetailsViewModel>(2);
+            DemoTests.Open<AnnAlarmDetailsPage>(alarm);
+            AndroidHost.WaitFor(() => !alarm.ShowLoading);
+            Assert.False(alarm.CustomChartFilterVm.IsUsingCustomPeriod);
         }
 
         private static string Text(Page page, string automationId)

@@ -457,9 +457,10 @@ namespace Velledex.DeltaVMobile.ViewModels
             // the first fetch.
             StopTimer();
             PollUpdateUiEnabled = false;
-            // A custom period the user picked earlier is cached per alarm id. It is restored here
+            // A custom period the user picked earlier is cached per alarm id, apart from parameter
+            // ids, which can be the same numbers. It is restored here
             // so GetResourcesFromApi requests that same period.
-            var cachedDateTimePeriod = _cacheService.ReadFromCacheDirectly<CachedDateTimePeriod>(Id.ToString(), null);
+            var cachedDateTimePeriod = _cacheService.ReadFromCacheDirectly<CachedDateTimePeriod>(nameof(BaseAlarmDetailViewModel) + Id, null);
             if (cachedDateTimePeriod != null)
             {
                 CustomChartFilterVm.SetCustomPeriod(cachedDateTimePeriod.StartDateTime, cachedDateTimePeriod.EndDateTime);
@@ -758,8 +759,8 @@ namespace Velledex.DeltaVMobile.ViewModels
                 // is read on both. The period is cached under the alarm id for
                 // LoadPageCommandHook; a period cached earlier is removed first, so this one
                 // replaces it.
-                _cacheService.RemoveFromCacheDirectly<CachedDateTimePeriod>(Id.ToString());
-                _cacheService.PassThruCache(Id.ToString(),()=> new CachedDateTimePeriod(CustomChartFilterVm.CustomStartDateTime.Value, CustomChartFilterVm.CustomEndDateTime.Value), 5);
+                _cacheService.RemoveFromCacheDirectly<CachedDateTimePeriod>(nameof(BaseAlarmDetailViewModel) + Id);
+                _cacheService.PassThruCache(nameof(BaseAlarmDetailViewModel) + Id,()=> new CachedDateTimePeriod(CustomChartFilterVm.CustomStartDateTime.Value, CustomChartFilterVm.CustomEndDateTime.Value), 5);
                 // Resetting the flag makes the next custom-period request fetch history again.
                 _customTimespanHistoryProcessed = false;
                 await RefreshChart();
@@ -779,7 +780,7 @@ namespace Velledex.DeltaVMobile.ViewModels
             PollUpdateUiEnabled = false;
             // The cached period is removed along with the custom period, so a reload goes back to
             // the fixed ranges.
-            _cacheService.RemoveFromCacheDirectly<CachedDateTimePeriod>(Id.ToString());
+            _cacheService.RemoveFromCacheDirectly<CachedDateTimePeriod>(nameof(BaseAlarmDetailViewModel) + Id);
             CustomChartFilterVm.RemoveCustomPeriod();
             await RefreshChart();
         }
