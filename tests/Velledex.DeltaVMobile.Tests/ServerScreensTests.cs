@@ -99,6 +99,12 @@ namespace Velledex.DeltaVMobile.Tests
 
             Tap(page, "AlarmLv", vm.FilteredAlarms.Single(x => x.Id == 101));
             Assert.Equal(101, Open<SupAlarmDetailsPage>().ViewModel.Id);
+
+            // Back from the details, the list polls on: the out-of-service alarm leaves it again.
+            Back<AlarmListPage>();
+            AndroidHost.WaitFor(() => !vm.RunLoad);
+            list.AlarmIds = list.AlarmIds.Where(x => x != 102).ToList();
+            AndroidHost.WaitFor(() => vm.FilteredAlarms.Count == 1);
         }
 
         [Fact]

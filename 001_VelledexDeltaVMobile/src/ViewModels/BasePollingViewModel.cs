@@ -49,7 +49,8 @@ namespace Velledex.DeltaVMobile.ViewModels
 		{
 			if (PollUpdateUiEnabled)
 			{
-				// Once DisposeTask cancels the token, pending polls stop before calling the API.
+				// Once DisposeTask cancels the token, pending polls stop before calling the API, until
+				// KickStartTimer starts them again.
 				if (TimeCancellationTokenSource.Token.IsCancellationRequested)
 				{
 					return;
@@ -111,6 +112,19 @@ namespace Velledex.DeltaVMobile.ViewModels
 		{
 			PollUpdateUiEnabled = false;
 			base.DisposeTask();
+		}
+
+		/// <summary>
+		/// After DisposeTask, as when its page appears again, polls update the screen again.
+		/// </summary>
+		public override void KickStartTimer()
+		{
+			if (TimeCancellationTokenSource.IsCancellationRequested)
+			{
+				PollUpdateUiEnabled = true;
+			}
+
+			base.KickStartTimer();
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 	public abstract class BaseTimedViewModel : BaseAppViewModel
 	{
 		protected readonly List<TimeSpanAction> TimedActions = new List<TimeSpanAction>();
-		protected readonly CancellationTokenSource TimeCancellationTokenSource;
+		protected CancellationTokenSource TimeCancellationTokenSource;
 		bool _started;
 
 		protected BaseTimedViewModel()
@@ -59,7 +59,9 @@ namespace Velledex.DeltaVMobile.ViewModels
 			}
 			finally
 			{
-				KickStartTimer();
+				// A run that DisposeTask cancelled leaves the timer stopped until the page starts it again.
+				if (!TimeCancellationTokenSource.IsCancellationRequested)
+					KickStartTimer();
 			}
 		}
 
@@ -72,8 +74,16 @@ namespace Velledex.DeltaVMobile.ViewModels
 			set { this.RaiseAndSetIfChanged(ref _interval, value); }
 		}
 
-		public void KickStartTimer()
+		/// <summary>
+		/// After DisposeTask, as when its page appears again, the timed actions run with a new token.
+		/// </summary>
+		public virtual void KickStartTimer()
 		{
+			if (TimeCancellationTokenSource.IsCancellationRequested)
+			{
+				TimeCancellationTokenSource = new CancellationTokenSource();
+			}
+
 			if (Interval == TimeSpan.Zero)
 			{
 				Interval = GetMinimumInterval();
