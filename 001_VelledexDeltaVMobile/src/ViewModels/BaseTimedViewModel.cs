@@ -20,6 +20,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 		protected readonly List<TimeSpanAction> TimedActions = new List<TimeSpanAction>();
 		protected CancellationTokenSource TimeCancellationTokenSource;
 		bool _started;
+		IDisposable _timerSubscription;
 
 		protected BaseTimedViewModel()
 		{
@@ -41,7 +42,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 
 		public virtual void DisposeTask()
 		{
-			IntervalCommand.Subscribe().Dispose();
+			_timerSubscription?.Dispose();
 			TimeCancellationTokenSource.Cancel();
 		}
 
@@ -82,6 +83,12 @@ namespace Velledex.DeltaVMobile.ViewModels
 			if (TimeCancellationTokenSource.IsCancellationRequested)
 			{
 				TimeCancellationTokenSource = new CancellationTokenSource();
+				// The timer that DisposeTask released ticks again, if it had been started.
+				if (_started)
+				{
+					_started = false;
+					StartTimer();
+				}
 			}
 
 			if (Interval == TimeSpan.Zero)
@@ -91,8 +98,9 @@ namespace Velledex.DeltaVMobile.ViewModels
 		}
 
 		/// <summary>
-		/// Subscribes the timer only once per instance; with no actions the delay is zero. It ticks
-		/// on the main thread, where the pages start and stop it, so Interval only ever changes there.
+		/// Subscribes the timer only once per instance, and again after DisposeTask released it; with
+		/// no actions the delay is zero. It ticks on the main thread, where the pages start and stop
+		/// it, so Interval only ever changes there.
 		/// </summary>
 		protected void StartTimer()
 		{
@@ -100,7 +108,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 
 			if (!_started)
 			{
-				Observable.Timer(delay, delay).ObserveOn(RxApp.MainThreadScheduler)
+				_timerSubscription = Observable.Timer(delay, delay).ObserveOn(RxApp.MainThreadScheduler)
 						  .Select(time => Unit.Default)
 						  .InvokeCommand(this, x => x.IntervalCommand);
 				_started = true;
