@@ -458,8 +458,8 @@ namespace Velledex.DeltaVMobile.ViewModels
             StopTimer();
             PollUpdateUiEnabled = false;
             // A custom period the user picked earlier is cached per alarm id, apart from parameter
-            // ids, which can be the same numbers. It is restored here
-            // so GetResourcesFromApi requests that same period.
+            // ids, which can be the same numbers. It is restored here so GetResourcesFromApi
+            // requests that same period.
             var cachedDateTimePeriod = _cacheService.ReadFromCacheDirectly<CachedDateTimePeriod>(nameof(BaseAlarmDetailViewModel) + Id, null);
             if (cachedDateTimePeriod != null)
             {
