@@ -160,7 +160,10 @@ namespace Velledex.DeltaVMobile.Tests
             Tap(list, "AlarmLv", list.ViewModel.FilteredAlarms.Single(x => x.Id == 1));
             var page = Open<AnnAlarmDetailsPage>();
             var vm = page.ViewModel;
-            AndroidHost.WaitFor(() => !vm.ShowLoading);
+            var loading = true;
+            vm.LoadPageCommand.IsExecuting.Subscribe(x => loading = x);
+            // The first load ends before the refresh below, which a running load would swallow.
+            AndroidHost.WaitFor(() => !vm.ShowLoading && !loading);
             // Without a module description the title is the alarm's own description.
             Assert.Equal(("Fuel flow high high", "Circle05_active"), (page.Title, vm.IconPath));
 
