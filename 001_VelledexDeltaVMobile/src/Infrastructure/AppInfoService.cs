@@ -88,7 +88,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
             var requestUrl = _httpClientService.GetAppendedUrl("api/version");
 
             // ResponseHeadersRead lets the status be checked before the body is read.
-            var response = await _httpClient.GetAsync(requestUrl, HttpCompletionOption.ResponseHeadersRead);
+            using var response = await _httpClient.GetAsync(requestUrl, HttpCompletionOption.ResponseHeadersRead);
 
             if (!response.IsSuccessStatusCode)
             {

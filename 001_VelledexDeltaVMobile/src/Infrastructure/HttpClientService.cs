@@ -144,7 +144,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
             HttpClient client = GetPreconfiguredHttpClient();
             try
             { 
-                var rawResponse = await client.GetAsync(GetAppendedUrl(requestUrl), HttpCompletionOption.ResponseHeadersRead);
+                using var rawResponse = await client.GetAsync(GetAppendedUrl(requestUrl), HttpCompletionOption.ResponseHeadersRead);
                 // autoReauth is false on the retry, so a second 401 is processed normally and
                 // cannot start a loop.
                 if (autoReauth && rawResponse.StatusCode == HttpStatusCode.Unauthorized)

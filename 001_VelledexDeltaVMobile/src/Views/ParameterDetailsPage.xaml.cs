@@ -161,32 +161,23 @@ namespace Velledex.DeltaVMobile.Views
                 {
                 });
 
-                // Exactly three process values are watched, and only those that already hold text
-                // when the page appears. A value that is blank at this point gets no subscription,
-                // and fewer than three entries throws and is swallowed below.
-                if (!string.IsNullOrWhiteSpace(ViewModel.ProcessDatas[0].Value))
-                {
-                    this.WhenAnyValue(x => x.ViewModel.ProcessDatas[0].Value)
-                        .Select(x => Unit.Default)
-                        .InvokeCommand(UpdateProcessData)
-                        .DisposeWith(_processDataSubscriptions);
-                }
+                // Exactly three process values are watched, also those still blank when the page
+                // appears, so they show once the data arrives; fewer than three entries throws and
+                // is swallowed below.
+                this.WhenAnyValue(x => x.ViewModel.ProcessDatas[0].Value)
+                    .Select(x => Unit.Default)
+                    .InvokeCommand(UpdateProcessData)
+                    .DisposeWith(_processDataSubscriptions);
 
-                if (!string.IsNullOrWhiteSpace(ViewModel.ProcessDatas[1].Value))
-                {
-                    this.WhenAnyValue(x => x.ViewModel.ProcessDatas[1].Value)
-                        .Select(x => Unit.Default)
-                        .InvokeCommand(UpdateProcessData)
-                        .DisposeWith(_processDataSubscriptions);
-                }
+                this.WhenAnyValue(x => x.ViewModel.ProcessDatas[1].Value)
+                    .Select(x => Unit.Default)
+                    .InvokeCommand(UpdateProcessData)
+                    .DisposeWith(_processDataSubscriptions);
 
-                if (!string.IsNullOrWhiteSpace(ViewModel.ProcessDatas[2].Value))
-                {
-                    this.WhenAnyValue(x => x.ViewModel.ProcessDatas[2].Value)
-                        .Select(x => Unit.Default)
-                        .InvokeCommand(UpdateProcessData)
-                        .DisposeWith(_processDataSubscriptions);
-                }
+                this.WhenAnyValue(x => x.ViewModel.ProcessDatas[2].Value)
+                    .Select(x => Unit.Default)
+                    .InvokeCommand(UpdateProcessData)
+                    .DisposeWith(_processDataSubscriptions);
             }
             catch (Exception)
             {
