@@ -136,13 +136,7 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.Equal((start, start.AddHours(2)), (vm.ChartVm.XAxisMin, vm.ChartVm.XAxisMax));
             AssertTrend(vm.ChartVm, TimeSpan.FromHours(2));
 
-            Back<AlarmListPage>();
-            AndroidHost.WaitFor(() => !list.ViewModel.RunLoad);
-            Click(list, "BtnSuppressed");
-            AndroidHost.WaitFor(() => list.ViewModel.FilteredAlarms.Count == 1);
-            Tap(list, "AlarmLv", list.ViewModel.FilteredAlarms[0]);
-            var suppressed = Open<SupAlarmDetailsPage>().ViewModel;
-            AndroidHost.WaitFor(() => !suppressed.ShowLoading);
+            var suppressed = BackToTheSuppressedAlarm(list);
             Assert.Equal(("Sensor replacement scheduled", true, "30m ago", "clock_overlay.png"),
                 (suppressed.SuppressionReason, suppressed.IsShelved, suppressed.TimeSuppressedCountDownDisplay, suppressed.OverlayPath));
             Assert.StartsWith("00:01:2", suppressed.TimeLeftTillUnshelvedDisplay);
@@ -176,13 +170,7 @@ namespace Velledex.DeltaVMobile.Tests
             Assert.Equal("Circle05_inactive", vm.IconPath);
 
             // Suppressed, but neither shelved nor out of service: the server's overlay, no clock.
-            Back<AlarmListPage>();
-            AndroidHost.WaitFor(() => !list.ViewModel.RunLoad);
-            Click(list, "BtnSuppressed");
-            AndroidHost.WaitFor(() => list.ViewModel.FilteredAlarms.Count == 1);
-            Tap(list, "AlarmLv", list.ViewModel.FilteredAlarms[0]);
-            var suppressed = Open<SupAlarmDetailsPage>().ViewModel;
-            AndroidHost.WaitFor(() => !suppressed.ShowLoading);
+            var suppressed = BackToTheSuppressedAlarm(list);
             Assert.Equal((101, ""), (suppressed.Id, suppressed.Overlay));
         }
 
@@ -398,6 +386,21 @@ namespace Velledex.DeltaVMobile.Tests
             var notification = Open<CustomNotificationDetailsPage>().ViewModel;
             AndroidHost.WaitFor(() => !notification.ShowLoading);
             return notification;
+        }
+
+        /// <summary>
+        /// Goes back to the alarm list and opens the one alarm on its Suppressed tab, once loaded.
+        /// </summary>
+        private static SupAlarmDetailsViewModel BackToTheSuppressedAlarm(AlarmListPage list)
+        {
+            Back<AlarmListPage>();
+            AndroidHost.WaitFor(() => !list.ViewModel.RunLoad);
+            Click(list, "BtnSuppressed");
+            AndroidHost.WaitFor(() => list.ViewModel.FilteredAlarms.Count == 1);
+            Tap(list, "AlarmLv", list.ViewModel.FilteredAlarms[0]);
+            var suppressed = Open<SupAlarmDetailsPage>().ViewModel;
+            AndroidHost.WaitFor(() => !suppressed.ShowLoading);
+            return suppressed;
         }
 
         private static TPage Open<TPage>() where TPage : Page
