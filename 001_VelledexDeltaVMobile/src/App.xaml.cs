@@ -40,8 +40,7 @@ namespace Velledex.DeltaVMobile
 
         public static void SetLoginAsRootPage()
         {
-            var page = new Login();
-            SetMainPage(page);
+            SetMainPage(new Login());
         }
 
         public static void SetMainPage(Page rootContentPage)

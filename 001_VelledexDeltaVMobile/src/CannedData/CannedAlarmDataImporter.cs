@@ -60,17 +60,17 @@ namespace Velledex.DeltaVMobile.CannedData
             var listSupAlarms = supAlarms.GroupBy(a => a.ListId).ToDictionary(a => a.Key);
 
             var definitionsWithAlarms = new List<CannedAlarmListDefinitionWithAlarms>();
-            foreach (var l in listDefinitions)
+            foreach (var listDefinition in listDefinitions)
             {
                 // A list with no matching alarms gets an empty collection, never null.
-                var aans = (listAnnAlarms.ContainsKey(l.Id)) ? listAnnAlarms[l.Id] : Enumerable.Empty<CannedAnnunciatedAlarmDefinition>();
-                var ssup = (listSupAlarms.ContainsKey(l.Id)) ? listSupAlarms[l.Id] : Enumerable.Empty<CannedSuppressedAlarmDefinition>();
+                var annunciatedAlarms = (listAnnAlarms.ContainsKey(listDefinition.Id)) ? listAnnAlarms[listDefinition.Id] : Enumerable.Empty<CannedAnnunciatedAlarmDefinition>();
+                var suppressedAlarms = (listSupAlarms.ContainsKey(listDefinition.Id)) ? listSupAlarms[listDefinition.Id] : Enumerable.Empty<CannedSuppressedAlarmDefinition>();
 
                 definitionsWithAlarms.Add(new CannedAlarmListDefinitionWithAlarms
                 {
-                    Definition = l,
-                    AnnunciatedAlarms = aans.ToList(),
-                    SuppressedAlarms = ssup.ToList()
+                    Definition = listDefinition,
+                    AnnunciatedAlarms = annunciatedAlarms.ToList(),
+                    SuppressedAlarms = suppressedAlarms.ToList()
                 });
             }
 

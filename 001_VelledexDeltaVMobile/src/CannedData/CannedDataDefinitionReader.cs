@@ -125,9 +125,9 @@ namespace Velledex.DeltaVMobile.CannedData
         /// </summary>
         public static double ParseStringToUSLocaleDecimal(string value)
         {
-            double d_value;
-            double.TryParse(value, NumberStyles.Any, new CultureInfo("en-US"), out d_value);
-            return d_value;
+            double result;
+            double.TryParse(value, NumberStyles.Any, new CultureInfo("en-US"), out result);
+            return result;
         }
     }
 }

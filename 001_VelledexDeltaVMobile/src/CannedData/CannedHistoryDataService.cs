@@ -38,12 +38,12 @@ namespace Velledex.DeltaVMobile.CannedData
                 // Only alarms with Id up to 3 get history, ordered by Id so the list index follows
                 // the alarm Id.
                 var annAlarms = realm.All<CannedAnnunciatedAlarm>().Where(x => x.Id <= 3).OrderBy(x => x.Id).ToList();
-                foreach (var db in annAlarms)
+                foreach (var alarm in annAlarms)
                 {
-                    AnnAlarmHistoryData.Add(RoleHistoryDataGenerator(db.MinChartValue, db.MaxChartValue));
+                    AnnAlarmHistoryData.Add(RoleHistoryDataGenerator(alarm.MinChartValue, alarm.MaxChartValue));
 
-                    var lim = Convert.ToDouble(db.Limit);
-                    var max = Convert.ToDouble(db.MaxScaleValue);
+                    var lim = Convert.ToDouble(alarm.Limit);
+                    var max = Convert.ToDouble(alarm.MaxScaleValue);
                     // Forced-high history lies between the limit and scale maximum, e.g. limit 80
                     // and max 100 give avg 90 and min 84.6.
                     var avg = (lim + max) / 2;

@@ -35,9 +35,7 @@ namespace Velledex.DeltaVMobile.Custom
                 return;
             }
 
-            var title = Title;
-
-            actionBar.SetTitleActionBar(title);
+            actionBar.SetTitleActionBar(Title);
         }
     }
 }

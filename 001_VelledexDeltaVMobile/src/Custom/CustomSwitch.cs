@@ -87,15 +87,15 @@ namespace Velledex.DeltaVMobile.Custom
         private void SetTabItemWidth(CustomSwitchButton customSwitchButton)
         {
             // Platform specific stylings. We need the tabs to be a fixed width.
-            var options = ViewModel.SwitchOptions.Count();
+            var optionCount = ViewModel.SwitchOptions.Count();
             // Android with four or more options gets width 50, and exactly two options get 150.
             // Any other case leaves the width to layout.
-            if (options > 3 && Device.RuntimePlatform == "Android")
+            if (optionCount > 3 && Device.RuntimePlatform == "Android")
             {
                 customSwitchButton.WidthRequest = 50;
             }
 
-            if (options == 2)
+            if (optionCount == 2)
             {
                 customSwitchButton.WidthRequest = 150;
             }

@@ -34,8 +34,8 @@ namespace Velledex.DeltaVMobile.Custom
         /// Raised only through XAxisValues, with the visible time range as the first and last
         /// DateTime.
         /// </summary>
-        public event _XAxisValuesChangedHandler XAxisValuesChanged;
-        public delegate void _XAxisValuesChangedHandler(DateTime min, DateTime max);
+        public event XAxisValuesChangedHandler XAxisValuesChanged;
+        public delegate void XAxisValuesChangedHandler(DateTime min, DateTime max);
 
         /// <summary>
         /// The changed callback writes the new value back through the CLR property, so a bound

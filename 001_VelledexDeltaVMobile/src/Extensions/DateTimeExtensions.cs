@@ -24,8 +24,7 @@ namespace Velledex.DeltaVMobile.Extensions
         {
             var config = Locator.Current.GetService<Config>();
             CultureInfo ci = config.DateTimeFormatCulture;
-            var time = target.ToLocalTime().ToString("d-MMM-yy h:mm tt", ci).ToUpper();
-            return time;
+            return target.ToLocalTime().ToString("d-MMM-yy h:mm tt", ci).ToUpper();
         }
 
         public static string ClaimedAlarmLocalDateTimeDisplay(this DateTime target)
@@ -35,16 +34,14 @@ namespace Velledex.DeltaVMobile.Extensions
             // ToLocalTime treats an Unspecified kind as UTC, so call AsUtcDateTime first for
             // server times.
             var localTime = target.ToLocalTime();
-            var time = localTime.ToString("h:mm tt", ci).ToUpper();
-            return time;
+            return localTime.ToString("h:mm tt", ci).ToUpper();
         }
 
         public static string NotificationTimeOccuredTimeDisplay(this DateTime target)
         {
             var config = Locator.Current.GetService<Config>();
             CultureInfo ci = config.DateTimeFormatCulture;
-            var time = target.ToLocalTime().ToString("d-MMM-yy h:mm tt", ci).ToUpper();
-            return time;
+            return target.ToLocalTime().ToString("d-MMM-yy h:mm tt", ci).ToUpper();
         }
     }
 }

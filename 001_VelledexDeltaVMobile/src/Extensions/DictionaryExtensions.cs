@@ -56,7 +56,7 @@ namespace Velledex.DeltaVMobile.Extensions
         public static DateTime GetTimeStampByPropertyName(this IDictionary<string, object> dictionary, string propertyName)
         {
             DateTime valueCheck = dictionary.GetValueByPropertyName<DateTime>(propertyName);
-            return valueCheck != default(DateTime) ? Convert.ToDateTime(valueCheck) : DateTime.Now;
+            return valueCheck != default(DateTime) ? valueCheck : DateTime.Now;
         }
 
         public static DateTime GetUtcTimeStampByPropertyName(this IDictionary<string, object> dictionary, string propertyName)

@@ -19,7 +19,7 @@ namespace Velledex.DeltaVMobile.Extensions
         public static DateTime GetTimeStampByPropertyName(this JToken token,string propertyName)
         {
             DateTime valueCheck = token.Value<DateTime>(propertyName);
-            return valueCheck != default(DateTime) ? Convert.ToDateTime(token.Value<DateTime>(propertyName)) : DateTime.Now;
+            return valueCheck != default(DateTime) ? valueCheck : DateTime.Now;
         }
 
         public static DateTime GetUtcTimeStampByPropertyName(this JToken token, string propertyName)

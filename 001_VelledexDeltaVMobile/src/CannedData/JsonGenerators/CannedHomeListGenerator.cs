@@ -42,7 +42,7 @@ namespace Velledex.DeltaVMobile.CannedData.JsonGenerators
         {
             // A detail counts as abnormal only if its Conditions is non-blank and not exactly
             // "n/a". "N/A" still counts because the comparison is case-sensitive.
-            var activeNotifications = list.Details.Count(x => !string.IsNullOrWhiteSpace(x.Conditions) && x.Conditions != "n/a");
+            var abnormalCount = list.Details.Count(x => !string.IsNullOrWhiteSpace(x.Conditions) && x.Conditions != "n/a");
             return $@"
                 {{
                     ""class"": [ ""ViewList"", ""Watch"" ],
@@ -51,7 +51,7 @@ namespace Velledex.DeltaVMobile.CannedData.JsonGenerators
                         ""name"": ""{list.Definition.Name}"",
                         ""isFavorite"": ""True"",
                         ""itemCount"": {list.Details.Count},
-                        ""abnormalCount"": {activeNotifications},
+                        ""abnormalCount"": {abnormalCount},
                         ""activeCustomNotificationCount"": 3,
                         ""activeCount"": 2,
                         ""items"": [{BuildWatchListItemJson(list)}]

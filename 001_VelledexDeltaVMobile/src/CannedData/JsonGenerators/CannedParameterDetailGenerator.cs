@@ -20,19 +20,19 @@ namespace Velledex.DeltaVMobile.CannedData.JsonGenerators
             return await Task.FromResult(definitions.Select(GenerateAndSaveDetail));
         }
 
-        private CannedParameterDetailDefintion GenerateAndSaveDetail(CannedParameterDetailDefintion defintion)
+        private CannedParameterDetailDefintion GenerateAndSaveDetail(CannedParameterDetailDefintion definition)
         {
             Locator.Current.GetService<DemoDataRealmStore>()
                 .Create<CannedParameterDetail>(detail =>
                 {
-                    detail.Id = defintion.Id;
-                    detail.ListId = defintion.ListId;
-                    detail.Json = TranslateToJsonFormat(defintion);
-                    detail.MinLineValue = defintion.MinLineValue;
-                    detail.MaxLineValue = defintion.MaxLineValue;
+                    detail.Id = definition.Id;
+                    detail.ListId = definition.ListId;
+                    detail.Json = TranslateToJsonFormat(definition);
+                    detail.MinLineValue = definition.MinLineValue;
+                    detail.MaxLineValue = definition.MaxLineValue;
                 });
 
-            return defintion;
+            return definition;
         }
 
         private string TranslateToJsonFormat(CannedParameterDetailDefintion definition)

@@ -17,29 +17,29 @@ namespace Velledex.DeltaVMobile.CannedData.JsonGenerators
         /// </summary>
         public async Task<IEnumerable<CannedParameterDetailNotificationDefinition>> GenerateAndSaveWatchNotifications(List<CannedParameterDetailNotificationDefinition> definitions)
         {
-            return await Task.FromResult(definitions.Select(GenerateAndSaveDetail));
+            return await Task.FromResult(definitions.Select(GenerateAndSaveNotification));
         }
 
-        private CannedParameterDetailNotificationDefinition GenerateAndSaveDetail(CannedParameterDetailNotificationDefinition defintion)
+        private CannedParameterDetailNotificationDefinition GenerateAndSaveNotification(CannedParameterDetailNotificationDefinition definition)
         {
             Locator.Current.GetService<DemoDataRealmStore>()
-                .Create<CannedParameterDetailNotification>(detail =>
+                .Create<CannedParameterDetailNotification>(notification =>
                 {
-                    detail.Id = defintion.Id;
-                    detail.DetailId = defintion.DetailId;
-                    detail.Order = defintion.Order;
-                    detail.Json = TranslateToJsonFormat(defintion);
-                    detail.FriendlyExpression = defintion.FriendlyExpression;
-                    detail.NotificationMessage = defintion.NotificationMessage;
-                    detail.TransitionTime = defintion.TransitionTime;
-                    detail.Title = defintion.Title;
+                    notification.Id = definition.Id;
+                    notification.DetailId = definition.DetailId;
+                    notification.Order = definition.Order;
+                    notification.Json = TranslateToJsonFormat(definition);
+                    notification.FriendlyExpression = definition.FriendlyExpression;
+                    notification.NotificationMessage = definition.NotificationMessage;
+                    notification.TransitionTime = definition.TransitionTime;
+                    notification.Title = definition.Title;
                     // Claim fields always start empty here, whatever the definition holds, so
                     // every notification begins unclaimed.
-                    detail.ClaimedBy = null;
-                    detail.ClaimedTime = null;
+                    notification.ClaimedBy = null;
+                    notification.ClaimedTime = null;
                 });
 
-            return defintion;
+            return definition;
         }
 
         private string TranslateToJsonFormat(CannedParameterDetailNotificationDefinition definition)

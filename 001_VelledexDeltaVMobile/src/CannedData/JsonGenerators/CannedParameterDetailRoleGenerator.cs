@@ -16,24 +16,24 @@ namespace Velledex.DeltaVMobile.CannedData.JsonGenerators
         /// </summary>
         public async Task<IEnumerable<CannedParameterDetailRoleDefintion>> GenerateAndSaveWatchRoles(List<CannedParameterDetailRoleDefintion> definitions)
         {
-            return await Task.FromResult(definitions.Select(GenerateAndSaveDetail));
+            return await Task.FromResult(definitions.Select(GenerateAndSaveRole));
         }
 
-        private CannedParameterDetailRoleDefintion GenerateAndSaveDetail(CannedParameterDetailRoleDefintion defintion)
+        private CannedParameterDetailRoleDefintion GenerateAndSaveRole(CannedParameterDetailRoleDefintion definition)
         {
             Locator.Current.GetService<DemoDataRealmStore>()
-                .Create<CannedParameterDetailRole>(detail =>
+                .Create<CannedParameterDetailRole>(role =>
                 {
-                    detail.Id = defintion.Id;
-                    detail.DetailId = defintion.DetailId;
-                    detail.Order = defintion.Order;
-                    detail.Json = TranslateToJsonFormat(defintion);
-                    detail.MinChartValue = defintion.MinChartValue;
-                    detail.MaxChartValue = defintion.MaxChartValue;
-                    detail.Role = defintion.Role;
+                    role.Id = definition.Id;
+                    role.DetailId = definition.DetailId;
+                    role.Order = definition.Order;
+                    role.Json = TranslateToJsonFormat(definition);
+                    role.MinChartValue = definition.MinChartValue;
+                    role.MaxChartValue = definition.MaxChartValue;
+                    role.Role = definition.Role;
                 });
 
-            return defintion;
+            return definition;
         }
 
         private string TranslateToJsonFormat(CannedParameterDetailRoleDefintion definition)

@@ -24,8 +24,7 @@ namespace Velledex.DeltaVMobile.CannedData.JsonGenerators
         /// </summary>
         public Task<IEnumerable<CannedWatchListDefinitionWithParameters>> GenerateAndSaveWatchLists(IEnumerable<CannedWatchListDefinitionWithParameters> definitions)
         {
-            var results = definitions.Select(GenerateAndSaveList);
-            return Task.FromResult(results);
+            return Task.FromResult(definitions.Select(GenerateAndSaveList));
         }
 
         /// <summary>
@@ -130,8 +129,8 @@ namespace Velledex.DeltaVMobile.CannedData.JsonGenerators
         /// </summary>
         string BuildWatchItemParametersJson(CannedParameterDetailDefintion watchItemDefinition)
         {
-            var realm = Locator.Current.GetService<DemoDataRealmStore>();
-            if(realm == null) 
+            var realmStore = Locator.Current.GetService<DemoDataRealmStore>();
+            if(realmStore == null) 
             {
                 return string.Empty;
             }
@@ -140,7 +139,7 @@ namespace Velledex.DeltaVMobile.CannedData.JsonGenerators
 
             // The realm from BeginQuery is disposed here, so the query is materialised with ToList
             // before the block ends.
-            using (var querySession = realm.BeginQuery()) 
+            using (var querySession = realmStore.BeginQuery()) 
             {
                 var items = querySession.All<CannedParameterDetailRole>().
                             Where(x => x.DetailId == watchItemDefinition.Id).
