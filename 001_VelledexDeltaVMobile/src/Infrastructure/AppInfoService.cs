@@ -82,13 +82,13 @@ namespace Velledex.DeltaVMobile.Infrastructure
                 return null;
             }
             
-            var _httpClientService = Locator.Current.GetService<IHttpClientService>();
-            var _httpClient = _httpClientService.GetPreconfiguredHttpClient();
+            var httpClientService = Locator.Current.GetService<IHttpClientService>();
+            var httpClient = httpClientService.GetPreconfiguredHttpClient();
 
-            var requestUrl = _httpClientService.GetAppendedUrl("api/version");
+            var requestUrl = httpClientService.GetAppendedUrl("api/version");
 
             // ResponseHeadersRead lets the status be checked before the body is read.
-            using var response = await _httpClient.GetAsync(requestUrl, HttpCompletionOption.ResponseHeadersRead);
+            using var response = await httpClient.GetAsync(requestUrl, HttpCompletionOption.ResponseHeadersRead);
 
             if (!response.IsSuccessStatusCode)
             {
@@ -97,8 +97,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
                 return null;
             }
 
-            var versionInfo = JsonConvert.DeserializeObject<AppInfo>(await response.Content.ReadAsStringAsync());
-            return versionInfo;
+            return JsonConvert.DeserializeObject<AppInfo>(await response.Content.ReadAsStringAsync());
         }
     }
 }

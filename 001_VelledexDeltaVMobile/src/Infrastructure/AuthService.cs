@@ -298,8 +298,8 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
         public Task<bool> RequestDeviceRegistration(DeviceRegistrationModel deviceRegistrationModel)
         {
-            var httpClient = Locator.Current.GetService<IHttpClientService>();
-            return httpClient.PostApiCall("api/Device/RequestDeviceRegistration", deviceRegistrationModel);
+            var httpClientService = Locator.Current.GetService<IHttpClientService>();
+            return httpClientService.PostApiCall("api/Device/RequestDeviceRegistration", deviceRegistrationModel);
         }
 
         public bool IsUserLoggedIn()

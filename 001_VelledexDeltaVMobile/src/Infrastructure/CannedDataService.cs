@@ -81,7 +81,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
             ""tagName"":""LIC-10-501"",
             ""units"":""in"",
             ""decimalPoint"": 1,
-            ""value"":""{Math.Round(RandomDouble((double)-1.54, (double)-1.19), 2)}"",
+            ""value"":""{Math.Round(RandomDouble(-1.54, -1.19), 2)}"",
             ""quality"":""Unknown"",
             ""timestamp"":""0001-01-01T00:00:00Z"",
             ""hasActiveAlarm"":false,
@@ -89,7 +89,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
             ""alarmState"":null,
             ""alarmIcon"":null,
             ""trendQuality"":null,
-            ""trendTail"":{GetWatchlistTrendTailData((double)-1.54, -1.19)}
+            ""trendTail"":{GetWatchlistTrendTailData(-1.54, -1.19)}
          }}
       }},
       {{
@@ -122,14 +122,14 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
         public Task<ApiData> HomeLists(bool includeChildrenMetaData = false)
         {
-            ApiData globalNotificationList;
+            ApiData homeLists;
             using (var db = _store.BeginQuery())
             {
                 // Exactly one home list row must exist. Otherwise Single throws.
-                globalNotificationList = JsonConvert.DeserializeObject<ApiData>(db.All<CannedHomeList>().Single().Json);
+                homeLists = JsonConvert.DeserializeObject<ApiData>(db.All<CannedHomeList>().Single().Json);
             }
 
-            return Task.FromResult(globalNotificationList);
+            return Task.FromResult(homeLists);
         }
         public Task<ApiData> GetWatchList(string watchListId, DateTime? lastPollTime = null)
         {
@@ -172,13 +172,13 @@ namespace Velledex.DeltaVMobile.Infrastructure
                         double number;
                         object value = (trendTail[0]["value"] as JValue).Value;
 
-                        string alarmValue = parameter.Properties["value"].ToString();
-                        if (double.TryParse(alarmValue, out number))
+                        string valueText = parameter.Properties["value"].ToString();
+                        if (double.TryParse(valueText, out number))
                         {
-                            alarmValue = Convert.ToDecimal(value).ToString("F");
+                            valueText = Convert.ToDecimal(value).ToString("F");
                         }
 
-                        parameter.Properties["value"] = alarmValue;
+                        parameter.Properties["value"] = valueText;
                     }
 
                     // Parameter 6 is always shown in an unacknowledged active alarm with a value
@@ -339,18 +339,18 @@ namespace Velledex.DeltaVMobile.Infrastructure
                 // entity by inserting the class and an opening properties brace after its first
                 // character and closing one extra brace. Example: {"a":1} becomes { "class":
                 // [...], "properties": {"a":1}}.
-                string tempString = alarm.Json;
+                string notificationJson = alarm.Json;
                 string propertyString = @"
                     ""class"": [""activeCustomNotifications""],
                     ""properties"": {";
 
                 // An object of two characters or fewer, such as {}, is parsed unwrapped.
-                if (tempString.Length > 2)
+                if (notificationJson.Length > 2)
                 {
-                    tempString = tempString.Substring(0, 1) + propertyString + tempString.Substring(1) + "}";
+                    notificationJson = notificationJson.Substring(0, 1) + propertyString + notificationJson.Substring(1) + "}";
                 }
 
-                globalNotificationRequest = JsonConvert.DeserializeObject<ApiData>(tempString);
+                globalNotificationRequest = JsonConvert.DeserializeObject<ApiData>(notificationJson);
             }
 
             // The claim stored by ClaimCustomNotification is applied after parsing, along with
@@ -486,7 +486,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
         }
         public Task<ApiData> GetAnnunciatedAlarmDetails(int alarmId, HistoryTimeFrame dataTimeFrame, DateTime? lastPollTime = null)
         {
-            var temp = "";
+            var alarmJson = "";
             string claimedBy = null;
             string claimedTime = null;
             CannedAnnunciatedAlarm alarmDetails;
@@ -506,13 +506,13 @@ namespace Velledex.DeltaVMobile.Infrastructure
                 // "0:07:18" puts the alarm 7 min 18 s before it.
                 annAlarmTimestamp = Config.DemoStartTime.Subtract(TimeSpan.Parse(alarmDetails.TimeInModifier));
                 DateTime currentTimestamp = DateTime.UtcNow;
-                temp = alarmDetails.Json.Replace(HistoryToken, JsonConvert.SerializeObject(new CannedDataPoint()))
+                alarmJson = alarmDetails.Json.Replace(HistoryToken, JsonConvert.SerializeObject(new CannedDataPoint()))
                                         .Replace("#ANNTIMESTAMP#", $"{annAlarmTimestamp:O}")
                                         .Replace("#CURRENTTIMESTAMP#", $"{currentTimestamp:O}");
 
             }
 
-            annunciatedAlarmDetailsResult = JsonConvert.DeserializeObject<ApiData>(temp);
+            annunciatedAlarmDetailsResult = JsonConvert.DeserializeObject<ApiData>(alarmJson);
 
             // Alarms 4 and 5 are returned without entities.
             if (alarmId == 4 || alarmId == 5)
@@ -572,7 +572,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
             startTime = ((DateTime)startTime).ToUniversalTime();
             endTime = ((DateTime)endTime).ToUniversalTime();
 
-            var temp = "";
+            var alarmJson = "";
             string claimedBy = null;
             string claimedTime = null;
             CannedAnnunciatedAlarm alarmDetails;
@@ -591,13 +591,13 @@ namespace Velledex.DeltaVMobile.Infrastructure
                 annAlarmTimestamp = Config.DemoStartTime.Subtract(TimeSpan.Parse(alarmDetails.TimeInModifier));
                 // The end of the requested range stands in for the current time in the template.
                 DateTime? currentTimestamp = endTime;
-                temp = alarmDetails.Json.Replace(HistoryToken, JsonConvert.SerializeObject(new CannedDataPoint()))
+                alarmJson = alarmDetails.Json.Replace(HistoryToken, JsonConvert.SerializeObject(new CannedDataPoint()))
                                         .Replace("#ANNTIMESTAMP#", $"{annAlarmTimestamp:O}")
                                         .Replace("#CURRENTTIMESTAMP#", $"{currentTimestamp:O}");
 
             }
 
-            annunciatedAlarmDetailsResult = JsonConvert.DeserializeObject<ApiData>(temp);
+            annunciatedAlarmDetailsResult = JsonConvert.DeserializeObject<ApiData>(alarmJson);
 
             if (alarmId == 4 || alarmId == 5)
             {
@@ -652,7 +652,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
         }
         public Task<ApiData> GetSuppressedAlarmDetails(int alarmId, HistoryTimeFrame dataTimeFrame, DateTime? lastPollTime = null)
         {
-            string temp;
+            string alarmJson;
             string claimedBy = null;
             string claimedTime = null;
             ApiData suppressAlarmResult;
@@ -667,11 +667,11 @@ namespace Velledex.DeltaVMobile.Infrastructure
                 }
 
                 var timestamp = Config.DemoStartTime.Subtract(TimeSpan.Parse(alarm.TimeSuppressedModifier));
-                temp = alarm.Json.Replace(HistoryToken, JsonConvert.SerializeObject(new CannedDataPoint()))
+                alarmJson = alarm.Json.Replace(HistoryToken, JsonConvert.SerializeObject(new CannedDataPoint()))
                                   .Replace("#SUPTIMESTAMP#", $"{timestamp:O}");
             }
 
-            suppressAlarmResult = JsonConvert.DeserializeObject<ApiData>(temp);
+            suppressAlarmResult = JsonConvert.DeserializeObject<ApiData>(alarmJson);
 
             // History always uses the suppressed alarm data and ignores alarmId, so every
             // suppressed alarm shows the same trend.
@@ -946,20 +946,20 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
             if (overlap)
             {
-                var flag = true;
+                var isBeforeMidnight = true;
                 foreach (var t in timeFrame)
                 {
-                    if (flag)
+                    if (isBeforeMidnight)
                     {
                         // Points before the first 23:59 of the rotated run are dated yesterday.
-                        // Without thinning, 23:59 itself is always present to flip the flag.
+                        // Without thinning, 23:59 itself is always present to clear isBeforeMidnight.
                         jArray.Add(DataPointWithUpdatedTimestampWithDayModifier(t, -1));
 
                         if (DateTime.Parse(t.Timestamp).Hour == 23)
                         {
                             if (DateTime.Parse(t.Timestamp).Minute == 59)
                             {
-                                flag = false;
+                                isBeforeMidnight = false;
                             }
                         }
                     }
@@ -1041,14 +1041,14 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
             if (overlap)
             {
-                var flag = true;
+                var isBeforeMidnight = true;
                 // After thinning, the last kept point before midnight can be earlier than 23:59.
                 // Example: filterValue 4 can stop at 23:56, so any minute of hour 23 at or above
                 // 60 - 4 switches the remaining points to today.
-                int tempFilterValue = 60 - filterValue;
+                int midnightWrapMinute = 60 - filterValue;
                 foreach (var t in timeFrame)
                 {
-                    if (flag)
+                    if (isBeforeMidnight)
                     {
                         // Points up to the midnight wrap belong to the previous day, so they are
                         // dated one day back. Points after the wrap are dated today.
@@ -1056,9 +1056,9 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
                         if (DateTime.Parse(t.Timestamp).Hour == 23)
                         {
-                            if(DateTime.Parse(t.Timestamp).Minute >= tempFilterValue)
+                            if(DateTime.Parse(t.Timestamp).Minute >= midnightWrapMinute)
                             {
-                                flag = false;
+                                isBeforeMidnight = false;
                             }
                         }
                     }
@@ -1114,7 +1114,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
             var yearsHaveChanged = maxDate.Year > minDate.Year;
             // Counts calendar days between the range ends, from the dates themselves when the
             // year changes. Example: 22:00 yesterday to 01:00 today gives 1.
-            var isOnNextDay = yearsHaveChanged
+            var daysBeforeMaxDate = yearsHaveChanged
                                 ? (maxDate.Date - minDate.Date).Days
                                 : (maxDate.DayOfYear - minDate.DayOfYear);
 
@@ -1148,15 +1148,15 @@ namespace Velledex.DeltaVMobile.Infrastructure
             var jArray = new JArray();
 
             //add to JArray
-            if (isOnNextDay > 0)
+            if (daysBeforeMaxDate > 0)
             {
                 foreach (var t in timeFrame)
                 {
                     // Points before the next midnight wrap are moved back by the remaining day
                     // count plus the offset of the range end from today. Example: 22:00 yesterday
                     // to 01:00 today dates 22:00 to 23:59 at -1 and the rest at 0.
-                    var test = -(isOnNextDay + maxDateDayOfGraph);
-                    jArray.Add(DataPointWithUpdatedTimestampWithDayModifier(t, test));
+                    var dayModifier = -(daysBeforeMaxDate + maxDateDayOfGraph);
+                    jArray.Add(DataPointWithUpdatedTimestampWithDayModifier(t, dayModifier));
 
                     DateTime dataPointDate = DateTime.Parse(t.Timestamp);
                     if (dataPointDate.Hour == 23) 
@@ -1166,7 +1166,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
                             // Passing 23:59, or the last point kept before it when every
                             // (numOfDays + 1)th minute is kept, means the following points fall on
                             // the next calendar day, so one day less is subtracted from then on.
-                            isOnNextDay--;
+                            daysBeforeMaxDate--;
                         }
                     }
                 }
@@ -1489,14 +1489,14 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
                         //For getting watchlist item details
                         double number;
-                        string alarmValue = paramDetailRequests.Entities[i].Properties["value"].ToString();
-                        if (double.TryParse(alarmValue, out number))
+                        string valueText = paramDetailRequests.Entities[i].Properties["value"].ToString();
+                        if (double.TryParse(valueText, out number))
                         {
                             // Numeric values are replaced by the rounded last history value, while
                             // text values are kept.
-                            alarmValue = Math.Round(roleData.Item2).ToString();
+                            valueText = Math.Round(roleData.Item2).ToString();
                         }
-                        paramDetailRequests.Entities[i].Properties["value"] = alarmValue;
+                        paramDetailRequests.Entities[i].Properties["value"] = valueText;
                     }
                 }
             }
@@ -1505,7 +1505,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
         }
         public Task<ApiData> GetSuppressedAlarmDetailsCustomTimespan(int alarmId, DateTime? startTime = null, DateTime? endTime = null, bool includeHistoryData = true)
         {
-            string temp;
+            string alarmJson;
             string claimedBy = null;
             string claimedTime = null;
             ApiData suppressAlarmResult;
@@ -1520,11 +1520,11 @@ namespace Velledex.DeltaVMobile.Infrastructure
                 }
 
                 var timestamp = Config.DemoStartTime.Subtract(TimeSpan.Parse(alarm.TimeSuppressedModifier));
-                temp = alarm.Json.Replace(HistoryToken, JsonConvert.SerializeObject(new CannedDataPoint()))
+                alarmJson = alarm.Json.Replace(HistoryToken, JsonConvert.SerializeObject(new CannedDataPoint()))
                                   .Replace("#SUPTIMESTAMP#", $"{timestamp:O}");
             }
 
-            suppressAlarmResult = JsonConvert.DeserializeObject<ApiData>(temp);
+            suppressAlarmResult = JsonConvert.DeserializeObject<ApiData>(alarmJson);
 
             // As with GetSuppressedAlarmDetails, the suppressed history is shared by all ids. Both
             // times must be non-null.

@@ -172,9 +172,9 @@ namespace Velledex.DeltaVMobile.Infrastructure
                     return false;
                 }
 
-                var defaultPort = 80;
+                var httpPort = 80;
                 // Rejects an explicit port 80.
-                if (uri.Port == defaultPort)
+                if (uri.Port == httpPort)
                 {
                     return false;
                 }

@@ -9,7 +9,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
     /// </summary>
     public interface IAuthService
     {
-        Task<AuthRequestResponse> Request(string usernmae, string password);
+        Task<AuthRequestResponse> Request(string username, string password);
 
         Task<bool> RequestDeviceRegistration(DeviceRegistrationModel deviceRegistrationModel);
         bool IsUserLoggedIn();

@@ -38,9 +38,9 @@ namespace Velledex.DeltaVMobile.Infrastructure
 
         Task<ApiData> UnclaimAlarm(int alarmId);
 
-        Task<ApiData> ClaimCustomNotification(int alarmId);
+        Task<ApiData> ClaimCustomNotification(int customNotificationId);
 
-        Task<ApiData> UnclaimCustomNotification(int alarmId);
+        Task<ApiData> UnclaimCustomNotification(int customNotificationId);
 
         Task<ApiData> GetActiveCustomNotificationList(DateTime? timestamp = null);
 

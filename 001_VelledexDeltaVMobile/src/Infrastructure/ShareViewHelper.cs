@@ -88,11 +88,11 @@ namespace Velledex.DeltaVMobile.Infrastructure
             var urlServer = string.Empty;
             if (urlArray.Length >= 4)
             {
-                // Port 44155 is stripped before comparing against the stored server.
+                // The default port is stripped before comparing against the stored server.
                 urlServer = urlArray[3];
-                if (urlServer.Contains($"{":"}{44155}"))
+                if (urlServer.Contains($"{Config.PORT_SEPARATOR}{Config.DEFAULT_PORT}"))
                 {
-                    urlServer = urlServer.Replace($"{":"}{44155}", "");
+                    urlServer = urlServer.Replace($"{Config.PORT_SEPARATOR}{Config.DEFAULT_PORT}", "");
                 }
                 if (urlServer.StartsWith("-"))
                 {
@@ -147,8 +147,7 @@ namespace Velledex.DeltaVMobile.Infrastructure
         private static string GetUrlsViewModel(string url)
         {
             var parts = url.Split('/');
-            var vm = parts[4];
-            return vm;
+            return parts[4];
         }
 
         private void NavigateToParameterDetails(int routeId)
@@ -215,20 +214,20 @@ namespace Velledex.DeltaVMobile.Infrastructure
             return vmString.ToLower().Replace("velledex.deltavmobile.viewmodels.", "").Replace("viewmodel", "");
         }
 
-        public string GetAppModeIndicator(Config _config)
+        public string GetAppModeIndicator(Config config)
         {
             string serverOrDemoMode;
-            if (_config.IsInDemoMode)
+            if (config.IsInDemoMode)
             {
                 serverOrDemoMode = DemoModeIndicator;
             }
-            else if (_config.IsARelayUrl)
+            else if (config.IsARelayUrl)
             {
-                serverOrDemoMode = $"-{_config.RelayUrl.Replace("://", "-")}";
+                serverOrDemoMode = $"-{config.RelayUrl.Replace("://", "-")}";
             }
             else
             {
-                serverOrDemoMode = _config.ApiBaseUrl.Authority;
+                serverOrDemoMode = config.ApiBaseUrl.Authority;
             }
 
             return serverOrDemoMode;

@@ -69,7 +69,7 @@ namespace Velledex.DeltaVMobile.Infrastructure.Notifications
         {
             if (Id > 0)
             {
-                var newhomePageVm = Locator.Current.GetService<HomeListViewModel>();
+                var homeViewModel = Locator.Current.GetService<HomeListViewModel>();
 
                 var vm = Locator.Current.GetService<ViewModels.AlarmListViewModel>();
                 vm.AlarmListId = Id;
@@ -78,7 +78,7 @@ namespace Velledex.DeltaVMobile.Infrastructure.Notifications
 
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await navService.PushWithNewMainPageFromPushAsync(vm, newhomePageVm);
+                    await navService.PushWithNewMainPageFromPushAsync(vm, homeViewModel);
                 });
             }
         }
