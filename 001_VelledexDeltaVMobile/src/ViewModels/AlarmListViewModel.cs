@@ -167,14 +167,13 @@ namespace Velledex.DeltaVMobile.ViewModels
             var success = false;
             // Null or an empty property bag counts as a failed load, and LoadPageCommandHook
             // responds by navigating back.
-            var l = await DataService.GetAlarmList(AlarmListId);
+            var alarmList = await DataService.GetAlarmList(AlarmListId);
 
-            if (l != null && l.Properties.Count > 0)
+            if (alarmList != null && alarmList.Properties.Count > 0)
             {
-                SetupPageData(l);
+                SetupPageData(alarmList);
 
-                var i = ConvertToAlarmViewModels(l);
-                AllAlarms.AddRange(i);
+                AllAlarms.AddRange(ConvertToAlarmViewModels(alarmList));
 
                 // The tab labels are only known after ConvertToAlarmViewModels has counted each
                 // type, so this must come after the conversion.
@@ -187,9 +186,9 @@ namespace Velledex.DeltaVMobile.ViewModels
             return success;
         }
 
-        private void SetupPageData(ApiData alarmLists)
+        private void SetupPageData(ApiData alarmList)
         {
-            PageTitle = alarmLists.Properties.GetStringValueByPropertyName("name");
+            PageTitle = alarmList.Properties.GetStringValueByPropertyName("name");
         }
 
         private void SetAlarmListHeader()
@@ -226,108 +225,108 @@ namespace Velledex.DeltaVMobile.ViewModels
             var annunciatedLabel = string.Empty;
             var suppressedLabel = string.Empty;
 
-            foreach (var a in alarmList.Entities)
+            foreach (var entity in alarmList.Entities)
             {
-                var d = a.Properties;
-                var s = new AlarmViewModel()
+                var properties = entity.Properties;
+                var alarm = new AlarmViewModel()
                 {
-                    Id = Convert.ToInt32(d["id"]),
-                    Priority = d.GetStringValueByPropertyName("priority"),
-                    State = d.GetStringValueByPropertyName("state"),
-                    Icon = d.GetStringValueByPropertyName("icon"),
-                    IconColor = d.GetStringValueByPropertyName("color"),
-                    ModuleName = d.GetStringValueByPropertyName("moduleDescription"),
-                    ModuleTagName = d.GetStringValueByPropertyName("moduleTagName"),
-                    PrimaryAlarm = d.GetStringValueByPropertyName("primaryAlarm"),
-                    Timer = AlarmsHelper.GetTimer(d),
-                    TimeIn = AlarmsHelper.GetTimeIn(d),
-                    TimestampsAvailable = CheckForTimestamps(d),
-                    AlarmType = a.Class[1],
-                    IsShelved = ConvertNullableBool(d, "isShelved"),
-                    IsOutOfService = ConvertNullableBool(d, "isOutOfService"),
+                    Id = Convert.ToInt32(properties["id"]),
+                    Priority = properties.GetStringValueByPropertyName("priority"),
+                    State = properties.GetStringValueByPropertyName("state"),
+                    Icon = properties.GetStringValueByPropertyName("icon"),
+                    IconColor = properties.GetStringValueByPropertyName("color"),
+                    ModuleName = properties.GetStringValueByPropertyName("moduleDescription"),
+                    ModuleTagName = properties.GetStringValueByPropertyName("moduleTagName"),
+                    PrimaryAlarm = properties.GetStringValueByPropertyName("primaryAlarm"),
+                    Timer = AlarmsHelper.GetTimer(properties),
+                    TimeIn = AlarmsHelper.GetTimeIn(properties),
+                    TimestampsAvailable = CheckForTimestamps(properties),
+                    AlarmType = entity.Class[1],
+                    IsShelved = ConvertNullableBool(properties, "isShelved"),
+                    IsOutOfService = ConvertNullableBool(properties, "isOutOfService"),
                 };
 
                 // "priorityInt" is read only from API version 3 onward. Older servers leave
                 // PriorityInt at 0.
                 if (Config.Version >= 3d)
                 {
-                    s.PriorityInt = Convert.ToInt32(d["priorityInt"]);
+                    alarm.PriorityInt = Convert.ToInt32(properties["priorityInt"]);
                 }
 
                 // Titles are numbered from 1 in server order, for example "ListItem 1", "ListItem
                 // 2".
-                s.ListTitle = "ListItem " + (listTitleCount++).ToString();
+                alarm.ListTitle = "ListItem " + (listTitleCount++).ToString();
 
                 // && binds tighter than ||. An alarm counts as claimed when claimedBy is blank on
                 // version 2 or later, or on any alarm under version 1, where claim data is not
                 // checked.
-                var isClaimed = string.IsNullOrWhiteSpace(d.GetStringValueByPropertyName("claimedBy")) && Config.Version >= 2d || Config.Version == 1d;
-                s.FunctionalClassification = d.GetStringValueByPropertyName("funcClassification");
+                var isClaimed = string.IsNullOrWhiteSpace(properties.GetStringValueByPropertyName("claimedBy")) && Config.Version >= 2d || Config.Version == 1d;
+                alarm.FunctionalClassification = properties.GetStringValueByPropertyName("funcClassification");
 
-                if (s.AlarmType == "Annunciated")
+                if (alarm.AlarmType == "Annunciated")
                 {
                     annunciatedCount++;
                 }
-                else if (s.AlarmType == "Suppressed")
+                else if (alarm.AlarmType == "Suppressed")
                 {
                     suppressedCount++;
                 }
 
                 // An Id of 0 marks an entry with no details behind it.
-                if (s.Id == 0)
+                if (alarm.Id == 0)
                 {
-                    s.ExtraInfo = "no details";
+                    alarm.ExtraInfo = "no details";
                 }
 
-                if (d.ContainsKey("alarmDescription"))
+                if (properties.ContainsKey("alarmDescription"))
                 {
-                    s.AlarmDescription = d.GetStringValueByPropertyName("alarmDescription");
+                    alarm.AlarmDescription = properties.GetStringValueByPropertyName("alarmDescription");
                     
                     // An empty alarmDescription falls back to the module name, the same as when
                     // the key is missing.
-                    if (string.IsNullOrEmpty(s.AlarmDescription))
+                    if (string.IsNullOrEmpty(alarm.AlarmDescription))
                     {
-                        s.AlarmOrModuleDescription = s.ModuleName;
+                        alarm.AlarmOrModuleDescription = alarm.ModuleName;
                     }
                     else
                     {
-                        s.AlarmOrModuleDescription = s.AlarmDescription;
+                        alarm.AlarmOrModuleDescription = alarm.AlarmDescription;
                     }
                 }
                 else
                 {
-                    s.AlarmOrModuleDescription = s.ModuleName;
+                    alarm.AlarmOrModuleDescription = alarm.ModuleName;
                 }
 
                 // The shelved/OOS overlays apply whenever either key is present. When only
                 // "isShelved" exists, the isOutOfService lookup drives which branch is taken.
-                if (d.ContainsKey("isShelved") || d.ContainsKey("isOutOfService"))
+                if (properties.ContainsKey("isShelved") || properties.ContainsKey("isOutOfService"))
                 {
-                    if (d.GetValueByPropertyName<bool>("isOutOfService"))
+                    if (properties.GetValueByPropertyName<bool>("isOutOfService"))
                     {
                         if (isClaimed)
                         {
-                            s.OverlayPath = "bell_overlay.png";
+                            alarm.OverlayPath = "bell_overlay.png";
                         }
                         else
                         {
                             // OriginalOverlay is a single page-level property. It is overwritten
                             // for each alarm, so after the loop it holds the value from the last
                             // alarm that reached an assignment.
-                            OriginalOverlay = s.OverlayPath;
-                            s.OverlayPath = "claimBell_overlay.png";
+                            OriginalOverlay = alarm.OverlayPath;
+                            alarm.OverlayPath = "claimBell_overlay.png";
                         }
                     }
                     else
                     {
                         if (isClaimed)
                         {
-                            s.OverlayPath = "clock_overlay.png";
+                            alarm.OverlayPath = "clock_overlay.png";
                         }
                         else
                         {
-                            OriginalOverlay = s.OverlayPath;
-                            s.OverlayPath = "claimClock_overlay.png";
+                            OriginalOverlay = alarm.OverlayPath;
+                            alarm.OverlayPath = "claimClock_overlay.png";
                         }
                     }
                 }
@@ -335,26 +334,26 @@ namespace Velledex.DeltaVMobile.ViewModels
                 {
                     if (isClaimed)
                     {
-                        OriginalOverlay = s.OverlayPath;
+                        OriginalOverlay = alarm.OverlayPath;
                     }
                     else
                     {
-                        OriginalOverlay = s.OverlayPath;
-                        s.OverlayPath = "claim_overlay.png";
+                        OriginalOverlay = alarm.OverlayPath;
+                        alarm.OverlayPath = "claim_overlay.png";
                     }
                 }
 
-                s.ImportantTextColor = Xamarin.Forms.Color.FromHex("#5C5B5C");
-                s.RegularTextColor = Xamarin.Forms.Color.FromHex("#B7B7B7");
+                alarm.ImportantTextColor = Xamarin.Forms.Color.FromHex("#5C5B5C");
+                alarm.RegularTextColor = Xamarin.Forms.Color.FromHex("#B7B7B7");
 
                 // Inactive alarms have their important text greyed to the same colour as the
                 // regular text.
-                if (!s.IsActive)
+                if (!alarm.IsActive)
                 {
-                    s.ImportantTextColor = Xamarin.Forms.Color.FromHex("#B7B7B7");
+                    alarm.ImportantTextColor = Xamarin.Forms.Color.FromHex("#B7B7B7");
                 }
                 
-                items.Add(s);
+                items.Add(alarm);
             }
 
             annunciatedLabel = annunciatedCount.ToString();

@@ -29,7 +29,7 @@ namespace Velledex.DeltaVMobile.ViewModels
             // CountDown timer updates every minute
             TimedActions.Add(new TimeSpanAction(true, new TimeSpan(0,1,0), SetTimeInCountDownAsync));
             // Time left to respond updates every 5 seconds
-            TimedActions.Add(new TimeSpanAction(true, new TimeSpan(0, 0, 5), SetTimeLeftToRespondAysnc));
+            TimedActions.Add(new TimeSpanAction(true, new TimeSpan(0, 0, 5), SetTimeLeftToRespondAsync));
         }
 
         #region Required Abstract Method Overrides
@@ -59,7 +59,7 @@ namespace Velledex.DeltaVMobile.ViewModels
             TimeToRespondText = GetTimeToRespondText(details);
             // Both calculations read DeltaVTimeStamp and AnnUtcTimeStamp, so those must be set
             // first; the display strings below read the results, so they must come after.
-            await Task.WhenAll(SetTimeInCountDownAsync(), SetTimeLeftToRespondAysnc());
+            await Task.WhenAll(SetTimeInCountDownAsync(), SetTimeLeftToRespondAsync());
             TimeLeftToRespondDisplay = GetTimeLeftToRespondDisplay(TimeLeftToRespond);
             TimeInCountDownDisplay = TimeInCountDown.AlarmTimeIn() + " ago";
             AnnLocalTimeStampDisplay = AnnUtcTimeStamp.AlarmLocalDateTimeDisplay();
@@ -117,7 +117,7 @@ namespace Velledex.DeltaVMobile.ViewModels
         /// Returns MinValue when no time to respond was given, otherwise the remaining time floored
         /// at zero.
         /// </summary>
-        private Task<TimeSpan> SetTimeLeftToRespondAysnc()
+        private Task<TimeSpan> SetTimeLeftToRespondAsync()
         {
             var timeInCountDown = CalculateTimeSinceTimeIn();
 

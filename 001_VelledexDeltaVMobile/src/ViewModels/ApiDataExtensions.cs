@@ -40,15 +40,15 @@ namespace Velledex.DeltaVMobile.ViewModels
                 // One request per notification, awaited one after another, so total time grows
                 // with the list length.
                 var notifDetails = await Locator.Current.GetService<IDataFactory>().GetDataService().GetCustomNotificationDetails(notifId);
-                var strCN = notifDetails.Properties.GetStringValueByPropertyName("claimedBy");
+                var claimedBy = notifDetails.Properties.GetStringValueByPropertyName("claimedBy");
                 // A duplicate id keeps the claimant from its last occurrence rather than throwing.
                 if (notifClaimUsers.ContainsKey(notifId))
                 {
-                    notifClaimUsers[notifId] = strCN;
+                    notifClaimUsers[notifId] = claimedBy;
                 }
                 else
                 {
-                    notifClaimUsers.Add(notifId, strCN);
+                    notifClaimUsers.Add(notifId, claimedBy);
                 }
             }
             return notifClaimUsers;
@@ -71,7 +71,7 @@ namespace Velledex.DeltaVMobile.ViewModels
                     // Before version 3 every id is 0, so no claim lookup can match and no overlay
                     // or flag is set.
                     var id = config.Version < 3 ? 0 : Convert.ToInt32(token.GetStringValueByPropertyName("id"));
-                    var strCN = notifClaimUsers != null && notifClaimUsers.Count > 0 && notifClaimUsers.ContainsKey(id) ? notifClaimUsers[id] : string.Empty;
+                    var claimedByUser = notifClaimUsers != null && notifClaimUsers.Count > 0 && notifClaimUsers.ContainsKey(id) ? notifClaimUsers[id] : string.Empty;
                     parameterNotifications.Add(new ParameterNotification
                     {
                         Id = id,
@@ -80,8 +80,8 @@ namespace Velledex.DeltaVMobile.ViewModels
                         NotificationTime = token.GetUtcTimeStampByPropertyName("transitionTime"),
                         FriendlyExpression = token.GetStringValueByPropertyName("friendlyExpression"),
                         NotificationMessage = token.GetStringValueByPropertyName("notificationMessage"),
-                        OverlayPath = config.Version < 3 || string.IsNullOrEmpty(strCN) ? string.Empty : "claim_overlay.png",
-                        NotificationFlag = config.Version < 3 || string.IsNullOrEmpty(strCN) ? string.Empty : "cn_flag.png",
+                        OverlayPath = config.Version < 3 || string.IsNullOrEmpty(claimedByUser) ? string.Empty : "claim_overlay.png",
+                        NotificationFlag = config.Version < 3 || string.IsNullOrEmpty(claimedByUser) ? string.Empty : "cn_flag.png",
                         ListTitle = "NotificationItem" + viewModelCounter // set list title for context menu options on notification
                     });
                     // Numbering starts at 1 and follows list order, giving "NotificationItem1",

@@ -371,8 +371,7 @@ namespace Velledex.DeltaVMobile.ViewModels
             this.WhenAnyValue(x => x.ModuleTagName, x => x.PrimaryRole, x => x.PrimaryUnit).Select(x => showUnitTagRoleCheck(x.Item1))
                 .ToProperty(this, x => x.ShowUnitTagRole, false, false);
 
-            var service = Locator.Current.GetService<IDataFactory>();
-            DataService = service.GetDataService();
+            DataService = Locator.Current.GetService<IDataFactory>().GetDataService();
             ConfigInstance = Locator.Current.GetService<Config>();
 
             ClaimAlarmCommand = ReactiveCommand.CreateFromTask(ClaimAlarm);
@@ -871,11 +870,10 @@ namespace Velledex.DeltaVMobile.ViewModels
                 _lastPollLocalTime = DateTime.Now;
                 // The axis spans the selected number of hours back from now. An option value of 8
                 // at 14:00 gives 06:00 to 14:00.
-                ChartVm.SetChartXAxis(_lastPollLocalTime.Value.AddHours((int) option.Value*-1), _lastPollLocalTime);
+                ChartVm.SetChartXAxis(_lastPollLocalTime.Value.AddHours(option.Value*-1), _lastPollLocalTime);
             }
 
-            var apiData = await GetAlarmDetails(Id, _lastPollLocalTime);
-            return apiData;
+            return await GetAlarmDetails(Id, _lastPollLocalTime);
         }
 
         protected abstract Task<ApiData> GetAlarmDetails(int id, DateTime? lastPollTime);

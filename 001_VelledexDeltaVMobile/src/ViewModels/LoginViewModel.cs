@@ -254,7 +254,7 @@ namespace Velledex.DeltaVMobile.ViewModels
                     }
                     else if (_config.NotificationWatchListItemId > 0)
                     {
-                        await NavigateToWacthListItemPage();
+                        await NavigateToWatchListItemPage();
                     }
                     else
                     {
@@ -282,7 +282,7 @@ namespace Velledex.DeltaVMobile.ViewModels
             return Locator.Current.GetService<INavigationService<ReactiveObject>>().PushWithNewMainPageFromPushAsync(alarmListViewModel, homeListViewModel);
         }
 
-        private Task NavigateToWacthListItemPage()
+        private Task NavigateToWatchListItemPage()
         {
             var homeListViewModel = Locator.Current.GetService<HomePage.HomeListViewModel>();
             var parameterDetailsViewModel = Locator.Current.GetService<ParameterDetailsViewModel>();

@@ -4,7 +4,7 @@ using ReactiveUI;
 namespace Velledex.DeltaVMobile.ViewModels
 {
     /// <summary>
-    /// Holds only a condition name; the shown code reads or writes nothing else on it.
+    /// Holds one condition name.
     /// </summary>
     public class ParameterCondition
     {

@@ -592,21 +592,21 @@ namespace Velledex.DeltaVMobile.ViewModels
             // holding real data. After that, only data since the last poll time is requested. The
             // counter increments on every call, including the call that ends the full-history
             // phase.
-            var fullRange = _numberOfTimesFullHistoryHasBeenRequested++ < NumberOfTimesToRequestFullHistoryData && ProcessDatas.Count(x => x.Label != null) != ChartVm.ChartHistories.Count(x => x.Count > 1)
+            var lastPollTime = _numberOfTimesFullHistoryHasBeenRequested++ < NumberOfTimesToRequestFullHistoryData && ProcessDatas.Count(x => x.Label != null) != ChartVm.ChartHistories.Count(x => x.Count > 1)
                 ? null
                 : _lastPollLocalTime;
 
-            var timeFrameMinutes = Enumeration<HistoryTimeFrame, int>.Parse(ChartSwitch.ViewModel.SelectedSwitchOption.Label);
+            var timeFrame = Enumeration<HistoryTimeFrame, int>.Parse(ChartSwitch.ViewModel.SelectedSwitchOption.Label);
 
             // The x-axis is set only when there is no poll time, that is, on the first request or
             // after a time-frame change.
             if (_lastPollLocalTime == null)
             {
                 _lastPollLocalTime = DateTime.Now;
-                ChartVm.SetChartXAxis(((DateTime) _lastPollLocalTime).AddHours(timeFrameMinutes.Value * -1), _lastPollLocalTime);
+                ChartVm.SetChartXAxis(((DateTime) _lastPollLocalTime).AddHours(timeFrame.Value * -1), _lastPollLocalTime);
             }
 
-            return await _dataService.GetParameterDetails(Id, timeFrameMinutes, fullRange);
+            return await _dataService.GetParameterDetails(Id, timeFrame, lastPollTime);
         }
 
         private void SetupTheViewModel(ApiData details)
@@ -727,10 +727,10 @@ namespace Velledex.DeltaVMobile.ViewModels
                 ParametersAlarmsAndTimeNew[i].TimeAgo = newList[i].TimeAgo;
             }
 
-            UpdateAlarmVisiblity();
+            UpdateAlarmVisibility();
         }
 
-        public void UpdateAlarmVisiblity()
+        public void UpdateAlarmVisibility()
         {
             if (Orientation == Orientation.Portrait)
             {
@@ -793,7 +793,7 @@ namespace Velledex.DeltaVMobile.ViewModels
 
         private void SetupScalesForRoles(ApiData details)
         {
-            var tempList = new List<RawTrendData>();
+            var roleTrendData = new List<RawTrendData>();
 
             for (var index = 0; index < details.Entities.Count; index++)
             {
@@ -814,10 +814,10 @@ namespace Velledex.DeltaVMobile.ViewModels
                     HistoryDataRaw = details.Entities[index].Properties["historyData"] as JArray,
                 };
                 
-                tempList.Add(rawTrendData);
+                roleTrendData.Add(rawTrendData);
             }
             RawTrendDatas.Clear();
-            RawTrendDatas.AddRange(tempList, NotifyCollectionChangedAction.Add);
+            RawTrendDatas.AddRange(roleTrendData, NotifyCollectionChangedAction.Add);
         }
 
         private void SetupStartingDataHistory(ApiData details)

@@ -97,10 +97,10 @@ namespace Velledex.DeltaVMobile.ViewModels
         
        private Task<TimeSpan> SetTimeSinceSuppressionAsync()
         {
-            var timeOut = TimeSuppressedCountDown = CalculateTimeSinceSuppression;
+            var timeSinceSuppression = TimeSuppressedCountDown = CalculateTimeSinceSuppression;
             if (TimestampsAvailable)
                 TimeSuppressedCountDownDisplay = TimeSuppressedCountDown.AlarmTimeIn() + " ago";
-            return Task.FromResult(timeOut);
+            return Task.FromResult(timeSinceSuppression);
         }
 
         #endregion

@@ -129,11 +129,11 @@ namespace Velledex.DeltaVMobile.Views
             return navService.PushAsync(viewModel);
         }
 
-        private void NavigateToPreferencesPage_OnClick(object sender, EventArgs e)
+        private void NavigateToActiveNotifications_OnClick(object sender, EventArgs e)
         {
-            var _navService = Locator.Current.GetService<INavigationService<ReactiveObject>>();
-            var _viewModel = Locator.Current.GetService<CustomNotificationListViewModel>();
-            _navService.PushAsync(_viewModel);
+            var navService = Locator.Current.GetService<INavigationService<ReactiveObject>>();
+            var viewModel = Locator.Current.GetService<CustomNotificationListViewModel>();
+            navService.PushAsync(viewModel);
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace Velledex.DeltaVMobile.Views
             LandscapeViewHelper.ConfigureLayout(request, true, false);
 
             ViewModel.Orientation = newOrientation;
-            ViewModel.UpdateAlarmVisiblity();
+            ViewModel.UpdateAlarmVisibility();
 
             // The toolbar shows only in portrait.
             Toolbar.IsVisible = newOrientation == Orientation.Portrait;
@@ -221,7 +221,7 @@ namespace Velledex.DeltaVMobile.Views
             {
                 // Column 0 is fixed at 10 units for the icon; the remaining width is split evenly
                 // between the alarm name and the elapsed time.
-                var cvSep = new Grid
+                var alarmRowGrid = new Grid
                 {
                     ColumnSpacing = 6,
                     RowSpacing = 0,
@@ -242,30 +242,30 @@ namespace Velledex.DeltaVMobile.Views
                 // The image source comes from the row item's Icon property; the 5-unit height
                 // request is scaled to fit without distortion.
                 icon.SetBinding(Image.SourceProperty, "Icon");
-                var cvImageSep = new ContentView { Content = icon };
-                cvImageSep.SetValue(Grid.RowProperty, 0);
-                cvImageSep.SetValue(Grid.ColumnProperty, 0);
-                cvSep.Children.Add(cvImageSep);
+                var iconView = new ContentView { Content = icon };
+                iconView.SetValue(Grid.RowProperty, 0);
+                iconView.SetValue(Grid.ColumnProperty, 0);
+                alarmRowGrid.Children.Add(iconView);
 
-                var lblData1 = new Label();
-                lblData1.SetBinding(Label.TextProperty, "AlarmNameNew");
-                lblData1.Style = FindStyle("AlarmsLines");
-                var stackLayout2 = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 0 };
-                stackLayout2.SetValue(Grid.RowProperty, 0);
-                stackLayout2.SetValue(Grid.ColumnProperty, 1);
-                stackLayout2.Children.Add(lblData1);
-                cvSep.Children.Add(stackLayout2);
+                var alarmNameLabel = new Label();
+                alarmNameLabel.SetBinding(Label.TextProperty, "AlarmNameNew");
+                alarmNameLabel.Style = FindStyle("AlarmsLines");
+                var alarmNameLayout = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 0 };
+                alarmNameLayout.SetValue(Grid.RowProperty, 0);
+                alarmNameLayout.SetValue(Grid.ColumnProperty, 1);
+                alarmNameLayout.Children.Add(alarmNameLabel);
+                alarmRowGrid.Children.Add(alarmNameLayout);
 
-                var lblData2 = new Label();
-                lblData2.SetBinding(Label.TextProperty, "TimeAgo");
-                lblData2.Style = FindStyle("AlarmsLines");
-                var stackLayout3c = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 0 };
-                stackLayout3c.SetValue(Grid.RowProperty, 0);
-                stackLayout3c.SetValue(Grid.ColumnProperty, 2);
-                stackLayout3c.Children.Add(lblData2);
-                cvSep.Children.Add(stackLayout3c);
+                var timeAgoLabel = new Label();
+                timeAgoLabel.SetBinding(Label.TextProperty, "TimeAgo");
+                timeAgoLabel.Style = FindStyle("AlarmsLines");
+                var timeAgoLayout = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 0 };
+                timeAgoLayout.SetValue(Grid.RowProperty, 0);
+                timeAgoLayout.SetValue(Grid.ColumnProperty, 2);
+                timeAgoLayout.Children.Add(timeAgoLabel);
+                alarmRowGrid.Children.Add(timeAgoLayout);
 
-                return new ViewCell { View = cvSep };
+                return new ViewCell { View = alarmRowGrid };
             });
         }
 

@@ -72,11 +72,11 @@ namespace Velledex.DeltaVMobile.Views
             }
             else if (linkModel.LinkType.Namespace.EndsWith("ViewModels"))
             {               
-                var INavigationService = Locator.Current.GetService<INavigationService<ReactiveObject>>();               
+                var navigationService = Locator.Current.GetService<INavigationService<ReactiveObject>>();               
                 // The type is resolved from the locator; an unregistered type, or one that is not
                 // a ReactiveObject, yields null here.
                 var nextViewModel = Locator.Current.GetService(linkModel.LinkType) as ReactiveObject;
-                await INavigationService.PushAsync(nextViewModel);
+                await navigationService.PushAsync(nextViewModel);
             }
         }
 

@@ -13,14 +13,14 @@ using Xamarin.Forms.Xaml;
 namespace Velledex.DeltaVMobile.Views
 {
     /// <summary>
-    /// This class implements the supervisory alarm details page.
+    /// This class implements the suppressed alarm details page.
     /// </summary>
     [DefaultRegistration]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SupAlarmDetailsPage : OrientationAwarePage, IViewFor<SupAlarmDetailsViewModel>, IActivatableView
     {
         /// <summary>
-        /// Both values are ClassId tags, apparently read by orientation handling.
+        /// Both values are ClassId tags read by LandscapeViewHelper.
         /// </summary>
         private const string VisibilityNotDependentOrientation = "VisibilityNotDependentOrientation";
         private const string VisibleInLandscape = "VisibleInLandscape";

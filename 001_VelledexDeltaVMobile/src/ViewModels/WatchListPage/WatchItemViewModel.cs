@@ -205,7 +205,7 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
 
         public bool MultiLineTruncationEnabled { get; set; }
 
-        public bool HideUnit { get; set; }
+        public bool ShowUnit { get; set; }
 
         /// <summary>
         /// FriendlyName, TagId and ParameterId are not copied, keeping the row's identity. The

@@ -171,14 +171,14 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
         }
 
         /// <summary>
-        /// A row without a unit gets multi-line name truncation; a row with a unit sets HideUnit
+        /// A row without a unit gets multi-line name truncation; a row with a unit sets ShowUnit
         /// instead.
         /// </summary>
         private void EnableTruncateNamedSet(WatchItemViewModel parameterViewModel)
         {
             var mlTruncation = string.IsNullOrEmpty(parameterViewModel.Unit);
             parameterViewModel.MultiLineTruncationEnabled = mlTruncation;
-            parameterViewModel.HideUnit = !mlTruncation;
+            parameterViewModel.ShowUnit = !mlTruncation;
         }
 
         private void ConvertTrendTail(ObservableRangeCollection<TrendViewModel> trendTail, JArray jsonTrendTails)
