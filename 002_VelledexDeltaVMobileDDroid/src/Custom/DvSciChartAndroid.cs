@@ -112,13 +112,13 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                         _PanModifier = new DvSciChartCustomPanModifier();
                         // A long press on the pan modifier turns on the rollover tooltip, if rollover
                         // is enabled. When the tooltip goes off, TooltipOff above turns panning back on.
-                        _PanModifier.LongPressed += (lpS, lpE) =>
+                        _PanModifier.LongPressed += (sender, args) =>
                         {
                             _RolloverModifier?.TurnOnTooltip();
                         };
                         _PanModifier.SetReceiveHandledEvents(true);
 
-                        _PanModifier.PanPerformed += (panS, panE) =>
+                        _PanModifier.PanPerformed += (sender, args) =>
                         {
                             // While a pinch zoom is active, the pan event does not push dates.
                             // This leaves ZoomPerformed as the only one that reports the new
@@ -135,7 +135,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                         // With rollover but no pan, a pan modifier is still created, without
                         // receiving handled events, so its long press can open the tooltip.
                         _PanModifier = new DvSciChartCustomPanModifier();
-                        _PanModifier.LongPressed += (lpS, lpE) =>
+                        _PanModifier.LongPressed += (sender, args) =>
                         {
                             _RolloverModifier.TurnOnTooltip();
                         };
@@ -149,7 +149,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                         _PinchModifier = new DvSciChartCustomPinchModifier();
                         _PinchModifier.SetReceiveHandledEvents(true);
 
-                        _PinchModifier.ZoomPerformed += (zoomS, zoomE) =>
+                        _PinchModifier.ZoomPerformed += (sender, args) =>
                         {
                             ChangedXAxisDates();
                         };
@@ -194,8 +194,8 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
         {
             if (_chart.XAxes.Count > 0)
             {
-                IAxis tempXAxis = _chart.XAxes.First();
-                IRange visibleRange = tempXAxis.VisibleRange;
+                IAxis xAxis = _chart.XAxes.First();
+                IRange visibleRange = xAxis.VisibleRange;
                 XyDataSeries<DateTime, double> lineData = _chart.RenderableSeries[0].DataSeries as XyDataSeries<DateTime, double>;
                 if (lineData != null)
                 {
@@ -206,17 +206,17 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
 
                         // Example: a visible range of 10:00 to 10:01 gives a span of 600,000,000
                         // ticks, which is one minute.
-                        long tempSpan = max.Ticks - min.Ticks;
+                        long spanTicks = max.Ticks - min.Ticks;
                         // If the pan or zoom runs past the current time, the window is moved back
                         // to end now and its width is kept. For example, 11:50 to 12:10 with the
                         // time now 12:00 becomes 11:40 to 12:00.
                         if (max > DateTime.Now)
                         {
                             max = DateTime.Now;
-                            min = max.AddTicks(tempSpan * -1);
+                            min = max.AddTicks(spanTicks * -1);
                         }
 
-                        TimeSpan timeSpanCharting = new TimeSpan(tempSpan);
+                        TimeSpan timeSpanCharting = new TimeSpan(spanTicks);
                         // Both limits test the span measured before any move, and each one keeps
                         // max and moves only min. A one-minute window ending at 12:00 becomes
                         // 11:58 to 12:00, and a 30-hour window becomes exactly 24 hours.
@@ -268,8 +268,6 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
 
         private void UpdateLineSeries(DvSciChart dvSciChart, int lineNo, XyDataSeries<DateTime, double> lineData, ObservableRangeCollection<TrendViewModel> data)
         {
-            int chartLineNo = lineNo;
-
             // Check to see if we are updating the first line and if so let's update the DateRange
             // This helps with the case when we navigate from one resolution to another and we need to keep them synced
             if (data.Count > 0 && lineNo == 0)
@@ -292,18 +290,18 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
             // Remove the handle since we are going to replace it.
             if (_handlerDictionary.ContainsKey(lineNo))
             {
-                var tempTuple = _handlerDictionary[lineNo];
-                tempTuple.Item1.CollectionChanged -= tempTuple.Item2;
+                var previousHook = _handlerDictionary[lineNo];
+                previousHook.Item1.CollectionChanged -= previousHook.Item2;
                 _handlerDictionary.Remove(lineNo);
             }
 
             // It is important to hook up and record it since we need to unhook it when called again
-            NotifyCollectionChangedEventHandler handler = new NotifyCollectionChangedEventHandler((sCC, eCC) =>
+            NotifyCollectionChangedEventHandler handler = new NotifyCollectionChangedEventHandler((sender, args) =>
             {
                 try
                 {
-                    ObservableRangeCollection<TrendViewModel> dS = sCC as ObservableRangeCollection<TrendViewModel>;
-                    if (dS != null)
+                    ObservableRangeCollection<TrendViewModel> changedPoints = sender as ObservableRangeCollection<TrendViewModel>;
+                    if (changedPoints != null)
                     {
                         // The clear runs with updates suspended, so the chart does not redraw an
                         // empty series in between.
@@ -313,10 +311,10 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                         }
 
                         // In the case it is the first line. It will control the XAxis DateRange
-                        if (chartLineNo == 0 && _chart.RenderableSeries.Count >= 1 && dS.Count > 0 && dS.Count > 0)
+                        if (lineNo == 0 && _chart.RenderableSeries.Count >= 1 && changedPoints.Count > 0)
                         {
-                            var minDate = dS.Select(s => s.Timestamp).Min();
-                            var maxDate = dS.Select(s => s.Timestamp).Max();
+                            var minDate = changedPoints.Select(s => s.Timestamp).Min();
+                            var maxDate = changedPoints.Select(s => s.Timestamp).Max();
                             CreateXAxis(dvSciChart, minDate, maxDate);
                             CreateYAxis(dvSciChart);
                         }
@@ -324,7 +322,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                         // Points are compared to the second in local time, so two samples less
                         // than one second apart count as the same timestamp. Only the incoming
                         // points whose second is not in the list are appended.
-                        using (var autoRange = _chart.SuspendUpdates())
+                        using (_chart.SuspendUpdates())
                         {
                             List<long> timestamps = new List<long>();
                             var stamps = (lineData.XValues as IList).ToArray();
@@ -335,15 +333,15 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                                 // X values in the series are Java Dates, so Time is milliseconds
                                 // since the Unix epoch and is turned into local time before the
                                 // compare.
-                                DateTime unixConv = FromUnixTime(unixDate.Time).ToLocalTime();
-                                timestamps.Add(new DateTime(unixConv.Year, unixConv.Month, unixConv.Day, unixConv.Hour, unixConv.Minute, unixConv.Second).Ticks);
+                                DateTime existingLocalTime = FromUnixTime(unixDate.Time).ToLocalTime();
+                                timestamps.Add(new DateTime(existingLocalTime.Year, existingLocalTime.Month, existingLocalTime.Day, existingLocalTime.Hour, existingLocalTime.Minute, existingLocalTime.Second).Ticks);
                             }
 
-                            foreach (var d in dS)
+                            foreach (var d in changedPoints)
                             {
-                                DateTime newData = new DateTime(d.Timestamp.Year, d.Timestamp.Month, d.Timestamp.Day, d.Timestamp.Hour, d.Timestamp.Minute, d.Timestamp.Second);
+                                DateTime newTimestamp = new DateTime(d.Timestamp.Year, d.Timestamp.Month, d.Timestamp.Day, d.Timestamp.Hour, d.Timestamp.Minute, d.Timestamp.Second);
 
-                                if (!timestamps.Contains(newData.Ticks))
+                                if (!timestamps.Contains(newTimestamp.Ticks))
                                 {
                                     lineData.Append(d.Timestamp, d.Value);
                                 }
@@ -391,26 +389,26 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
 
             UpdateLineSeries(dvSciChart, lineNo, lineData, data);
 
-            var rs = new FastLineRenderableSeries
+            var renderableSeries = new FastLineRenderableSeries
             {
                 DataSeries = lineData,
-                StrokeStyle = new SolidPenStyle(ls.StrokeColor.ToAndroid(), (float)ls.StrokeThickness)
+                StrokeStyle = new SolidPenStyle(ls.StrokeColor.ToAndroid(), ls.StrokeThickness)
             };
 
             if (ls.Marker != null)
             {
-                var pm = new EllipsePointMarker();
-                pm.SetSize(Convert.ToInt32(ls.Marker.Width), Convert.ToInt32(ls.Marker.Height));
+                var pointMarker = new EllipsePointMarker();
+                pointMarker.SetSize(Convert.ToInt32(ls.Marker.Width), Convert.ToInt32(ls.Marker.Height));
 
                 var strokeStyle = new SolidPenStyle(ls.Marker.StrokeColor.ToAndroid(), true, (float)ls.Marker.StrokeThickness);
-                pm.StrokeStyle = strokeStyle;
+                pointMarker.StrokeStyle = strokeStyle;
 
-                pm.FillStyle = new SolidBrushStyle(ls.Marker.FillColor.ToAndroid());
+                pointMarker.FillStyle = new SolidBrushStyle(ls.Marker.FillColor.ToAndroid());
 
-                rs.PointMarker = pm;
+                renderableSeries.PointMarker = pointMarker;
             }
 
-            _chart.RenderableSeries.Add(rs);
+            _chart.RenderableSeries.Add(renderableSeries);
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -447,35 +445,35 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
 
             }
 
-            var dvSciChart_ = sender as DvSciChart;
-            if (dvSciChart_ == null) return;
+            var changedChart = sender as DvSciChart;
+            if (changedChart == null) return;
 
-            if (e.PropertyName == nameof(dvSciChart_.LinePoints1))
+            if (e.PropertyName == nameof(changedChart.LinePoints1))
             {
                 if (_chart.RenderableSeries.Count >= 1)
                 {
                     XyDataSeries<DateTime, double> lineData = _chart.RenderableSeries[0].DataSeries as XyDataSeries<DateTime, double>;
-                    UpdateLineSeries(dvSciChart_, 0, lineData, dvSciChart_.LinePoints1);
+                    UpdateLineSeries(changedChart, 0, lineData, changedChart.LinePoints1);
                 }
             }
-            else if (e.PropertyName == nameof(dvSciChart_.LinePoints2))
+            else if (e.PropertyName == nameof(changedChart.LinePoints2))
             {
                 if (_chart.RenderableSeries.Count >= 2)
                 {
                     XyDataSeries<DateTime, double> lineData = _chart.RenderableSeries[1].DataSeries as XyDataSeries<DateTime, double>;
-                    UpdateLineSeries(dvSciChart_, 1, lineData, dvSciChart_.LinePoints2);
+                    UpdateLineSeries(changedChart, 1, lineData, changedChart.LinePoints2);
                 }
             }
-            else if (e.PropertyName == nameof(dvSciChart_.LinePoints3))
+            else if (e.PropertyName == nameof(changedChart.LinePoints3))
             {
                 if (_chart.RenderableSeries.Count >= 3)
                 {
                     XyDataSeries<DateTime, double> lineData = _chart.RenderableSeries[2].DataSeries as XyDataSeries<DateTime, double>;
-                    UpdateLineSeries(dvSciChart_, 2, lineData, dvSciChart_.LinePoints3);
+                    UpdateLineSeries(changedChart, 2, lineData, changedChart.LinePoints3);
                 }
             }
-            else if (e.PropertyName == nameof(dvSciChart_.XScaleMinimum) ||
-                     e.PropertyName == nameof(dvSciChart_.XScaleMaximum))
+            else if (e.PropertyName == nameof(changedChart.XScaleMinimum) ||
+                     e.PropertyName == nameof(changedChart.XScaleMaximum))
             {
                 if (_chart.XAxes.Count > 0)
                 {
@@ -483,10 +481,10 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
 
                     // A fixed range is applied only when both bounds are set. If only one is set,
                     // the axis goes back to autoranging.
-                    if (dvSciChart_.XScaleMinimum != null && dvSciChart_.XScaleMaximum != null)
+                    if (changedChart.XScaleMinimum != null && changedChart.XScaleMaximum != null)
                     {
                         xAxis.AutoRange = AutoRange.Never;
-                        xAxis.VisibleRange = new DateRange(dvSciChart_.XScaleMinimum.Value, dvSciChart_.XScaleMaximum.Value);
+                        xAxis.VisibleRange = new DateRange(changedChart.XScaleMinimum.Value, changedChart.XScaleMaximum.Value);
                     }
                     else
                     {
@@ -494,20 +492,20 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                     }
                 }
             }
-            else if (e.PropertyName == nameof(dvSciChart_.YScaleMinimum) ||
-                     e.PropertyName == nameof(dvSciChart_.YScaleMaximum) ||
-                     e.PropertyName == nameof(dvSciChart_.Y))
+            else if (e.PropertyName == nameof(changedChart.YScaleMinimum) ||
+                     e.PropertyName == nameof(changedChart.YScaleMaximum) ||
+                     e.PropertyName == nameof(changedChart.Y))
             {
                 if (_chart.YAxes.Count > 0)
                 {
                     var yAxis = _chart.YAxes[0];
 
                     // The same rule applies as for X: both Y bounds are needed for a fixed range.
-                    if (dvSciChart_.YScaleMinimum != null && dvSciChart_.YScaleMaximum != null)
+                    if (changedChart.YScaleMinimum != null && changedChart.YScaleMaximum != null)
                     {
                         yAxis.AutoRange = AutoRange.Never;
-                        DoubleRange kk = new DoubleRange(dvSciChart_.YScaleMinimum.Value, dvSciChart_.YScaleMaximum.Value);
-                        yAxis.VisibleRange = kk;
+                        DoubleRange yRange = new DoubleRange(changedChart.YScaleMinimum.Value, changedChart.YScaleMaximum.Value);
+                        yAxis.VisibleRange = yRange;
                     }
                     else
                     {
@@ -581,7 +579,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                 endDate = dvSciChart.XScaleMaximum.Value;
             }
 
-            List<DateAxis> tempXAxes = new List<DateAxis>();
+            List<DateAxis> newXAxes = new List<DateAxis>();
             foreach (var xa in dvSciChart.XAxis)
             {
                 // With both dates known, the axis gets a fixed visible range and the custom tick
@@ -599,11 +597,11 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                         DrawLabels = xa.ShowXAxis,
                         AutoRange = SciChart.Charting.Visuals.Axes.AutoRange.Once,
                         CursorTextFormatting = "dd MMM HH:mm",
-                        TickProvider = new DvSciChartCustomTickProvider(new TimeSpan((endDate.Value - begDate.Value).Ticks).TotalHours),
+                        TickProvider = new DvSciChartCustomTickProvider((endDate.Value - begDate.Value).TotalHours),
                         TextFormatting = "HH:mm",
                         VisibleRange = new DateRange(begDate.Value, endDate.Value)
                     };
-                    tempXAxes.Add(xAxis);
+                    newXAxes.Add(xAxis);
                 }
                 else
                 {
@@ -619,7 +617,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                         AutoTicks = false,
                     };
 
-                    tempXAxes.Add(xAxis);
+                    newXAxes.Add(xAxis);
                 }
 
             }
@@ -629,13 +627,13 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
             Device.BeginInvokeOnMainThread(() =>
             {
                 _chart.XAxes.Clear();
-                _chart.XAxes.AddAll(tempXAxes);
+                _chart.XAxes.AddAll(newXAxes);
             });
         }
 
         private void CreateYAxis(DvSciChart dvSciChart)
         {
-            List<NumericAxis> tempYAxes = new List<NumericAxis>();
+            List<NumericAxis> newYAxes = new List<NumericAxis>();
             foreach (var ya in dvSciChart.YAxis)
             {
                 var yAxis = new NumericAxis(Context)
@@ -646,7 +644,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                     DrawMajorTicks = ya.ShowLabels,
                     DrawMinorTicks = false,
                     DrawLabels = ya.ShowLabels,
-                    MajorGridLineStyle = new SolidPenStyle(dvSciChart.YAxis[0].LineColor.ToAndroid(), dvSciChart.YAxis[0].LineThickness.ToDip(Context)),
+                    MajorGridLineStyle = new SolidPenStyle(dvSciChart.YAxis[0].LineColor.ToAndroid(), dvSciChart.YAxis[0].LineThickness.DipToPixels(Context)),
                     AxisAlignment = SciChart.Charting.Visuals.Axes.AxisAlignment.Left,
                     LabelProvider = new DvSciChartCustomNumericLabelProvider()
                 };
@@ -654,21 +652,21 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                 if (dvSciChart.YScaleMinimum != null && dvSciChart.YScaleMaximum != null)
                 {
                     yAxis.AutoRange = AutoRange.Never;
-                    DoubleRange kk = new DoubleRange(dvSciChart.YScaleMinimum.Value, dvSciChart.YScaleMaximum.Value); 
-                    yAxis.VisibleRange = kk;
+                    DoubleRange yRange = new DoubleRange(dvSciChart.YScaleMinimum.Value, dvSciChart.YScaleMaximum.Value); 
+                    yAxis.VisibleRange = yRange;
                 }
                 else
                 {
                     yAxis.AutoRange = SciChart.Charting.Visuals.Axes.AutoRange.Always;
                 }
 
-                tempYAxes.Add(yAxis);
+                newYAxes.Add(yAxis);
             }
 
             Device.BeginInvokeOnMainThread(() =>
             {
                 _chart.YAxes.Clear();
-                _chart.YAxes.AddAll(tempYAxes);
+                _chart.YAxes.AddAll(newYAxes);
                 // The label format is set again after the axes are replaced, because the new axes
                 // start without the computed formats.
                 SetYAxisLabelFormat(_chart);

@@ -6,7 +6,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
 {
     public static class NumericExtensions
     {
-        public static float ToDip(this float value, Context context)
+        public static float DipToPixels(this float value, Context context)
         {
             return TypedValue.ApplyDimension(ComplexUnitType.Dip, value, context.Resources.DisplayMetrics);
         }
@@ -15,7 +15,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
         /// Rounds to the nearest pixel, so 1.5 dip at 1.5 density becomes 2 px instead of being
         /// truncated to 2.25's floor.
         /// </summary>
-        public static int ToDip(this int value, Context context)
+        public static int DipToPixels(this int value, Context context)
         {
             var floatVal = TypedValue.ApplyDimension(ComplexUnitType.Dip, value, context.Resources.DisplayMetrics);
             return (int)Math.Round(floatVal);
