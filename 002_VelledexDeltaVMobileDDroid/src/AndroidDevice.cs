@@ -89,10 +89,10 @@ namespace Velledex.DeltaVMobile.D.Droid
         public string GetAppVersion()
         {
             string version = Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Application.Context.ApplicationContext.PackageName, 0).VersionName;
-            long longVersionCode = Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Application.Context.ApplicationContext.PackageName, 0).VersionCode;
+            long versionCode = Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Application.Context.ApplicationContext.PackageName, 0).VersionCode;
             // The version name and code are joined with a dot. For example, name "2.3" with code
             // 45 gives "2.3.45".
-            return $"{version}.{longVersionCode}";
+            return $"{version}.{versionCode}";
         }
 
         public string GetDeviceType()

@@ -21,8 +21,7 @@ namespace Velledex.DeltaVMobile.D.Droid
 
         public string Get()
         {
-            string returnValue = IsSimulator() ? GetSimulatorValue() : GetRecordValue();
-            return returnValue;
+            return IsSimulator() ? GetSimulatorValue() : GetRecordValue();
         }
 
         public virtual string Add(string value)
@@ -53,9 +52,7 @@ namespace Velledex.DeltaVMobile.D.Droid
                 return GetSimulatorValue();
             }
 
-            string result = Add(value);
-
-            return result;
+            return Add(value);
         }
 
         protected bool IsSimulator()
@@ -114,8 +111,7 @@ namespace Velledex.DeltaVMobile.D.Droid
             {
                 // Waits synchronously for the read. Any failure returns an empty string, just like
                 // a missing value.
-                var result = SecureStorage.GetAsync(GetKey()).Result;
-                return result;
+                return SecureStorage.GetAsync(GetKey()).Result;
             }
             catch (Exception)
             {

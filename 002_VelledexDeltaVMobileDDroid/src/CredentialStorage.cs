@@ -43,7 +43,7 @@ namespace Velledex.DeltaVMobile.D.Droid
             string addValue = storage.Add(value);
             if (string.IsNullOrWhiteSpace(addValue))
             {
-                string updateValue = storage.Update(value);
+                storage.Update(value);
             }
         }
 

@@ -21,9 +21,9 @@ namespace Velledex.DeltaVMobile.D.Droid
 
             var bgColor = ColorDroid.White;
 
-            var strkColorNext = ColorDroid.White;
+            var strokeColor = ColorDroid.White;
             var strokeBackground = new Android.Graphics.Drawables.ShapeDrawable(new Android.Graphics.Drawables.Shapes.RectShape());
-            strokeBackground.Paint.Color = strkColorNext;
+            strokeBackground.Paint.Color = strokeColor;
             strokeBackground.Paint.SetStyle(Android.Graphics.Paint.Style.Stroke);
 
             Control.Background = strokeBackground;
@@ -34,7 +34,7 @@ namespace Velledex.DeltaVMobile.D.Droid
             var shape = new Android.Graphics.Drawables.GradientDrawable();
             shape.SetColor((int)bgColor);
             // The stroke is 2 dp converted to pixels. At density 3.0 this gives 6 px.
-            shape.SetStroke((int)(2 * density), strkColorNext);
+            shape.SetStroke((int)(2 * density), strokeColor);
             // This drawable replaces the stroke drawable and the transparent colour set above, so
             // it alone decides the final background.
             Control.SetBackground(shape);

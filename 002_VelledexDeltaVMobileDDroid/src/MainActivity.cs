@@ -83,7 +83,7 @@ namespace Velledex.DeltaVMobile.D.Droid
 	
 				// Subscriptions are made before LoadApplication so the first page's "appearing"
 				// message is not missed.
-				ConfiguringScreenRotation();
+				ConfigureScreenRotation();
 
 				LoadApplication(new App());
 
@@ -190,7 +190,6 @@ namespace Velledex.DeltaVMobile.D.Droid
 
 			//This code will restart the app when the user comes back from background to foreground;
 
-			var intent = this.Intent;
 			// Leaves demo mode and recreates the activity only on the first resume after a stop,
 			// and not when opened from a notification or shared link.
 			var config = Locator.Current.GetService<Config>();
@@ -218,8 +217,7 @@ namespace Velledex.DeltaVMobile.D.Droid
 
 			if (toolbarTop != null)
 			{
-				TextView Title = (TextView)toolbarTop.FindViewById(Resource.Id.toolbar_title);
-				textLabelBar = Title;
+				textLabelBar = (TextView)toolbarTop.FindViewById(Resource.Id.toolbar_title);
 			}
 		}
 
@@ -248,8 +246,7 @@ namespace Velledex.DeltaVMobile.D.Droid
 
 		private HttpMessageHandler GetConfiguredHttpMessageHandler()
 		{
-			var nativeHandler = new NativeMessageHandler();
-			return nativeHandler;
+			return new NativeMessageHandler();
 		}
 
 		public bool IsPlayServicesAvailable()
@@ -283,14 +280,14 @@ namespace Velledex.DeltaVMobile.D.Droid
 
 			if (toolbarTop != null) {
 
-				TextView Title = (TextView)toolbarTop.FindViewById(Resource.Id.toolbar_title);
+				TextView titleView = (TextView)toolbarTop.FindViewById(Resource.Id.toolbar_title);
 
 				// The title is cleared before padding changes and set again afterwards.
-				Title.Text = string.Empty;
+				titleView.Text = string.Empty;
 
 				SetToolbarPadding(title, toolbarTop);
 
-				Title.Text = title;
+				titleView.Text = title;
 			}
 		}
 
@@ -301,29 +298,28 @@ namespace Velledex.DeltaVMobile.D.Droid
 			var pagesThatDoesntNeedHomeButton = new List<string> { "Log In", "Home", "Register" };
 			var listPagesThatNeedHomeButton = new List<string> { "Home" };
 
-			var padding = 0;
-			var paddingLefSide = 0;
+			var rightPadding = 0;
+			var leftPadding = 0;
 
 			if (pagesThatDoesntNeedHomeButton.Contains(title))
 			{
-				padding = toolbarTop.ContentInsetStart;
+				rightPadding = toolbarTop.ContentInsetStart;
 			}
 			else
 			{
-				var paddingStartWithNavigation = toolbarTop.ContentInsetStartWithNavigation;
-				padding += paddingStartWithNavigation;
+				rightPadding += toolbarTop.ContentInsetStartWithNavigation;
 			}
 
 			if (listPagesThatNeedHomeButton.Contains(title))
 			{
-				paddingLefSide += 40;
+				leftPadding += 40;
 			}
 
 			// The inset goes to the right padding, so the title is shifted to the left.
-			toolbarTop.SetPadding(paddingLefSide, 0, padding, 0);
+			toolbarTop.SetPadding(leftPadding, 0, rightPadding, 0);
 		}
 
-		private void ConfiguringScreenRotation()
+		private void ConfigureScreenRotation()
 		{
 			// Landscape is allowed while a page appears, unless the page is locked to portrait
 			MessagingCenter.Subscribe<OrientationAwarePage>(this, "appearing", sender =>
@@ -338,8 +334,7 @@ namespace Velledex.DeltaVMobile.D.Droid
 			{
 				// After a page disappears, landscape stays allowed only if that page declares
 				// Orientation.All.
-				var allowLandscape = sender.Orientation.Equals(Velledex.DeltaVMobile.Infrastructure.Orientation.All);
-				_allowLandscape = allowLandscape;
+				_allowLandscape = sender.Orientation.Equals(Velledex.DeltaVMobile.Infrastructure.Orientation.All);
 				this.OnConfigurationChanged(new Android.Content.Res.Configuration());
 			});
 		}

@@ -21,7 +21,6 @@ namespace Velledex.DeltaVMobile.D.Droid
         {
             IDevice device = Locator.Current.GetService<IDevice>();
             string phoneIdentifier = device.GetId();
-            string platform = device.GetType().Name;
 
             if (!string.IsNullOrEmpty(Notifications.DeltaVFirebaseIIDService.TOKEN))
             {

@@ -297,13 +297,6 @@ namespace SciChart.Core.Model.Data
     }
 }
 
-namespace SciChart.Core.Utility.ObservabelCollection
-{
-    internal static class NamespaceHolder
-    {
-    }
-}
-
 namespace SciChart.Core.Utility.Mouse
 {
     internal static class NamespaceHolder

@@ -10,9 +10,9 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
     {
         public string Get(string key)
         {
-            var ai = Application.Context.PackageManager.GetApplicationInfo(Application.Context.PackageName, Android.Content.PM.PackageInfoFlags.MetaData);
+            var appInfo = Application.Context.PackageManager.GetApplicationInfo(Application.Context.PackageName, Android.Content.PM.PackageInfoFlags.MetaData);
             // Throws if the key is missing, because the null value is then dereferenced.
-            var value = ai.MetaData.Get(key);
+            var value = appInfo.MetaData.Get(key);
             return value.ToString();
         }
     }

@@ -98,7 +98,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
             return contentUri;
         }
 
-        private Uri SaveImage(Bitmap imageBytes)
+        private Uri SaveImage(Bitmap bitmap)
         {
             Uri uri;
             try
@@ -114,7 +114,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
 
                 using (var fs = new System.IO.FileStream(fileName, System.IO.FileMode.Create))
                 {
-                    imageBytes.Compress(Bitmap.CompressFormat.Png, 100, fs);
+                    bitmap.Compress(Bitmap.CompressFormat.Png, 100, fs);
                 }
 
                 var file = new Java.IO.File(fileName);
@@ -163,24 +163,24 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
             Bitmap mergeBitmap = largeBitmap.Copy(Android.Graphics.Bitmap.Config.Argb8888, true);
             Canvas merger = new Canvas(mergeBitmap);
 
-            Rect A = new Rect(0, 0, chartBitmap.Width, chartBitmap.Height);
+            Rect sourceRect = new Rect(0, 0, chartBitmap.Width, chartBitmap.Height);
 
             int[] location = new int[2];
             _chartView.GetLocationOnScreen(location);
 
-            Rect B = new Rect(location[0], location[1],
+            Rect chartScreenRect = new Rect(location[0], location[1],
                 _chartView.Width + location[0],
                 _chartView.Height + location[1]);
 
-            Paint mClearPaint = new Paint
+            Paint whitePaint = new Paint
             {
                 AntiAlias = true,
                 Color = Color.Rgb(255, 255, 255)
             };
 
-            merger.DrawRect(B, mClearPaint);
+            merger.DrawRect(chartScreenRect, whitePaint);
 
-            merger.DrawBitmap(chartBitmap, A, B, null);
+            merger.DrawBitmap(chartBitmap, sourceRect, chartScreenRect, null);
 
             return mergeBitmap;
         }

@@ -23,7 +23,6 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
         {
             var deviceUtils = Locator.Current.GetService<IDevice>();
             int[] osVersion = System.Array.ConvertAll(deviceUtils.GetOsVersion().Split('.'), int.Parse);
-            int nVersion = osVersion[0];
 
             context = Application.Context;
 

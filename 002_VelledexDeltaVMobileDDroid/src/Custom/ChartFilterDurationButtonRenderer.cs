@@ -101,9 +101,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
             var colorDrawable = new ColorDrawable() { Color = bgColor };
             Drawable[] drawables = { colorDrawable, customBorder };
 
-            var layerDrawable = new LayerDrawable(drawables);
-
-            return layerDrawable;
+            return new LayerDrawable(drawables);
         }
     }
 }

@@ -47,9 +47,7 @@ namespace Velledex.DeltaVMobile.D.Droid.Custom
                 { Color = dateTimePicker.BackgroundColor.ToAndroid()};
             Drawable[] drawables = { colorDrawable, customBorder};
 
-            var layerDrawable = new LayerDrawable(drawables);
-
-            return layerDrawable;
+            return new LayerDrawable(drawables);
         }
     }
 }

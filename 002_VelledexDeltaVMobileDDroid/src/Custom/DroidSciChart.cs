@@ -12,7 +12,6 @@ using SciChart.Core.Model.Data;
 using Android.Views.Animations;
 using Java.Interop;
 using SciChart.Charting.Common;
-using SciChart.Core.Utility.ObservabelCollection;
 using SciChart.Core.Utility.Mouse;
 using SciChart.Core.Utility.Color;
 using SciChart.Charting.Visuals.RenderableSeries;

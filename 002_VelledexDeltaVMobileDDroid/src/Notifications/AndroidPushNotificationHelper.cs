@@ -279,9 +279,9 @@ namespace Velledex.DeltaVMobile.D.Droid.Notifications
 
             string watchListItemId = intent.GetStringExtra("WatchListItemId");
 
-            int.TryParse(watchListItemId, out var watchListItemIdLong);
+            int.TryParse(watchListItemId, out var watchListItemIdInt32);
 
-            notification.Id = watchListItemIdLong;
+            notification.Id = watchListItemIdInt32;
             notification.Title = intent.GetStringExtra("Title");
             notification.Detail = intent.GetStringExtra("Detail");
             notification.Username = intent.GetStringExtra("Username");
