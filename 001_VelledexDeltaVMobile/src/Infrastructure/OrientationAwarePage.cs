@@ -113,12 +113,12 @@ namespace Velledex.DeltaVMobile.Infrastructure
         {
             if (isVisible == true)
             {
-                LandscapeViewHelper.SetTitleBarVisibilityIfNeccessary(this, true);
+                LandscapeViewHelper.SetTitleBarVisibilityIfNecessary(this, true);
                 SetPageTitle();
             }
             else
             {
-                LandscapeViewHelper.SetTitleBarVisibilityIfNeccessary(this, false);
+                LandscapeViewHelper.SetTitleBarVisibilityIfNecessary(this, false);
             }
         }
 

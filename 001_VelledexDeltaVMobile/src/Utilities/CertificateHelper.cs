@@ -28,9 +28,7 @@ namespace Velledex.DeltaVMobile.Utilities
         {
             if (Device.RuntimePlatform == "Android")
             {
-                byte[] cert;
-                cert = _latestCertificate.Export(X509ContentType.Cert);
-                _storeCert.SaveCertFile(_config.GetBaseUrl(), cert);
+                _storeCert.SaveCertFile(_config.GetBaseUrl(), _latestCertificate.Export(X509ContentType.Cert));
             }
             else
             {

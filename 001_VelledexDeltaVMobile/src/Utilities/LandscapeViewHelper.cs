@@ -16,7 +16,7 @@ namespace Velledex.DeltaVMobile.Utilities
 
         private static readonly ConditionalWeakTable<StackLayout, SavedLayout> SavedLayouts = new ConditionalWeakTable<StackLayout, SavedLayout>();
 
-        public static void SetTitleBarVisibilityIfNeccessary(Page page, bool isVisible)
+        public static void SetTitleBarVisibilityIfNecessary(Page page, bool isVisible)
         {
             if (NavigationPage.GetHasNavigationBar(page) != isVisible)
             {

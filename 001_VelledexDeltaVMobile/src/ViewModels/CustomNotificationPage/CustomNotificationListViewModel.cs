@@ -97,8 +97,8 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
         {
             // Cleared before reloading so a repeated page load does not duplicate items.
             AllParameterViewModels.Clear();
-            ApiData watchlist = await LoadData();
-            if (watchlist == null)
+            ApiData notificationList = await LoadData();
+            if (notificationList == null)
             {
                 ToggleConnectionErrorBanner(true);
                 return;
@@ -109,7 +109,7 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
                 FilterParameters();
             });
 
-            if (watchlist.Entities.Count > 0)
+            if (notificationList.Entities.Count > 0)
             {
                 StartTimer();
             }
@@ -117,17 +117,17 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
 
         private async Task<ApiData> LoadData()
         {
-            ApiData watchlist = await DataService.GetActiveCustomNotificationList(null);
+            ApiData notificationList = await DataService.GetActiveCustomNotificationList(null);
 
-            if (watchlist != null && watchlist.Entities.Count > 0)
+            if (notificationList != null && notificationList.Entities.Count > 0)
             {
                 // Stamps the fetch time, which is passed to later polls as their since-time.
                 LastPollingTime = DateTime.Now;
-                List<WatchItemViewModel> parameterViewModels = GetParameterViewModels(watchlist);
+                List<WatchItemViewModel> parameterViewModels = GetParameterViewModels(notificationList);
                 AllParameterViewModels.AddRange(parameterViewModels);
             }
 
-            return watchlist;
+            return notificationList;
         }
 
         protected override void CheckDataQuality(ApiData data)
@@ -158,13 +158,13 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
         /// </summary>
         private void UpdateFilteredCollection(ApiData data)
         {
-            List<WatchItemViewModel> apiData = GetParameterViewModels(data);
+            List<WatchItemViewModel> updatedParameterViewModels = GetParameterViewModels(data);
 
             // Iterates backwards so removing an item does not shift indexes not yet visited.
             for (int itemIndex = AllParameterViewModels.Count - 1; itemIndex >= 0; itemIndex--)
             {
                 WatchItemViewModel item = AllParameterViewModels[itemIndex];
-                WatchItemViewModel match = apiData.FirstOrDefault(u => u.ParameterId == item.ParameterId);
+                WatchItemViewModel match = updatedParameterViewModels.FirstOrDefault(u => u.ParameterId == item.ParameterId);
                 if (match == null)
                 {
                     AllParameterViewModels.Remove(item);
@@ -185,51 +185,50 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
         /// <summary>
         /// Builds one row view model per entity; red (#E00000) marks an active alarm.
         /// </summary>
-        private List<WatchItemViewModel> GetParameterViewModels(ApiData watchlist)
+        private List<WatchItemViewModel> GetParameterViewModels(ApiData notificationList)
         {
             List<WatchItemViewModel> result = new List<WatchItemViewModel>();
             int listItemCount = 1;
 
-            foreach (ApiEntity entity in watchlist.Entities)
+            foreach (ApiEntity entity in notificationList.Entities)
             {
-                IDictionary<string, object> prop = entity.Properties;
-                var decimalPoint = prop.GetStringValueByPropertyName("decimalPoint");
-                var hasActiveAlarm = prop.GetValueByPropertyName<bool>("hasActiveAlarm");
-                var parameterId = prop.GetValueByPropertyName<int>("id");
+                IDictionary<string, object> properties = entity.Properties;
+                var decimalPoint = properties.GetStringValueByPropertyName("decimalPoint");
+                var hasActiveAlarm = properties.GetValueByPropertyName<bool>("hasActiveAlarm");
+                var parameterId = properties.GetValueByPropertyName<int>("id");
                 var parameterViewModel = new WatchItemViewModel
                 {
-                    ParameterId = prop.GetValueByPropertyName<int>("id"),
-                    FriendlyName = prop.GetStringValueByPropertyName("name"),
-                    TagId = prop.GetStringValueByPropertyName("tagName"),
-                    Value = ChartFormattingHelper.Convert(prop.GetStringValueByPropertyName("value"), decimalPoint, Config.Version),
-                    Unit = prop.GetStringValueByPropertyName("units"),
+                    ParameterId = properties.GetValueByPropertyName<int>("id"),
+                    FriendlyName = properties.GetStringValueByPropertyName("name"),
+                    TagId = properties.GetStringValueByPropertyName("tagName"),
+                    Value = ChartFormattingHelper.Convert(properties.GetStringValueByPropertyName("value"), decimalPoint, Config.Version),
+                    Unit = properties.GetStringValueByPropertyName("units"),
                     HasActiveAlarm = hasActiveAlarm,
-                    AlarmIcon = prop.GetStringValueByPropertyName("alarmIcon"),
-                    AlarmState = prop.GetStringValueByPropertyName("alarmState"),
+                    AlarmIcon = properties.GetStringValueByPropertyName("alarmIcon"),
+                    AlarmState = properties.GetStringValueByPropertyName("alarmState"),
                     TextColorFriendlyName = hasActiveAlarm ? "#E00000" : "#919191",
                     TextColorValueStyle = hasActiveAlarm ? "#E00000" : "#919191",
                     ChartStrokeColor = hasActiveAlarm ? "#E00000" : "#0f4b89",
                     OverlayPath = (notifClaimed != null && notifClaimed.ContainsKey(parameterId) && notifClaimed[parameterId]) ? "claim_overlay.png" : string.Empty,
                     ListTitle = string.Format("ListItem {0}", listItemCount++)
                 };
-                WatchItemViewModel parameterDetail = parameterViewModel;
-                if (!string.IsNullOrWhiteSpace(parameterDetail.AlarmIconPath))
+                if (!string.IsNullOrWhiteSpace(parameterViewModel.AlarmIconPath))
                 {
-                    parameterDetail.IconPath = parameterDetail.AlarmIconPath;
+                    parameterViewModel.IconPath = parameterViewModel.AlarmIconPath;
                 }
                 else
                 {
-                    parameterDetail.IconPath = ParameterStatus.FromDisplayName(prop.GetStringValueByPropertyName("status")).GetImageName();
+                    parameterViewModel.IconPath = ParameterStatus.FromDisplayName(properties.GetStringValueByPropertyName("status")).GetImageName();
                 }
 
                 // The indexer expects a trendTail key on every entity; a null or non-array value
                 // skips the tail.
-                if (prop["trendTail"] is JArray jsonTrendTails)
+                if (properties["trendTail"] is JArray jsonTrendTails)
                 {
-                    this.ConvertTrendTail(parameterDetail.TrendTail, jsonTrendTails);
+                    this.ConvertTrendTail(parameterViewModel.TrendTail, jsonTrendTails);
                 }
 
-                result.Add(parameterDetail);
+                result.Add(parameterViewModel);
             }
 
             return result;
@@ -245,15 +244,15 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
             var trendTails = jsonTrendTails.ToObject<List<IDictionary<string, object>>>();
             List<TrendViewModel> newTrendTail = new List<TrendViewModel>();
 
-            foreach (IDictionary<string, object> tt in trendTails)
+            foreach (IDictionary<string, object> trendPoint in trendTails)
             {
                 // An unparsable point becomes NaN, so the point is kept but not plotted as a
                 // number.
-                bool result = double.TryParse(tt.GetStringValueByPropertyName("value"), out double value);
+                bool result = double.TryParse(trendPoint.GetStringValueByPropertyName("value"), out double value);
                 TrendViewModel trend = new TrendViewModel
                 {
                     Value = result ? value : double.NaN,
-                    Timestamp = Convert.ToDateTime(tt["timestamp"])
+                    Timestamp = Convert.ToDateTime(trendPoint["timestamp"])
                 };
                 newTrendTail.Add(trend);
             }
@@ -317,14 +316,14 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
             // stopping at the first claimed one.
             if (config.Version < 3) return notifClaimed;
 
-            IDataFactory DataFactory = Locator.Current.GetService<IDataFactory>();
-            IDataService DataService = DataFactory.GetDataService();
+            IDataFactory dataFactory = Locator.Current.GetService<IDataFactory>();
+            IDataService dataService = dataFactory.GetDataService();
 
             foreach (ApiEntity entity in data.Entities)
             {
-                IDictionary<string, object> prop = entity.Properties;
-                int id = prop.GetValueByPropertyName<int>("id");
-                ApiData parameterData = await DataService.GetParameterDetails(id, null, null);
+                IDictionary<string, object> properties = entity.Properties;
+                int id = properties.GetValueByPropertyName<int>("id");
+                ApiData parameterData = await dataService.GetParameterDetails(id, null, null);
                 JArray notifications = parameterData.Properties["activeCustomNotifications"] as JArray;
                 // Handles duplicate entity ids by resetting the flag rather than throwing on Add.
                 if (notifClaimed.ContainsKey(id))
@@ -338,8 +337,8 @@ namespace Velledex.DeltaVMobile.ViewModels.CustomNotificationPage
 
                 foreach (JToken notification in notifications)
                 {
-                    int alarmId = Convert.ToInt32(notification.GetStringValueByPropertyName("id"));
-                    ApiData notificationData = await DataService.GetCustomNotificationDetails(alarmId);
+                    int notificationId = Convert.ToInt32(notification.GetStringValueByPropertyName("id"));
+                    ApiData notificationData = await dataService.GetCustomNotificationDetails(notificationId);
                     string claimedBy = notificationData.Properties.GetStringValueByPropertyName("claimedBy");
                     if (!string.IsNullOrEmpty(claimedBy))
                     {

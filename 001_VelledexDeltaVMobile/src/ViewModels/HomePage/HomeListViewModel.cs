@@ -246,8 +246,8 @@ namespace Velledex.DeltaVMobile.ViewModels.HomePage
             var listPath = "normal_list";
 
             // SingleOrDefault throws if a key appears more than once in the status counts.
-            var cn = statusCounts.SingleOrDefault(x => x.JsonKey == "activeCustomNotificationCount");
-            var abnormal = statusCounts.SingleOrDefault(x => x.JsonKey == "abnormalCount");
+            var customNotificationCount = statusCounts.SingleOrDefault(x => x.JsonKey == "activeCustomNotificationCount");
+            var abnormalCount = statusCounts.SingleOrDefault(x => x.JsonKey == "abnormalCount");
 
             // Alarm lists always get the alarm icon whatever their counts. For other lists, custom
             // notifications take priority over abnormal counts.
@@ -255,11 +255,11 @@ namespace Velledex.DeltaVMobile.ViewModels.HomePage
             {
                 listPath = "Alarm_List";
             }
-            else if (cn?.Value > 0)
+            else if (customNotificationCount?.Value > 0)
             {
                 listPath = "cn_list";
             }
-            else if (abnormal?.Value > 0)
+            else if (abnormalCount?.Value > 0)
             {
                 listPath = "abnormal_list";
             }
@@ -283,9 +283,9 @@ namespace Velledex.DeltaVMobile.ViewModels.HomePage
 
             // Both flags are true when the key is absent, so the overlay is blank only when
             // neither activeCount nor inactiveCount is present.
-            var activeCount = statusCounts.Exists(x => x.JsonKey.Equals("activeCount")) == false;
-            var inactiveCount = statusCounts.Exists(x => x.JsonKey.Equals("inactiveCount")) == false;
-            if (activeCount && inactiveCount)
+            var activeCountMissing = statusCounts.Exists(x => x.JsonKey.Equals("activeCount")) == false;
+            var inactiveCountMissing = statusCounts.Exists(x => x.JsonKey.Equals("inactiveCount")) == false;
+            if (activeCountMissing && inactiveCountMissing)
             {
                 return "blank_overlay";
             }
@@ -294,15 +294,15 @@ namespace Velledex.DeltaVMobile.ViewModels.HomePage
             var alarmState = dict.GetStringValueByPropertyName("alarmState");
             // An alarm state with no resolved icon gives a blank overlay instead of a half-built
             // name.
-            var alarmValueMatch = _alarmIconResolver.GetIcon(alarmState);
+            var alarmStateSuffix = _alarmIconResolver.GetIcon(alarmState);
 
-            if (string.IsNullOrEmpty(alarmValueMatch))
+            if (string.IsNullOrEmpty(alarmStateSuffix))
             {
                 return "blank_overlay";
 
             }
             // Example: alarmIcon "high" and a resolved "active" produce "high_active".
-            return overlayIconName + "_" + alarmValueMatch ;
+            return overlayIconName + "_" + alarmStateSuffix ;
         }
         
         private List<StatusCount> GetStatusCounts(IDictionary<string, object> source)
@@ -323,7 +323,7 @@ namespace Velledex.DeltaVMobile.ViewModels.HomePage
 
             if (apiEntity.Class.Contains(Watchlists))
             {
-                var watchListItem = (WatchListViewModel)listModel;
+                var watchListViewModel = (WatchListViewModel)listModel;
                 if (dictionary.ContainsKeyAndValueIsNotNull("items"))
                 {
                     // The property value is re-serialised with ToString and parsed as a JSON
@@ -336,7 +336,7 @@ namespace Velledex.DeltaVMobile.ViewModels.HomePage
                             FriendlyName = child.GetStringValueByPropertyName("friendlyName")
                         };
 
-                        watchListItem.Items.Add(item);
+                        watchListViewModel.Items.Add(item);
                     }
                 }
 

@@ -122,14 +122,12 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
                 // For track data by automation test
                 parameterViewModel.ListTitle = "ListItem " + i++;
 
-                var addTo = parameterViewModel;
-
                 if (properties.ContainsKeyAndValueIsNotNull("parameters"))
                 {
                     var json = JArray.Parse(properties["parameters"].ToString());
                     foreach (var prop in json.Children())
                     {
-                        addTo.Parameters.Add(
+                        parameterViewModel.Parameters.Add(
                             new WatchListItemParameterViewModel()
                             {
                                 Path = prop.GetStringValueByPropertyName("path"),
@@ -143,28 +141,28 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
                 if (hasActiveAlarm) // Alarm
                 {
                     // Set alert icon
-                    addTo.IconPath = addTo.AlarmIconPath;
+                    parameterViewModel.IconPath = parameterViewModel.AlarmIconPath;
                 }
                 else if (hasActiveCustomNotif) // Custom notification
                 {
-                    addTo.IconPath = "cn_flag";
+                    parameterViewModel.IconPath = "cn_flag";
                 }
-                else if(!string.IsNullOrWhiteSpace(addTo.AlarmIconPath))
+                else if(!string.IsNullOrWhiteSpace(parameterViewModel.AlarmIconPath))
                 {
-                    addTo.IconPath = addTo.AlarmIconPath;
+                    parameterViewModel.IconPath = parameterViewModel.AlarmIconPath;
                 }
                 else // Show Status
                 {
-                    addTo.IconPath = ParameterStatus.FromDisplayName(properties.GetStringValueByPropertyName("status"))
+                    parameterViewModel.IconPath = ParameterStatus.FromDisplayName(properties.GetStringValueByPropertyName("status"))
                                     .GetImageName();
                 }
 
-                EnableTruncateNamedSet(addTo);
+                SetNameTruncationAndUnitVisibility(parameterViewModel);
                 // The trendTail key must be present (the indexer throws without it); a null or
                 // non-array value gives null, which ConvertTrendTail skips.
                 var jsonTrendTails = properties["trendTail"] as JArray;
-                ConvertTrendTail(addTo.TrendTail, jsonTrendTails);
-                parameterViewModels.Add(addTo);
+                ConvertTrendTail(parameterViewModel.TrendTail, jsonTrendTails);
+                parameterViewModels.Add(parameterViewModel);
             }
 
             return parameterViewModels;
@@ -174,7 +172,7 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
         /// A row without a unit gets multi-line name truncation; a row with a unit sets ShowUnit
         /// instead.
         /// </summary>
-        private void EnableTruncateNamedSet(WatchItemViewModel parameterViewModel)
+        private void SetNameTruncationAndUnitVisibility(WatchItemViewModel parameterViewModel)
         {
             var mlTruncation = string.IsNullOrEmpty(parameterViewModel.Unit);
             parameterViewModel.MultiLineTruncationEnabled = mlTruncation;
@@ -396,7 +394,7 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
                 return notifClaimed;
 
             var dataFactory = Splat.Locator.Current.GetService<IDataFactory>();
-            var DataService = dataFactory.GetDataService();
+            var dataService = dataFactory.GetDataService();
 
             foreach (var entity in data.Entities)
             {
@@ -404,7 +402,7 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
                 var parameterId = properties.GetValueByPropertyName<int>("id");
                 // This makes one details request per parameter and one per notification, in
                 // sequence, until a claimed notification is found.
-                var actvCustomNotifs = (await DataService.GetParameterDetails(parameterId, null)).Properties["activeCustomNotifications"] as JArray;
+                var activeCustomNotifications = (await dataService.GetParameterDetails(parameterId, null)).Properties["activeCustomNotifications"] as JArray;
                 // A repeated id resets the flag, so the last entity with that id decides the
                 // value.
                 if (notifClaimed.ContainsKey(parameterId))
@@ -416,10 +414,10 @@ namespace Velledex.DeltaVMobile.ViewModels.WatchListPage
                     notifClaimed.Add(parameterId, false);
                 }
 
-                foreach (var notif in actvCustomNotifs)
+                foreach (var notif in activeCustomNotifications)
                 {
                     var notifConfigId = Convert.ToInt32(notif.GetStringValueByPropertyName("id"));
-                    var customNotifDetails = await DataService.GetCustomNotificationDetails(notifConfigId);
+                    var customNotifDetails = await dataService.GetCustomNotificationDetails(notifConfigId);
                     var claimedBy = customNotifDetails.Properties.GetStringValueByPropertyName("claimedBy");
                     if (!string.IsNullOrEmpty(claimedBy))
                     {
